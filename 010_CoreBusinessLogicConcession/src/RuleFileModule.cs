@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+
+namespace Core.BusinessLogic.Concession
+{
+    public abstract class RuleFileModule : Module
+    {
+        public abstract string RuleFileName {
+            get;
+        }
+
+        /// <summary>
+        /// The rule file is read from the application base directory, and the name is appended
+        /// without a separator, so BaseDirectory must end in one.
+        /// </summary>
+        protected override void LoadRule()
+        {
+            string basePath = AppDomain.CurrentDomain.BaseDirectory;
+            LoadRuleFromFile(basePath + RuleFileName);
+        }
+
+        protected virtual void LoadRuleFromFile(string filePath)
+        {
+            var result = Rules;
+            // Clearing first makes a reload replace the rules rather than merge into them.
+            result.Clear();
+            
+            using (FileStream filestream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            {
+                using (var reader = new StreamReader(filestream))
+                {
+                    string line = null;
+
+                    // Every line is parsed as a rule, so a blank or malformed line throws
+                    // ArgumentException and stops the load.
+                    while ((line = reader.ReadLine()) != null) {
+                        var child = new Rule(line);
+
+                        // A later line with the same key replaces the earlier one.
+                        if (result.ContainsKey(child.Key)) {
+                            result[child.Key] = child;
+                        } else {
+                            result.Add(child.Key, child);
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Future symbols are used as keys unchanged.
+    /// </summary>
+    internal class FutureModule : RuleFileModule
+    {
+        public override string RuleFileName {
+            get; 
+        } = "RuleTwf.txt";
+
+        public override RuleKeyConverter KeyConverter {
+            get;
+        } = RuleKeyConverter.TwFuture;
+    }
+
+    /// <summary>
+    /// Stock symbols are mapped to a group key such as "R1" before lookup.
+    /// </summary>
+    internal class StockModule : RuleFileModule
+    {
+        public override string RuleFileName {
+            get; 
+        } = "RuleTws.txt";
+
+        public override RuleKeyConverter KeyConverter {
+            get;
+        } = RuleKeyConverter.TwStock;
+    }
+}
