@@ -105,7 +105,7 @@ namespace Core.BusinessLogic.Concession
 			if (nextPrice > range.Top)
 			{
 				nextPrice = range.Top;
-				nextStep = (int)Math.Ceiling((range.Top - price) / range.UnitPrice);
+				nextStep = (int)Math.Ceiling(Math.Round((range.Top - price) / range.UnitPrice, 8));
 			}
 
 			return this.GetPositivePrice(node.Next, nextPrice, step - nextStep);
@@ -127,7 +127,7 @@ namespace Core.BusinessLogic.Concession
 				nextPrice = rank.Under;
 				// Ceiling spends a whole step even when the distance to the lower bound is not a
 				// multiple of the tick.
-				nextStep = (int)Math.Ceiling((price - rank.Under) / rank.UnitPrice);
+				nextStep = (int)Math.Ceiling(Math.Round((price - rank.Under) / rank.UnitPrice, 8));
 			}
 			return this.GetReversePrice(node.Previous, nextPrice, step - nextStep);
 		}

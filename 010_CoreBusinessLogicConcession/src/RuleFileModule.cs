@@ -10,13 +10,12 @@ namespace Core.BusinessLogic.Concession
         }
 
         /// <summary>
-        /// The rule file is read from the application base directory, and the name is appended
-        /// without a separator, so BaseDirectory must end in one.
+        /// The rule file is read from the application base directory.
         /// </summary>
         protected override void LoadRule()
         {
             string basePath = AppDomain.CurrentDomain.BaseDirectory;
-            LoadRuleFromFile(basePath + RuleFileName);
+            LoadRuleFromFile(Path.Combine(basePath, RuleFileName));
         }
 
         protected virtual void LoadRuleFromFile(string filePath)

@@ -161,7 +161,7 @@ namespace Core.BusinessLogic.Concession
 			{
 				return "R6";
 			}
-			if ((origin.Length == 6 && origin[4] >= '1' && origin[4] == '9' && origin[5] >= '0' && origin[5] <= '9') || (origin.Length == 5 && origin[4] >= '1' && origin[4] == '9'))
+			if ((origin.Length == 6 && origin[4] >= '1' && origin[4] <= '9' && origin[5] >= '0' && origin[5] <= '9') || (origin.Length == 5 && origin[4] >= '1' && origin[4] <= '9'))
 			{
 				return "R3";
 			}

@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using System.IO.Pipes;
 using System.Runtime.InteropServices;
+using KwayCollections;
 using KwayExceptionLib;
 
 namespace libZENTEDEXQuoteApi

@@ -5,7 +5,7 @@ using System.Diagnostics.Eventing.Reader;
 using System.Reflection.Emit;
 using KwayCollections;
 
-namespace Core
+namespace Core.GlobalData
 {
     /// <summary>
     /// Single process-wide settings holder; its constructor is private, so instances come only from
@@ -75,7 +75,7 @@ namespace Core
         /// <summary>
         /// Kway技术分析+权限
         /// </summary>
-        public bool KwayPlusPermissions { get; set; }
+        public bool FenviviaPlusPermissions { get; set; }
 
         /// <summary>
         /// 货架出入日志
