@@ -1,5 +1,3 @@
-using ExtLib.TypeExt;
-using KwayCollections;
 using KwayExceptionLib;
 using System;
 using System.Collections.Generic;

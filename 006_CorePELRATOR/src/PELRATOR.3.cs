@@ -1,6 +1,4 @@
-using KwayCollections;
 using KwayExceptionLib;
-using KwayLogger;
 using KwayMockExchange;
 using libEVTEVIOApi;
 using libOrderVerifyApi;

@@ -9,7 +9,6 @@ using Core.BelveLia.APPJson;
 using libEVTEVIOApi;
 using libOrderVerifyApi;
 using System.Threading;
-using KwayCollections;
 using Core.Setting.OrderAccount;
 using DiffSnapshotLib;
 using Core.PELRATOR.SettingList;

@@ -10,14 +10,12 @@ using System.Windows.Interop;
 using ExtLib.Enum;
 using KwayCollections;
 using KwayExceptionLib;
-using KWTools;
 using KWTools.JsonSupport;
 using Core.MCOrderInterface;
 using Core.Strategy;
 using Order = Core.BaseBroker.Order;
 using Core.Setting.OrderGroupList;
 using Core.Setting.OrderAccount;
-using KwayLogger;
 using Core.BaseBroker;
 using Core.Setting;
 using Core.PELRATOR.SettingList;
@@ -25,7 +23,6 @@ using Core.PELRATOR.OrderID;
 using Core.BusinessLogic.OrderSplit;
 using Core.UI;
 using System.Windows.Controls;
-using PopupNotification;
 namespace Core.PELRATOR
 {
     public partial class PELRATOR : IDisposable

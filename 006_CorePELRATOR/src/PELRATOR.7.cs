@@ -4,26 +4,20 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Reflection;
 
-using ExtLib.Time;
-using FenviviaBroker.MockExchange.MarketWatch;
-using FenviviaBroker.MockExchange.TickFile;
 using Core.MCOrderInterface;
 
-using MyDiffSnapshotLib;
 using Logger;
 using System.Net.Sockets;
 using Core.BaseBroker;
 using Core.Setting;
 using Core.PELRATOR.SettingList;
 using System.Runtime.Serialization.Json;
-using PopupNotification;
 using Core.Setting.OrderGroupList;
 using ExtLib.Enum;
 using Core.PELRATOR.OrderID;
 using Core.BusinessLogic.OrderSplit;
 using Core.Setting.OrderAccount;
 using Core.Setting.Future.StrikePrice;
-using static MyDiffSnapshotLib.DiffSnapshotPackV1.Body;
 
 namespace Core.PELRATOR
 {

@@ -1,4 +1,3 @@
-using ExtLib.PropertyChanged;
 using Core.GlobalData;
 
 namespace Core.Strategy

@@ -1,8 +1,8 @@
 using Core.Strategy.Properties;
 using ExtLib.PropertyChanged;
-using FenviviaCollections;
-using FenviviaExceptionLib;
-using EvbeLia.JsonSupport;
+using KwayCollections;
+using KwayExceptionLib;
+using KWTools.JsonSupport;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

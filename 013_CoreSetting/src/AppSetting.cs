@@ -9,7 +9,6 @@ using Core.Setting.TriggerOrder;
 using Core.Setting.TriggerOrder.StrategyCenterlize;
 using Core.Setting.UI;
 using Core.Setting.Watchlist;
-using SimpleLib;
 
 namespace Core.Setting
 {

@@ -15,9 +15,8 @@ using Core.Setting.OrderAccount;
 using Core.Setting.OrderGroupList;
 using Core.Setting.PriceMultiple;
 using Core.Setting.SymbolGroup;
-using EvbeLia.JsonSupport;
-using FenviviaCollections;
-using FenviviaExceptionLib;
+using KWTools.JsonSupport;
+using KwayExceptionLib;
 using Logger;
 using Microsoft.Win32;
 using PopupNotification;
@@ -1181,7 +1180,7 @@ namespace Core.Setting
         /// This is keyed by order ID and holds only wash orders that have begun and not been
         /// cancelled.
         /// </summary>
-        public FenviviaCollections.ThreadSafeDictionary<int, WashParamViewModel> WashParamModels = new FenviviaCollections.ThreadSafeDictionary<int, WashParamViewModel>();
+        public KwayCollections.ThreadSafeDictionary<int, WashParamViewModel> WashParamModels = new KwayCollections.ThreadSafeDictionary<int, WashParamViewModel>();
 
         public event DisconnectBrokerEvent OnDisconnectBroker;
         internal void DisconnectBroker(string[] brokers)

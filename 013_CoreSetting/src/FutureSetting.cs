@@ -14,8 +14,6 @@ namespace Core.Setting
     using Core.Setting.Inventory;
     using Core.Setting.Properties;
     using Core.Setting.UserControls;
-    using FenviviaCryptography;
-    using FenviviaLogger;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;

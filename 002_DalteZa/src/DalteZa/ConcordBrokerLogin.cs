@@ -2,7 +2,7 @@ using Core.BaseImplMCTP;
 using Core.BaseImplMCTP.OEM;
 using System;
 using Concord.API.Future.Client;
-using WebUrl35;
+using WebUrl45;
 
 namespace DalteZa
 {

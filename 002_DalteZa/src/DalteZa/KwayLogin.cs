@@ -1,13 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using BravaTia.Properties;
-using ExtLib;
-using KwayKagicLib.FormCaption;
-using KwayKagicLib.KwayControls;
 using Core.GlobalData;
 using Core.BaseImplMCTP.OEM;
 using Core.BaseImplMCTP;
-using KwayCollectionsLib.CollectionEx;
 using Core.BaseBroker;
 using DalteZa.Forms;
 

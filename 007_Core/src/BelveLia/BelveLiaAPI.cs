@@ -1,9 +1,9 @@
 using Core.BaseBroker;
 using Core.BelveLia.APPJson;
 using Core.BelveLia.Enums;
-using FenviviaCollections;
+using KwayCollections;
 using FenviviaCryptography;
-using FenviviaExceptionLib;
+using KwayExceptionLib;
 using FenviviaSolace.Net;
 using FenviviaSolace.Net.Events;
 using FenviviaSolace.Net.Native;

@@ -1,4 +1,4 @@
-using FenviviaExceptionLib;
+using KwayExceptionLib;
 using FenviviaSolace.Net;
 using FenviviaSolace.Net.Native;
 using FenviviaSslExt;

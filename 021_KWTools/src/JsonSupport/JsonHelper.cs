@@ -7,7 +7,7 @@ namespace KWTools.JsonSupport
     /// </summary>
     public static class JsonHelper
     {
-        public static string Serialize(this object obj)
+        public static string Serialize<T>(this T obj)
         {
             return JsonConvert.SerializeObject(obj);
         }

@@ -8,13 +8,6 @@ namespace MCTP.Concord
     using Core.PELRATOR;
     using Core.GlobalData;
     using Core.MCOrderInterface;
-    using ExtLib;
-    using KwayCollectionsLib.CollectionEx;
-    using KwayExceptionLib;
-    using KwayExceptionLib.ExceptionModel;
-    using KwayKagicLib.FormCaption;
-    using KwayKagicLib.KwayControls;
-    using PopupNotification;
     using System;
     using System.Runtime.InteropServices;
     using System.Windows;
