@@ -200,9 +200,9 @@ namespace Core.BaseBroker
         {
             switch (type)
             {
-                case MarketType.TwStk: return "證";
-                case MarketType.TwFut: return "期";
-                case MarketType.FrStk: return "複";
+                case MarketType.Stock: return "證";
+                case MarketType.TWFuture: return "期";
+                case MarketType.Stock_foreign: return "複";
                 case MarketType.FrFut: return "外";
             }
             return "";

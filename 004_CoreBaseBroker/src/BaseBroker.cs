@@ -371,7 +371,9 @@ namespace Core.BaseBroker
             if (this._jobBgn >= 0 && this._jobEnd >= 0)
             {
                 _jobTimer.Interval = 1 * 60 * 1000;  // 1分鐘偵測一次
+                _jobTimer.Elapsed -= this._jobTimer_Elapsed;
                 _jobTimer.Elapsed += this._jobTimer_Elapsed;
+                _jobTimer.Start();
             }
             else 
             {
@@ -394,7 +396,8 @@ namespace Core.BaseBroker
             // The time is encoded as hour*100+minute, so 14:05 gives 1405. Bounds are exclusive:
             // the window 830~1530 connects from 831 to 1529. When begin is greater than end the
             // window wraps midnight, so 1500~500 connects after 1500 or before 500. Equal bounds
-            // never connect. Every tick inside the window calls Connecting again.
+            // never connect. Every tick inside the window calls Connecting again until connected.
+            if (IsConnected) return;
             UInt32 currentTime = (UInt32)DateTime.Now.Hour * 100 + (UInt32)DateTime.Now.Minute;
             if ((this._jobBgn < this._jobEnd && (this._jobBgn < currentTime && currentTime < _jobEnd)) ||
                 (this._jobBgn > this._jobEnd && (currentTime < this._jobBgn || this._jobEnd < currentTime)))
@@ -444,8 +447,9 @@ namespace Core.BaseBroker
 
         protected void doConnectionState(StateFlag flag, String message)
         {
-            // Any flag other than ConnectOK clears IsConnected and, with it, CanSendOrder.
-            IsConnected = (flag == StateFlag.ConnectOK) ? true : false;
+            // Any flag other than Connected clears IsConnected and, with it, CanSendOrder.
+            IsConnected = (flag == StateFlag.Connected) ? true : false;
+            if (IsConnected) _timeoutTimer?.Stop();
 
             if (OnConnectionState != null)
                 OnConnectionState(flag, message);
@@ -473,9 +477,11 @@ namespace Core.BaseBroker
         {
             if (_timeout != 0)
             {
+                _timeoutTimer?.Stop();
                 _timeoutTimer = new System.Timers.Timer();
                 _timeoutTimer.Interval = _timeout;
                 _timeoutTimer.Elapsed += new ElapsedEventHandler(timeoutTimer_Elapsed);
+                _timeoutTimer.Start();
             }
         }
 
@@ -613,12 +619,12 @@ namespace Core.BaseBroker
         {
             try
             {
-                // Runs on the worker thread. Only orders in OrderOk or PartDeal are cancelled,
+                // Runs on the worker thread. Only orders in OrderOk or OrderPartFilled are cancelled,
                 // directly through doCancelOrder.
                 Order[] srch = _orderPool.WorkingOrders;
                 foreach (Order order in srch)
                 {
-                    if (order.State == OrderState.OrderOk || order.State == OrderState.PartDeal)
+                    if (order.State == OrderState.OrderOk || order.State == OrderState.OrderPartFilled)
                     {
                         doCancelOrder(order);
                     }

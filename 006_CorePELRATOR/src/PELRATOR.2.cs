@@ -462,7 +462,7 @@ namespace Core.PELRATOR
 
             // Automatic market orders are forced to IOC, so an unfilled remainder is never left
             // resting.
-            if (isAutoOrder && ptype == OrderPType.MKT)
+            if (isAutoOrder && ptype == OrderPType.Market)
             {
                 InfoLog(string.Format("下單檢核-自動市價單轉單別 {0} => IOC", tif)); // 2021/5/4 靜態報價決定市價to IOC
                 tif = TimeInForce.IOC;
@@ -518,7 +518,7 @@ namespace Core.PELRATOR
 
             // An allowance on a market order needs a quote. Without one (bGetMarketPri false) the
             // order is rejected instead of being sent.
-            if (newMasterOrder.DoAllowance && newMasterOrder.OriginalPtype == OrderPType.MKT && bGetMarketPri == false)
+            if (newMasterOrder.DoAllowance && newMasterOrder.OriginalPtype == OrderPType.Market && bGetMarketPri == false)
             {
                 string msg = "委託失敗-委託讓價未取得報價";
                 WarningLog(msg);
@@ -554,7 +554,7 @@ namespace Core.PELRATOR
                         {
                             newMasterOrder.IsStrategyOffShelves = true;
                             newMasterOrder.DoWash = true;
-                            if (ptype == OrderPType.MKT)
+                            if (ptype == OrderPType.Market)
                             {
                                 if (bGetMarketPri == true)
                                 {
@@ -803,7 +803,7 @@ namespace Core.PELRATOR
                 //                                          Wash + Price 改 MKT 
                 //                                          By Price/Stop/StopLimit 改Pct
 
-                if (CheckNonGroupSymbolOrder(OrderPType.MKT, orderSetting) == false)
+                if (CheckNonGroupSymbolOrder(OrderPType.Market, orderSetting) == false)
                 {
                     string msg = string.Format("策略(補/平)倉失敗-一般商品設定錯誤(不支援 停止限價/洗價-市價):  限價單模式={0}, 停止單模式={1}, 停止限價單模式={2}", orderSetting.LimitOrder, orderSetting.StopOrder, orderSetting.StopLimitOrder);
                     WarningLog(msg);
@@ -859,8 +859,8 @@ namespace Core.PELRATOR
             newMasterOrder.Setting = setting; //委託模組設定 , 市/限/停/停限 設定內容, 相關參數設定 , 流水號 BaseSetting 部分相同      
             newMasterOrder.Action = action;
 
-            newMasterOrder.Ptype = OrderPType.MKT;
-            newMasterOrder.OriginalPtype = OrderPType.MKT;
+            newMasterOrder.Ptype = OrderPType.Market;
+            newMasterOrder.OriginalPtype = OrderPType.Market;
             newMasterOrder.Etype = etype;
             newMasterOrder.Tif = TimeInForce.IOC;
             newMasterOrder.OrigOrderPrice = 0;

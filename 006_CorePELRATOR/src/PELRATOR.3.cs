@@ -574,7 +574,7 @@ namespace Core.PELRATOR
                             InfoLog(string.Format("限價單洗價-更新(洗價-市價=>市價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, TIF={5}=>IOC, 委託價={6}=>0, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol, masterOrder.Ptype, OrderPType.Market, masterOrder.Tif, masterOrder.Price, masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, washPrice));
                             masterOrder.Ptype = OrderPType.Market;
-                            masterOrder.Tif = TimeInForce.Ioc;
+                            masterOrder.Tif = TimeInForce.IOC;
                             masterOrder.Price = 0;
                             masterOrder.TriggerPrice = 0;
                         }
@@ -600,10 +600,10 @@ namespace Core.PELRATOR
                             InfoLog(string.Format("停止單洗價-更新(洗價-市價=>市價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, TIF={5}=>{6}, 委託價={7}=>0, 觸發價={8}=>0, 原始委託價={9}=>{10}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol,
                                 masterOrder.Ptype, OrderPType.Market,
-                                masterOrder.Tif, TimeInForce.Ioc,
+                                masterOrder.Tif, TimeInForce.IOC,
                                 masterOrder.Price, masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, washPrice));
                             masterOrder.Ptype = OrderPType.Market;
-                            masterOrder.Tif = TimeInForce.Ioc;
+                            masterOrder.Tif = TimeInForce.IOC;
                             masterOrder.Price = 0;
                             masterOrder.TriggerPrice = 0;
                         }

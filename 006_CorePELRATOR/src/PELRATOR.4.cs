@@ -117,7 +117,7 @@ namespace Core.PELRATOR
                             }
                             else
                             {
-                                string stateString = (order?.State == OrderState.OrderFilled || order?.State == OrderState.OrderPartFilled) ? "已成交委託" : "未回報委託";
+                                string stateString = (order?.State == OrderState.FullFilled || order?.State == OrderState.OrderPartFilled) ? "已成交委託" : "未回報委託";
                                 string log = $"刪單失敗-{stateString}: 主圖流水號={order.TradeID}, 原始委託流水號={order.OrderID}, 商品代碼={order.Symbol.M_Code}, 狀態={order.State}";
                                 InfoLog(log);
                                 result = false;
@@ -301,7 +301,7 @@ namespace Core.PELRATOR
 
                 // The module chooses which settings' alarm managers count a reject: stock settings
                 // for Taiwan stock symbols and future settings for everything else.
-                ETradeModule moudle = Symbol.IsTWStock(order.Symbol.SymbolID) ? ETradeModule.STOCK : ETradeModule.FUTURE;
+                ETradeModule moudle = Symbol.IsTWStock(order.Symbol.SymbolID) ? ETradeModule.STOCK : ETradeModule.Futures;
                 //從DLL回來的正常委託 & 委託價訂閱 = > 重新發送正式單
                 if (masterOrder.OrderSetting.PreDeal && flag == OrderReplyFlag.OrderOk)
                 {
@@ -663,7 +663,7 @@ namespace Core.PELRATOR
         {
             switch (market)
             {
-                case MarketType.TWStock:
+                case MarketType.Stock:
                     return "S";
                 case MarketType.TWFuture:
                     return "F";

@@ -36,7 +36,7 @@ namespace Core.PELRATOR
             // This keeps every order not in Fill, plus filled orders whose FilledQuantity is still
             // below O_Quantity. Only these have an unfilled remainder to send again.
             var oldOrders = masterOrder.Orders
-                .Where(o => o.State != (OrderState.Fill) || o.State == (OrderState.Fill) && o.FilledQuantity < o.O_Quantity)
+                .Where(o => o.State != (OrderState.FullFilled) || o.State == (OrderState.FullFilled) && o.FilledQuantity < o.O_Quantity)
                 .ToList();
             var newOrders = oldOrders.SelectMany(o =>
             {
@@ -83,7 +83,7 @@ namespace Core.PELRATOR
                 Quantity = newQty,
                 Ptype = OrderPType.Market,
                 Etype = oldOrder.O_EType,
-                Tif = TimeInForce.ROD,
+                Tif = TimeInForce.Rod,
                 Log = oldOrder.LastMsg,
 
                 OrderGroupName = oldOrder.OrderGroupName,
@@ -155,7 +155,7 @@ namespace Core.PELRATOR
                                                 // Only orders still in Send or PendingSend are
                                                 // cancelled. Filled, cancelled or failed child
                                                 // orders are left as they are.
-                                                if (order.State == OrderState.Send || order.State == OrderState.PendingSend)
+                                                if (order.State == OrderState.OrderOk || order.State == OrderState.PendingSend)
                                                 {
                                                     if (!order.Broker.CancelOrder(order))
                                                     {
@@ -607,7 +607,7 @@ namespace Core.PELRATOR
         }
         private bool CheckNonGroupSymbolOrder(OrderPType ptype, OrderSetting oSetting)
         {
-            if (ptype == OrderPType.Stoplimit)
+            if (ptype == OrderPType.StopLimit)
             {
                 // A stop-limit order passes only with the Normal or Fill setting. Every other
                 // price type passes here.
@@ -742,16 +742,16 @@ namespace Core.PELRATOR
                 {
                     switch (orderSymbolInfo.Market)
                     {
-                        case MarketType.Index:
-                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.Index))
+                        case MarketType.TWFuture:
+                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.TwFut))
                             {
                                 errMsg = "下單檢核-此帳號不具有內期權限";
                                 return false;
                             }
                             break;
 
-                        case MarketType.Exchange:
-                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.OtherStock))
+                        case MarketType.FrFut:
+                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.FrFut))
                             {
                                 errMsg = "下單檢核-此帳號不具有外期權限";
                                 return false;
@@ -759,7 +759,7 @@ namespace Core.PELRATOR
                             break;
 
                         case MarketType.Stock:
-                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.TaiwanStock))
+                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.TwStk))
                             {
                                 errMsg = "下單檢核-此帳號不具有國內證券權限";
                                 return false;
@@ -767,7 +767,7 @@ namespace Core.PELRATOR
                             break;
 
                         case MarketType.Stock_foreign:
-                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.ForeignStock))
+                            if (!orderAccountInfo.AccRec.AccMarket.IsContain(AccMarket.FrStk))
                             {
                                 errMsg = "下單檢核-此帳號不具有國外證券權限";
                                 return false;

@@ -334,7 +334,7 @@ namespace Core.PELRATOR
                 double total = 0;
                 foreach (Order order in Orders)
                 {
-                    total += order.ReturnedFilledQuantity;
+                    total += order.FilledQuantity;
                 }
                 return total;
             }
@@ -355,7 +355,7 @@ namespace Core.PELRATOR
                 double total = 0;
                 foreach (Order order in Orders)
                 {
-                    total += order.ReturnedFilledAmount;//訂單已成交金額
+                    total += order.FilledAmount;//訂單已成交金額
                 }
                 return total;
             }
@@ -810,28 +810,28 @@ namespace Core.PELRATOR
             }
             if (State == MasterOrderState.初始中)
             {
-                if (flag == OrderReplyFlag.ReqOK)
+                if (flag == OrderReplyFlag.OrderOk)
                 {
                     return MasterOrderState.委託確認;
                 }
             }
             if (State == MasterOrderState.追價退守中)
             {
-                if (flag == OrderReplyFlag.ReqOK)
+                if (flag == OrderReplyFlag.OrderOk)
                 {
                     return MasterOrderState.追價退守中;
                 }
             }
             if (State == MasterOrderState.取消中)
             {
-                if (flag == OrderReplyFlag.ReqOK)
+                if (flag == OrderReplyFlag.OrderOk)
                 {
                     return MasterOrderState.取消中;
                 }
             }
             if (State == MasterOrderState.改單中)
             {
-                if (flag == OrderReplyFlag.ReqOK)
+                if (flag == OrderReplyFlag.OrderOk)
                 {
                     return MasterOrderState.改單中;
                 }
@@ -839,7 +839,7 @@ namespace Core.PELRATOR
 
             if (!IsMergeOrder)
             {
-                if (flag == OrderReplyFlag.OrderFail || flag == OrderReplyFlag.OrderCanceled)
+                if (flag == OrderReplyFlag.OrderReject || flag == OrderReplyFlag.CancelOrderOk)
                 {
                     if (DealedQty == 0)
                     {
@@ -869,9 +869,9 @@ namespace Core.PELRATOR
             }
             switch (flag)
             {
-                case OrderReplyFlag.OrderFail:
+                case OrderReplyFlag.OrderReject:
                 case OrderReplyFlag.OrderPartiallyFilled:
-                case OrderReplyFlag.OrderCanceled:
+                case OrderReplyFlag.CancelOrderOk:
                 case OrderReplyFlag.OrderFullyFilled:
                     {
                         if (Quantity - DealedQty - CanceledQty <= 0)
@@ -1029,7 +1029,7 @@ namespace Core.PELRATOR
             {
                 linkStrategySymbol = "(" + LinkedStrategySymbol + ")";
             }
-            if (OriginalPtype == OrderPType.MarketOrder)
+            if (OriginalPtype == OrderPType.Market)
             {
                 return string.Format("{0}{1} {2} Vol.{3} {4} {5}", MC_SymbolName, linkStrategySymbol, Action, OrigOrderQty, OriginalPtype, State.GetEnumDescription());
             }
@@ -1038,10 +1038,10 @@ namespace Core.PELRATOR
                 string str = string.Empty;
                 switch (OriginalPtype)
                 {
-                    case OrderPType.StopOrder: //單一觸發價
+                    case OrderPType.Stop: //單一觸發價
                         str = string.Format("{0}", OrigOrderTriggerPrice);
                         break;
-                    case OrderPType.StopLimitOrder: //雙觸發價
+                    case OrderPType.StopLimit: //雙觸發價
                         str = string.Format("{0}/{1}", OrigOrderTriggerPrice, OrigOrderPrice);
                         break;
                     default:

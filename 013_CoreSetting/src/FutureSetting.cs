@@ -866,7 +866,7 @@ namespace Core.Setting
                             _rollingOrders.Add(o);
                             broker.SendOrder(o);
                             InfoLog(string.Format("轉倉[{0}]一平一新-平舊倉: 帳號{1}, 商品={2}, 平舊倉數量={3}, 待轉數量={4}",
-                                state.Key, state.Account, state.SymbolCode, o.Quantity, number));
+                                state.Key, state.Account, state.SymbolCode, o.O_Quantity, number));
                         }
                     }
                     else
@@ -896,7 +896,7 @@ namespace Core.Setting
                             _newInventory.Add(o, state);
                             broker.SendOrder(o);
                             InfoLog(string.Format("轉倉[{0}]一平一新-下新倉: 帳號{1}, 商品={2}, 平舊倉數量={3}, 待轉數量={4}",
-                                state.Key, state.Account, sym.SymbolCode, o.Quantity, number));
+                                state.Key, state.Account, sym.SymbolCode, o.O_Quantity, number));
                         }
                     }
                     break;
@@ -942,7 +942,7 @@ namespace Core.Setting
                         foreach (var o in orders)
                         {
                             InfoLog(string.Format("轉倉[{0}]跨月價差: 帳號{1}, 商品={2}, 價差數量={3}, 待轉數量={4}",
-                                state.Key, state.Account, sym.O_SymbolCode, -o.Quantity, number));
+                                state.Key, state.Account, sym.O_Code, -o.O_Quantity, number));
 
                             _rollingOrders.Add(o);
                             broker.SendOrder(o);
@@ -967,7 +967,7 @@ namespace Core.Setting
                         foreach (var o in orders)
                         {
                             InfoLog(string.Format("轉倉[{0}]當日平倉: 帳號{1}, 商品={2}, 平倉數量={3}, 待轉數量={4}",
-                                state.Key, state.Account, state.SymbolCode, o.Quantity, number));
+                                state.Key, state.Account, state.SymbolCode, o.O_Quantity, number));
 
                             _rollingOrders.Add(o);
                             broker.SendOrder(o);
