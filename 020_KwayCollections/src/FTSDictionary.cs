@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace KwayCollections
 {
@@ -26,117 +25,69 @@ namespace KwayCollections
         }
 
         /// <summary>
+        /// 執行緒安全時為共用的鎖；否則每次給新的物件，鎖定不會互相等待
+        /// </summary>
+        private object Sync => _threadSafe ? _sync : new object();
+
+        /// <summary>
         /// 取值時鍵不存在會丟出 KeyNotFoundException；設值時鍵不存在就加到最後，存在就原位覆寫
         /// </summary>
         public TValue this[TKey key]
         {
             get
             {
-                bool taken = false;
-                try
-                {
-                    Enter(ref taken);
+                lock (Sync)
                     return _index[key].Value.Value;
-                }
-                finally { Exit(taken); }
             }
             set
             {
-                bool taken = false;
-                try
+                lock (Sync)
                 {
-                    Enter(ref taken);
                     if (_index.TryGetValue(key, out var node))
                         node.Value = new KeyValuePair<TKey, TValue>(key, value);
                     else
                         _index.Add(key, _order.AddLast(new KeyValuePair<TKey, TValue>(key, value)));
                 }
-                finally { Exit(taken); }
             }
         }
 
         /// <summary>
         /// 依加入順序的鍵(複本)
         /// </summary>
-        public ICollection<TKey> Keys
-        {
-            get
-            {
-                bool taken = false;
-                try
-                {
-                    Enter(ref taken);
-                    var keys = new List<TKey>(_order.Count);
-                    foreach (var kv in _order)
-                        keys.Add(kv.Key);
-                    return keys;
-                }
-                finally { Exit(taken); }
-            }
-        }
+        public ICollection<TKey> Keys => Snapshot().ConvertAll(kv => kv.Key);
 
         /// <summary>
         /// 依加入順序的值(複本)
         /// </summary>
-        public ICollection<TValue> Values
-        {
-            get
-            {
-                bool taken = false;
-                try
-                {
-                    Enter(ref taken);
-                    var values = new List<TValue>(_order.Count);
-                    foreach (var kv in _order)
-                        values.Add(kv.Value);
-                    return values;
-                }
-                finally { Exit(taken); }
-            }
-        }
+        public ICollection<TValue> Values => Snapshot().ConvertAll(kv => kv.Value);
 
         /// <summary>
         /// 加到最後；鍵已存在時丟出 ArgumentException
         /// </summary>
         public void Add(TKey key, TValue value)
         {
-            bool taken = false;
-            try
+            lock (Sync)
             {
-                Enter(ref taken);
                 if (_index.ContainsKey(key))
                     throw new ArgumentException("An item with the same key has already been added.", nameof(key));
                 _index.Add(key, _order.AddLast(new KeyValuePair<TKey, TValue>(key, value)));
             }
-            finally { Exit(taken); }
         }
 
         public bool ContainsKey(TKey key)
         {
-            bool taken = false;
-            try
-            {
-                Enter(ref taken);
+            lock (Sync)
                 return _index.ContainsKey(key);
-            }
-            finally { Exit(taken); }
         }
 
         public bool TryGetValue(TKey key, out TValue value)
         {
-            bool taken = false;
-            try
+            lock (Sync)
             {
-                Enter(ref taken);
-                if (_index.TryGetValue(key, out var node))
-                {
-                    value = node.Value.Value;
-                    return true;
-                }
-                value = default(TValue);
-                return false;
+                bool found = _index.TryGetValue(key, out var node);
+                value = found ? node.Value.Value : default(TValue);
+                return found;
             }
-            finally { Exit(taken); }
         }
 
         /// <summary>
@@ -144,29 +95,23 @@ namespace KwayCollections
         /// </summary>
         public bool Remove(TKey key)
         {
-            bool taken = false;
-            try
+            lock (Sync)
             {
-                Enter(ref taken);
                 if (!_index.TryGetValue(key, out var node))
                     return false;
                 _index.Remove(key);
                 _order.Remove(node);
                 return true;
             }
-            finally { Exit(taken); }
         }
 
         public void Clear()
         {
-            bool taken = false;
-            try
+            lock (Sync)
             {
-                Enter(ref taken);
                 _index.Clear();
                 _order.Clear();
             }
-            finally { Exit(taken); }
         }
 
         /// <summary>
@@ -174,16 +119,7 @@ namespace KwayCollections
         /// </summary>
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
-            KeyValuePair<TKey, TValue>[] items;
-            bool taken = false;
-            try
-            {
-                Enter(ref taken);
-                items = new KeyValuePair<TKey, TValue>[_order.Count];
-                _order.CopyTo(items, 0);
-            }
-            finally { Exit(taken); }
-            return ((IEnumerable<KeyValuePair<TKey, TValue>>)items).GetEnumerator();
+            return Snapshot().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -191,16 +127,10 @@ namespace KwayCollections
             return GetEnumerator();
         }
 
-        private void Enter(ref bool taken)
+        private List<KeyValuePair<TKey, TValue>> Snapshot()
         {
-            if (_threadSafe)
-                Monitor.Enter(_sync, ref taken);
-        }
-
-        private void Exit(bool taken)
-        {
-            if (taken)
-                Monitor.Exit(_sync);
+            lock (Sync)
+                return new List<KeyValuePair<TKey, TValue>>(_order);
         }
     }
 }
