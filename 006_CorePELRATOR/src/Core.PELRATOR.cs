@@ -9,6 +9,7 @@ using Logger;
 using Core.Setting;
 using libEVTEVIOApi;
 using libOrderVerifyApi;
+using EnBrokerage = libOrderVerifyApi.EnBrokerage;
 using PopupNotification;
 using RegistryKeyRepository;
 using System;
