@@ -239,7 +239,7 @@ namespace Core.Strategy
         private void Submmit_Button_Click(object sender, RoutedEventArgs e)
         {
             //確認是否有衝突
-            if (OnRule.GetRuleRangeConflictType(this.OffRule, StrategyUnitType) == ERuleRangeConflictType.Conflict)
+            if (OnRule.GetRuleRangeConflictType(this.OffRule, StrategyUnitType) == ERuleRangeConflictType.FatalConflict)
             {
                 // The conflict check depends on the current unit type, so changing only the unit
                 // can turn a valid pair into a conflicting one.

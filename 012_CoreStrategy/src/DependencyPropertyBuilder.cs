@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 
-namespace Core.Strategy
+namespace Core.Strategy.DependencyPropertyHelper
 {
     /// <summary>
     /// DependencyProperty.Register throws if the same name is already registered for the owner
@@ -14,7 +14,7 @@ namespace Core.Strategy
         /// Bindings default to two-way and push to the source on every change rather than on focus
         /// loss.
         /// </summary>
-        public static DependencyProperty Build(string propertyName, Type propertyType, Type OwnerType, object defaultValue, PropertyChangedCallback callback)
+        public static DependencyProperty Build(string propertyName, Type propertyType, Type OwnerType, object defaultValue, PropertyChangedCallback propertyChangedCallback)
         {
 
             return DependencyProperty.Register(
@@ -24,7 +24,7 @@ namespace Core.Strategy
                        new FrameworkPropertyMetadata(
                            defaultValue,
                            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                           callback) { DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }
+                           propertyChangedCallback) { DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }
                        );
         }
 
@@ -32,7 +32,7 @@ namespace Core.Strategy
         /// Same update trigger, but the caller's options decide whether the binding is two-way by
         /// default.
         /// </summary>
-        public static DependencyProperty Build(string propertyName, Type propertyType, Type OwnerType, object defaultValue, FrameworkPropertyMetadataOptions option, PropertyChangedCallback callback)
+        public static DependencyProperty Build(string propertyName, Type propertyType, Type OwnerType, object defaultValue, FrameworkPropertyMetadataOptions option, PropertyChangedCallback propertyChangedCallback)
         {
 
             return DependencyProperty.Register(
@@ -42,7 +42,7 @@ namespace Core.Strategy
                        new FrameworkPropertyMetadata(
                            defaultValue,
                            option,
-                           callback) { DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }
+                           propertyChangedCallback) { DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged }
                        );
         }
     }

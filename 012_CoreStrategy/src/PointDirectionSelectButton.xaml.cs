@@ -1,3 +1,4 @@
+using Core.Strategy.DependencyPropertyHelper;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -158,11 +158,6 @@ namespace Core.Strategy
             switch (unitType)
             {
                 case EStrategyUnitType.Delta:
-                    // Delta compares negated values, so the order below runs opposite to the raw
-                    // Values. Values 5 and 3 compare as -5 and -3.
-                    tradeableThReferenceValue = this.Value * -1;
-                    stopLossThValue = opponent.Value * -1;
-                    break;
                 case EStrategyUnitType.Percentage:
                 case EStrategyUnitType.Value:
                 default:

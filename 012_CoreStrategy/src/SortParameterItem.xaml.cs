@@ -1,5 +1,6 @@
 namespace Core.Strategy
 {
+    using Core.Strategy.DependencyPropertyHelper;
     using System;
     using System.Windows;
     using System.Windows.Controls;

@@ -66,9 +66,9 @@ namespace Core.Strategy
         }
 
         /// <summary>
-        /// Assigns backing fields directly, so no PropertyChanged is raised and no rule check runs.
-        /// EntryDate is stored as given, without reformatting. _strategyStateMode is not rebuilt
-        /// from the restored StrategyState and keeps its current object.
+        /// Assigns backing fields directly, so no rule check runs. EntryDate is stored as given,
+        /// without reformatting. StrategyState goes through its setter, which builds the matching
+        /// mode object (and raises its PropertyChanged).
         /// </summary>
         public void SetValueByStrategyItemDataObject(StrategyItem_DataObject data)
         {
@@ -89,7 +89,7 @@ namespace Core.Strategy
             _positionProfit = data.PositionProfit;
             _profitFactor = data.ProfitFactor;
             _strategyName = data.StrategyName;
-            _strategyState = data.StrategyState;
+            StrategyState = data.StrategyState;
             _totalTrades = data.TotalTrades;
             _win = data.Win;
         }
@@ -274,13 +274,13 @@ namespace Core.Strategy
             {
                 try
                 {
-                    if (_entryDate == "0")
+                    if (_entryTime == "0")
                     {
                         return "未進場";
                     }
                     else
                     {
-                        string TimeString = this._entryDate;
+                        string TimeString = this._entryTime;
 
                         string Minute = TimeString.Substring(TimeString.Length - 2, 2);
                         TimeString = TimeString.Substring(0, TimeString.Length - 2);
@@ -579,6 +579,7 @@ namespace Core.Strategy
             // 根據狀態刷新結果，更新指定規則進出場結果，並紀錄相關數值。
             EStrategyState tempLastState = this.StrategyState;
             this.StrategyState = Result.NextState.PresentState;
+            this._lastOnOffShelvesState = Result.LastOnOffShelvesState;
             EShelvesType LastTriggedRuleType = this.TriggeredRuleType;
 
             // On wins when both triggered. When neither triggered, the previous type is kept, so

@@ -137,7 +137,7 @@ namespace Core.Strategy
         [JsonProperty("time")]
         public String time
         {
-            get => LastUpdateDateTime.ToString("yyyyMMddhhmmss");
+            get => LastUpdateDateTime.ToString("yyyyMMddHHmmss");
         }
 
         /// <summary>
