@@ -8,10 +8,14 @@ namespace Concord64.Tests
     [Collection("ShelvesLog")]
     public class ShelvesLogStorageFileTests
     {
+        public ShelvesLogStorageFileTests(ShelvesLogFolder folder)
+        {
+            folder.Use();
+        }
+
         [Fact]
         public void WrittenLogsReadBackAndObsoleteOnesAreDropped()
         {
-            ShelvesLogCollection.UseTestFolder();
             string symbol = "T10_" + Guid.NewGuid().ToString("N");
             DateTime now = DateTime.Now.Date.AddHours(9.5);
             ShelvesLogStorageFile.Write(ShelvesLogItem.BuildShelvesLog(now.AddDays(-15), symbol, "舊紀錄"));

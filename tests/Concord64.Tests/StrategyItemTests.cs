@@ -7,16 +7,23 @@ using Xunit;
 namespace Concord64.Tests
 {
     /// <summary>
-    /// StrategyItem and the shelves log share GlobalData's log folder, so they run one at a time.
+    /// StrategyItem and the shelves log share GlobalData's log folder, a new one per run; the
+    /// collection runs alone.
     /// </summary>
     [CollectionDefinition("ShelvesLog", DisableParallelization = true)]
-    public class ShelvesLogCollection
+    public class ShelvesLogFolder : IDisposable, ICollectionFixture<ShelvesLogFolder>
     {
-        public static void UseTestFolder()
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "Concord64Tests_ShelvesLog_" + Guid.NewGuid().ToString("N"));
+
+        public void Use()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "Concord64Tests_ShelvesLog");
-            Directory.CreateDirectory(folder);
-            Core.GlobalData.GlobalData.GetInstance().LogDefaultPath = folder;
+            Directory.CreateDirectory(_folder);
+            Core.GlobalData.GlobalData.GetInstance().LogDefaultPath = _folder;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
     }
 
@@ -28,9 +35,9 @@ namespace Concord64.Tests
         private readonly List<string> _fixes = new List<string>();
         private int _cancelFixes;
 
-        public StrategyItemTests()
+        public StrategyItemTests(ShelvesLogFolder folder)
         {
-            ShelvesLogCollection.UseTestFolder();
+            folder.Use();
         }
 
         /// <summary>
