@@ -137,9 +137,9 @@ namespace Core.PELRATOR
                                     // keeps the order as it was sent.
                                     if ((masterOrder.OriginalPtype == OrderPType.Market && masterOrder.OrderSetting.MarketOrder == MarketOrderType.AutoMarket) ||
 
-                                        (masterOrder.OriginalPtype == OrderPType.Limit && masterOrder.OrderSetting.LimitOrder == LimitOrderType.Fill) ||
+                                        (masterOrder.OriginalPtype == OrderPType.Limit && masterOrder.OrderSetting.LimitOrder == LimitOrderType.Allowance) ||
 
-                                        (masterOrder.OriginalPtype == OrderPType.Stop && masterOrder.OrderSetting.StopOrder == StopOrderType.Fill)
+                                        (masterOrder.OriginalPtype == OrderPType.Stop && masterOrder.OrderSetting.StopOrder == StopOrderType.Allowance)
                                    )
                                     {
                                         // AutoMarketSeconds is in seconds and the elapsed time is
@@ -609,9 +609,9 @@ namespace Core.PELRATOR
         {
             if (ptype == OrderPType.StopLimit)
             {
-                // A stop-limit order passes only with the Normal or Fill setting. Every other
+                // A stop-limit order passes only with the Normal or Allowance setting. Every other
                 // price type passes here.
-                if (oSetting.StopLimitOrder != StopLimitOrderType.Normal && (oSetting.StopLimitOrder != StopLimitOrderType.Fill))
+                if (oSetting.StopLimitOrder != StopLimitOrderType.Normal && (oSetting.StopLimitOrder != StopLimitOrderType.Allowance))
                 {
                     return false;
                 }
@@ -619,8 +619,8 @@ namespace Core.PELRATOR
             return true;
         }
         /// <summary>
-        /// This returns true only for Market with Normal, Limit with Concession and Stop with
-        /// Concession.
+        /// This returns true only for Market with Normal, Limit with Market (洗價-市價) and Stop with
+        /// Market.
         /// </summary>
         private bool CheckGroupSymbolOrder(OrderPType ptype, OrderSetting oSetting)
         {
@@ -634,7 +634,7 @@ namespace Core.PELRATOR
 
             if (ptype == OrderPType.Limit)
             {
-                if (oSetting.LimitOrder == LimitOrderType.Concession)
+                if (oSetting.LimitOrder == LimitOrderType.Market)
                 {
                     return true;
                 }
@@ -642,7 +642,7 @@ namespace Core.PELRATOR
 
             if (ptype == OrderPType.Stop)
             {
-                if (oSetting.StopOrder == StopOrderType.Concession)
+                if (oSetting.StopOrder == StopOrderType.Market)
                 {
                     return true;
                 }

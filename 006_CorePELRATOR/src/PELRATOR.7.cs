@@ -658,7 +658,7 @@ namespace Core.PELRATOR
             {
                 switch (item.Key)
                 {
-                    case SymbolSettingType.SWITCH_MONTH://轉換月份代號
+                    case SymbolSettingType.SwitchMonth://轉換月份代號
                         if(!setting.TryGetSwitchMonthModeYM(item.Value, out string yyMonth))
                         {
                             WarningLog?.Invoke("商品名稱轉換-無法轉換商品月份: 商品模組=" + symbolMod.Original);
@@ -668,7 +668,7 @@ namespace Core.PELRATOR
                         symbol = symbol.Replace(ctrlsSwitchMonthSb, yyMonth);
                         symbolName = symbol;
                         break;
-                    case SymbolSettingType.STRIKE_PRICE://轉換履約價代號 passMode可能為：ITM/ITM+1/ITM-1
+                    case SymbolSettingType.StrikePrice://轉換履約價代號 passMode可能為：ITM/ITM+1/ITM-1
                         string passMode = item.Value;
                         int moveSeatCount = 0;
                         string[] spt = passMode.Split(new char[] { '+', '-' });

@@ -1,14 +1,4 @@
 using Core.Setting;
-using Core.Setting.AcStec;
-using Core.Setting.FlashQuote;
-using Core.Setting.FlashTrade.Quote;
-using Core.Setting.SendTick;
-using Core.Setting.TriggerDisConnect;
-using Core.Setting.TriggerNotification;
-using Core.Setting.TriggerOrder;
-using Core.Setting.TriggerOrder.StrategyCenterlize;
-using Core.Setting.UI;
-using Core.Setting.Watchlist;
 
 namespace Core.Setting
 {

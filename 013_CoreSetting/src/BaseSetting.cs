@@ -70,13 +70,13 @@ namespace Core.Setting
         public event OnSaveRegDataEventHandler OnSaveRegData;
 
         public event MenuIconClickEventHandler OnLineNotifyBindIconClick;
-        public event MenuIconClickEventHandler OnNotifyBindIconClick;
-        public event MenuIconClickEventHandler OnOrderShowIconClick;
-        public event MenuIconClickEventHandler OnStrategyIconClick;
-        public event MenuIconClickEventHandler OnAppSettingIconClick;
-        public event MenuIconClickEventHandler OnWebApiConnectIconClick;
+        public MenuIconClickEventHandler OnNotifyBindIconClick;
+        public MenuIconClickEventHandler OnOrderShowIconClick;
+        public MenuIconClickEventHandler OnStrategyIconClick;
+        public MenuIconClickEventHandler OnAppSettingIconClick;
+        public MenuIconClickEventHandler OnWebApiConnectIconClick;
         public event OnWashParamChangedEvent OnWashParamChanged;
-        public event OnWashParamRecieveEvent OnWashPriceRecieve;
+        public OnWashParamRecieveEvent OnWashPriceRecieve;
 
         static BaseSetting()
         {
@@ -251,7 +251,7 @@ namespace Core.Setting
                 // ID. Once the first match is found, the loop stops for this peer.
                 foreach (var info in infoList)
                 {
-                    var find = list.FirstOrDefault(o => o.Broker == info.Broker && o.ID == info.ID);
+                    var find = list.FirstOrDefault(o => o.Broker == info.Broker && o.ConnectID == info.ConnectID);
                     if (find != null)
                     {
                         find.TimeJobs = info.TimeJobs;
@@ -998,7 +998,7 @@ namespace Core.Setting
             // Inventory is loaded last, after accounts and other settings. The global wash-log
             // flag then mirrors this instance, and the last instance to load or save wins.
             LoadInventoryState();
-            GlobalData.GetInstance().IsWriteWashLog = WriteWashLog;
+            GlobalData.GlobalData.GetInstance().IsWriteWashLog = WriteWashLog;
         }
 
         public event SettingWrittenLog OnSettingWrittenLog;
@@ -1150,7 +1150,7 @@ namespace Core.Setting
             // The logger is reopened because LogPath may have changed. A new path takes effect
             // only after a save.
             LoadLogger();
-            GlobalData.GetInstance().IsWriteWashLog = WriteWashLog;
+            GlobalData.GlobalData.GetInstance().IsWriteWashLog = WriteWashLog;
 
             // Listeners are notified only after every value, including hook values, has been
             // written.
@@ -1241,7 +1241,7 @@ namespace Core.Setting
             }
         }
 
-        protected void ShowAndBringToFront(Form form, bool useOtherUIThread = false)
+        protected void ShowAndBringToFront(Form form, bool noParent = false)
         {
             if (form == null || form.IsDisposed)
             {
@@ -1266,7 +1266,7 @@ namespace Core.Setting
             {
                 try
                 {
-                    if (useOtherUIThread)
+                    if (noParent)
                     {
                         // Unlike the dialog path, Show returns at once, and the form then lives on
                         // the side UI thread's message loop.
@@ -1351,7 +1351,7 @@ namespace Core.Setting
 
         protected string GetStrategyIconName()
         {
-            if (!GlobalData.GetInstance().StrategyPermissions)
+            if (!GlobalData.GlobalData.GetInstance().StrategyPermissions)
             {
                 return "策略管家(無權限)";
             }

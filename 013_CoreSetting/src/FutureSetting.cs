@@ -6,14 +6,10 @@ namespace Core.Setting
     using Core.Setting.BrokerConnect;
     using Core.Setting.Future;
     using Core.Setting.Future.Forms;
-    using Core.Setting.Future.Option;
-    using Core.Setting.Future.OptionPriceParam;
-    using Core.Setting.Future.Order;
     using Core.Setting.Future.SwitchInventory;
     using Core.Setting.Future.SwitchMonth;
     using Core.Setting.Inventory;
     using Core.Setting.Properties;
-    using Core.Setting.UserControls;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
@@ -39,7 +35,7 @@ namespace Core.Setting
         private bool _isSymbolNameTraning;
         private object _symbolMonthLock = new object();
         private Dictionary<string, string> _symbolMonthMods = new Dictionary<string, string>();
-        public override SettingType Type { get; } = SettingType.Future;
+        public override SettingType Type { get; } = SettingType.Futures;
 
         #region -------- Forms --------
 
@@ -63,6 +59,7 @@ namespace Core.Setting
                 {
                     _brokerConnectForm = new Core.Setting.Future.Forms.BrokerConnectForm(
                         this, BrokerManager.Manager.FutureTypeInfos);
+                    _brokerConnectForm.OnBrokerConnectTest += BrokerConnectForm_OnBrokerConnectTest;
                 }
                 return _brokerConnectForm;
             }

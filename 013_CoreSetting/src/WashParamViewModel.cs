@@ -17,7 +17,7 @@ namespace Core.Setting
 
         public BuySell BuySell { get; set; } = BuySell.Unknow;
 
-        public EWashDirection WashDirection { get; set; } = EWashDirection.Unknow;
+        public EWashDirection WashDirection { get; set; } = EWashDirection.None;
 
         public int Qty { get; set; }
 
@@ -35,7 +35,7 @@ namespace Core.Setting
         {
             get
             {
-                // Unknow or any other direction yields null, so callers showing this label must
+                // None or any other direction yields null, so callers showing this label must
                 // allow for no text.
                 switch (WashDirection)
                 {

@@ -32,7 +32,7 @@ namespace WebUrl45
         /// <summary>
         /// POST 內容與回應內容所用的字元編碼
         /// </summary>
-        private static readonly Encoding Encoding = Encoding.UTF8;
+        public Encoding Encoding { get; set; } = Encoding.UTF8;
 
         /// <summary>
         /// true 時不檢查伺服器憑證

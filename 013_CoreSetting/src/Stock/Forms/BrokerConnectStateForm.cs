@@ -13,12 +13,12 @@ using WinFormExtLib.DataGridViewExt;
 namespace Core.Setting.Stock.Forms
 {
     /// <summary>
-    /// Lists the broker connections of one StockSetting, one row per BrokerKey. Closing only hides
+    /// Lists the broker connections of one setting, one row per BrokerKey. Closing only hides
     /// it, so rows and subscriptions last as long as the instance.
     /// </summary>
     public class BrokerConnectStateForm : Form
     {
-        public BrokerConnectStateForm(StockSetting setting)
+        public BrokerConnectStateForm(BaseSetting setting)
         {
             InitializeComponent();
             this.CreateControl();
@@ -403,7 +403,7 @@ namespace Core.Setting.Stock.Forms
         private System.ComponentModel.BindingList<StateModel> _dgvList = new BindingList<StateModel>();
         private BindingSource _source = new BindingSource();
         private BrokerConnectStateList _connectStateList;
-        private StockSetting _setting;
+        private BaseSetting _setting;
         private System.Windows.Forms.Timer _recheckTimer = new System.Windows.Forms.Timer();
 
         private object _refreshLock = new object();
