@@ -1361,7 +1361,8 @@ namespace Core.Setting
 
         #region IDisposable Support
         /// <summary>
-        /// Only the account-list key and the per-type key are closed here. The root key and the
+        /// The instance leaves the shared settings set, so no sync saves into its closed keys. Only
+        /// the account-list key and the per-type key are closed here. The root key and the
         /// inventory key are left as they are.
         /// </summary>
         protected virtual void Dispose(bool disposing)
@@ -1371,6 +1372,7 @@ namespace Core.Setting
             {
                 if (disposing)
                 {
+                    UnregisterSetting(this);
                     if (_regAccListKey != null)
                     {
                         _regAccListKey.Close();

@@ -106,7 +106,8 @@ namespace Core.Setting.LogUpload
                     }
                     if (_attachLog && _zipPath != null)
                     {
-                        mail.Attachments.Add(new Attachment(_zipPath));
+                        // Mono leaves an attachment without a Content-ID, which some mail readers expect.
+                        mail.Attachments.Add(new Attachment(_zipPath) { ContentId = Path.GetFileName(_zipPath) });
                     }
                     client.Send(mail);
                 }
@@ -115,7 +116,7 @@ namespace Core.Setting.LogUpload
             }
             catch (Exception ex)
             {
-                message = "Log上傳失敗: " + ex.Message;
+                message = "Log上傳失敗: " + (ex.InnerException ?? ex).Message;
                 return false;
             }
         }
