@@ -881,7 +881,7 @@ namespace Core.Setting
                         param.Price = 0; // 市價
                         param.Quantity = number;
                         param.Ptype = OrderPType.PT_MarketLimit;
-                        param.Etype = InventoryCommonSetting.ExitType;
+                        param.Etype = OrderEType.New; // 新倉
                         param.Tif = TimeInForce.IOC;
 
                         var orders = OrderSpliter.SplitOrder(broker, param);

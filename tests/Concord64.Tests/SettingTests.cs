@@ -13,6 +13,8 @@ using Core.Setting.LogUpload;
 using Core.Setting.OrderAccount;
 using Core.Setting.OrderGroupList;
 using Microsoft.Win32;
+using Concord.API.Future.Client;
+using ConcordsDigSgn;
 using netDumbster.smtp;
 using Xunit;
 
@@ -218,6 +220,40 @@ namespace Concord64.Tests
                 Assert.Equal("support@localhost", mail.ToAddresses.Single().Address);
                 Assert.Contains(mail.MessageParts, o => o.HeaderData.Contains(".zip"));
             }
+        }
+
+        [Fact]
+        public void RolloverClosesTheOldMonthAndOpensTheNewOne()
+        {
+            string key = Guid.NewGuid().ToString("N");
+            string host = "tradeapitest." + key, id = "A" + key.Substring(0, 9), accNo = key.Substring(9, 7);
+            var server = FutureServer.Open(host);
+            server.AddLogin(id, "pwd", new AccountInfo("F020000", accNo, "王小明"));
+            CertStore.Add(id, DateTime.Today.AddYears(1));
+            server.SetPrice("TXF.202612", 17000);
+            server.SetPrice("TXF.202701", 17050);
+            var broker = new ConcordBroker.ConcordBroker();
+            broker.Init("康和期貨");
+            broker.Connect(new BrokerConnectInformation { Broker = "康和期貨", ConnectHost = host, ConnectID = id, ConnectPwd = "pwd" });
+            Assert.True(TestWait.Until(() => broker.IsConnected));
+            AccRec acc = broker.AccRecs.Single();
+
+            var setting = NewFutureSetting(NewRegPath());
+            setting.MakeAllOrderAccountList(broker);
+            setting.SwitchInventoryGroup.FromString("Account=" + acc.AccKey + ",Symbol=TXF,SwitchMode=0,MonthModel=近月");
+            setting.SwitchMonthGroupList["近月"] = new SwitchMonthGroup(DateTime.Now.AddDays(-1).ToString("yyyy/MM/dd HH:mm") + ",2026/12,2027/01");
+            var sent = new System.Collections.Concurrent.ConcurrentQueue<Order>();
+            broker.OnOrderReply += (flag, order, msg, qty) => { if (flag == OrderReplyFlag.OrderOk) sent.Enqueue(order); };
+            // As the engine hands on each fill.
+            broker.OnDealReply += (flag, order, deal, msg) => setting.UpdateInventory(order.AccRec, order.Symbol, InventoryKind.Futures,
+                order.O_Side1 == OrderSide.Sell ? -deal.ThisQty : deal.ThisQty, order);
+            setting.SetInventory(acc, new Symbol("TXF.202612", null, MarketType.TWFuture, CommodityCategory.TX), InventoryKind.Futures, 2);
+
+            Assert.True(TestWait.Until(() => { Application.DoEvents(); return sent.Count == 2 && setting.InventoryGroup.InventoryList.Sum(o => o.RealQuantity) == 2; }));
+            Assert.Equal(new[] { "TXF.202612 Sell 2 Cover", "TXF.202701 Buy 2 New" }, sent.Select(o => string.Join(" ", o.Symbol.M_Code, o.O_Side1, o.O_Quantity, o.O_EType)));
+            Assert.Equal(2, setting.GetInventoryState(acc.AccKey, "TXF.202701", InventoryKind.Futures).RealQuantity);
+            Assert.Equal(EProcessState.Ready, setting.GetInventoryState(acc.AccKey, "TXF.202612", InventoryKind.Futures).ProcessState);
+            broker.Dispose();
         }
 
         [Fact]
