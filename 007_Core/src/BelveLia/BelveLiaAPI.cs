@@ -23,6 +23,8 @@ using WebUrl45;
 
 namespace Core.BelveLia
 {
+    using GlobalData = global::Core.GlobalData.GlobalData;
+
     /// <summary>
     /// FenviviaAPI
     /// </summary>
@@ -49,9 +51,7 @@ namespace Core.BelveLia
                 _instance.Dispose();
             }
 
-            _instance = new BelveLiaAPI(kind);
-            Instance.Events = callbackContainer;
-            Instance.InitializeRegistry(regRoot);
+            _instance = new BelveLiaAPI(kind, callbackContainer, regRoot);
         }
 
         #region Callback
@@ -362,8 +362,10 @@ namespace Core.BelveLia
         }
         #endregion
 
-        private BelveLiaAPI(MCKind kind)
+        private BelveLiaAPI(MCKind kind, BelveLiaAPICallbackContainer callbackContainer, string regRoot)
         {
+            Events = callbackContainer;
+            InitializeRegistry(regRoot);
             OpenNetworkSSLSetting();
 
             _mcKind = kind;
@@ -1586,7 +1588,7 @@ namespace Core.BelveLia
                                 {
                                     state = -2,
                                     msg = "長時間未收到心跳",
-                                    time = DateTime.Now.ToString("yyyyMMddhhmmss")
+                                    time = DateTime.Now.ToString("yyyyMMddHHmmss")
                                 };
 
                                 PublishAppData($"{UserGuid}/{CurrentDeviceID}/signon", signOnRQ.Serialize(), out var _);
@@ -1687,7 +1689,7 @@ namespace Core.BelveLia
                     {
                         string rspRT = new APPHeartBeat_Response()
                         {
-                            rt = DateTime.Now.ToString("yyyyMMddhhmmss")
+                            rt = DateTime.Now.ToString("yyyyMMddHHmmss")
                         }.Serialize();
 
                         _appConnecter.SendReply(recv.Message, JsonStringPackToTransferByteArray(rspRT, true), true);

@@ -33,11 +33,11 @@ namespace Core.BelveLia
                 // primary and the backup messenger, so both servers must accept the same login.
                 sMsger = new SolaceMessenger(host, vpnName, solaceUserName, solaceUserPwd, 3, false, useSSL);
 
-                // A connect code other than SOLCLIENT_OK is thrown below, so connect failures and
+                // A connect code other than Success is thrown below, so connect failures and
                 // send failures both end up in ErrMsg and the log.
                 var connectCode = sMsger.Connect();
                 // 連線成功
-                if (connectCode == ReturnCode.SOLCLIENT_OK)
+                if (connectCode == CatchedReturnCode.Success)
                 {
                     // The request waits up to 10 * 1000 = 10000 ms for a reply; on success the
                     // finally block still disposes the messenger before the code returns.
@@ -90,7 +90,7 @@ namespace Core.BelveLia
                 sMsger_backup = new SolaceMessenger(subHost, vpnName, solaceUserName, solaceUserPwd, 3, false, useSSL);
                 var connectCode = sMsger_backup.Connect();
                 // 連線成功
-                if (connectCode == ReturnCode.SOLCLIENT_OK)
+                if (connectCode == CatchedReturnCode.Success)
                 {
                     // The backup also waits up to 10000 ms, so the whole call can block for about
                     // 20 seconds plus connect time.
