@@ -665,16 +665,12 @@ namespace Core.BelveLia.APPJson
     /// </summary>
     public class StrategyKPI_ForApp : IDiffSnapshotable<string>
     {
-        /// <summary>
-        /// PositionProfit is not copied from the source, so it stays 0 even though it is serialized
-        /// as "pl".
-        /// </summary>
         public StrategyKPI_ForApp(StrategyItem_DataObject source)
         {
             this.StrategySymbol = source.StrategySymbol;
             this.MarketPosition = source.MarketPosition;
             this.NetProfit = source.NetProfit;
-            
+            this.PositionProfit = source.PositionProfit;
             this.EntryPrice = source.EntryPrice;
             this.DD = source.DD;
             this.MDD = source.MDD;
