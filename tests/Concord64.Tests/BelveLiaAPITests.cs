@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using Core.BaseBroker;
 using Core.BelveLia;
 using Core.BelveLia.APPJson;
@@ -121,7 +122,7 @@ namespace Concord64.Tests
                 string beat = Ask(phone, $"{api.UserGuid}/dev1/h", "{\"t\":\"1\"}", "1234");
                 DateTime rt = DateTime.ParseExact(beat.Deserialize<APPHeartBeat_Response>().rt, "yyyyMMddHHmmss", null);
                 Assert.InRange((DateTime.Now - rt).TotalMinutes, -1, 1);
-                Assert.Equal(0, _appMessages.Count);
+                Assert.Empty(_appMessages);
             }
         }
 
@@ -143,7 +144,7 @@ namespace Concord64.Tests
         }
 
         [Fact]
-        public void DiscordNotificationPostsTheMessageToTheWebhook()
+        public async Task DiscordNotificationPostsTheMessageToTheWebhook()
         {
             string url = $"http://localhost:{FreePort()}/webhook/";
             using (var listener = new HttpListener())
@@ -155,12 +156,13 @@ namespace Concord64.Tests
 
                 Assert.True(BelveLiaAPI.Instance.SendAPPNotification(EAPPNotificationType.OrderReply, "委託回報:TXF 買 1"));
 
-                var request = listener.GetContextAsync();
-                Assert.True(request.Wait(10000));
-                string body = new StreamReader(request.Result.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                request.Result.Response.StatusCode = 204;
-                request.Result.Response.Close();
-                Assert.Equal("POST", request.Result.Request.HttpMethod);
+                var received = listener.GetContextAsync();
+                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
+                HttpListenerContext context = await received;
+                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                context.Response.StatusCode = 204;
+                context.Response.Close();
+                Assert.Equal("POST", context.Request.HttpMethod);
                 Assert.Equal("委託回報:TXF 買 1", (string)JObject.Parse(body)["content"]);
             }
         }
