@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Concord64.Tests
 {
+    [Collection("ConnectionParams")]
     public class OrderVerifyApiTests : IDisposable
     {
         private readonly string _keyPath = @"Software\Concord64Tests\" + Guid.NewGuid().ToString("N");
