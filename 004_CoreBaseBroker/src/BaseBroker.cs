@@ -386,6 +386,14 @@ namespace Core.BaseBroker
         }
 
         private IBrokerConnectParam _connParam = default(BrokerConnectParam);
+
+        /// <summary>
+        /// 只記下連線參數不連線, 讓連線前就能取得 ConnectID、ArkOrdID (下單機權限驗證用)
+        /// </summary>
+        public void SetConnectParam(IBrokerConnectParam param)
+        {
+            _connParam = param;
+        }
         private System.Timers.Timer _jobTimer = new System.Timers.Timer();
         private Int32 _jobBgn = -1;
         private Int32 _jobEnd = -1;

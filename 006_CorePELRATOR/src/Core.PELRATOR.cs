@@ -89,13 +89,13 @@ namespace Core.PELRATOR
         private List<AccRec> _orderAccList = new List<AccRec>();
         string _registryPath = "";
         string _defaultLogPath = "";
-        string _kwaySignalVersion = "";
+        string _fenviviaSignalVersion = "";
 
         /// <summary>
         /// Every access returns the shared singleton, so all users of this property see the same
         /// instance.
         /// </summary>
-        public KwayPlusWebAPI KwayPlusWebAPI { get { return KwayPlusWebAPI.Instance; } }
+        public BelveLiaAPI BelveLiaAPI { get { return BelveLiaAPI.Instance; } }
         private Dictionary<string, BrokerWrapper> _brokerWrapperDic = new Dictionary<string, BrokerWrapper>();
         private Dictionary<string, BrokerWrapper> _enableBrokerDic = new Dictionary<string, BrokerWrapper>();
 
@@ -378,7 +378,7 @@ namespace Core.PELRATOR
                 #endregion
 
                 step = "初始化Kway網路傳輸服務";
-                InitKwayPlus();
+                InitFenviviaPlus();
 
                 #region 登入
                 // Only the PELRATOR kind logs in to the web service, and only when verification on
@@ -386,8 +386,8 @@ namespace Core.PELRATOR
                 if (kind == MCKind.PELRATOR && _globalData.VerifyOnStart)
                 {
                     step = "登入Kway網路傳輸服務";
-                    KwayPlusWebAPI.ServicesLogin(false);
-                    KwayPlusWebAPI.CheckRemotePwdExist();
+                    BelveLiaAPI.ServicesLogin(false);
+                    BelveLiaAPI.CheckRemotePwdExist();
                 }
                 #endregion
 
@@ -442,7 +442,7 @@ namespace Core.PELRATOR
                 step = "啟動APP推播服務";
                 _appNotifyJobQueue = new AutoJobQueue<APPNotifyDataStruct>(item =>
                 {
-                    KwayPlusWebAPI.SendAPPNotification(item.type, item.msg);
+                    BelveLiaAPI.SendAPPNotification(item.type, item.msg);
                 });
 
                 step = "啟動洗價狀態視窗與APP洗價資訊更新服務";
@@ -487,8 +487,8 @@ namespace Core.PELRATOR
             {
 
                 // A cancel or modify asked for before the order was accepted is only flagged on
-                // the MasterOrder. It is sent here once a reply shows the order in the 委託送出 state.
-                if (masterOrder.State == MasterOrderState.委託送出)
+                // the MasterOrder. It is sent here once a reply shows the order in the MasterNew (委託確認) state.
+                if (masterOrder.State == MasterOrderState.MasterNew)
                 {
                     if(masterOrder.IsPreCancelOrder)
                     {
@@ -523,7 +523,7 @@ namespace Core.PELRATOR
             //注意：成交回報不表示委託完畢，必須透過委託回報進行整單完成的結果回饋
             OnMasterOrderDataChanged(masterOrder);
 
-            SendAppNotify(EAPPNotificationType.成交通知, $"成交回報:{masterOrder.GetAppDataString_Notify()}");
+            SendAppNotify(EAPPNotificationType.DealReply, $"成交回報:{masterOrder.GetAppDataString_Notify()}");
         }
 
 
@@ -548,7 +548,7 @@ namespace Core.PELRATOR
 
             OnMasterOrderDataChanged(masterOrder);
 
-            SendAppNotify(EAPPNotificationType.委託成交通知, $"委託回報:{masterOrder.GetAppDataString_Notify()}");
+            SendAppNotify(EAPPNotificationType.OrderReply, $"委託回報:{masterOrder.GetAppDataString_Notify()}");
         }
 
         private void MockQuote_OnSubscribe(string symbol, string exch)
@@ -806,7 +806,7 @@ namespace Core.PELRATOR
             // On every day change the version lines are logged again and old log files are pruned,
             // using the same path fallback as InitializeLog.
             WriteVersionToLog();
-            ShowKwaySignalVersion();
+            ShowFenviviaSignalVersion();
             BaseSetting baseSetting = _settingList.Values.FirstOrDefault()?.Base;
             string LogPath = String.IsNullOrEmpty(baseSetting?.LogPath) ? _defaultLogPath : baseSetting.LogPath;
             DeleteObsoleteLogFile(LogPath, baseSetting?.LogKeepDays ?? 0);

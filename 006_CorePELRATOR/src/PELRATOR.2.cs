@@ -5,28 +5,17 @@ using System.Windows.Forms;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
 using Core.BusinessLogic.Concession;
-using Core.PELRATOR.RabbitMQ;
-using Core.PELRATOR.ConfigModel;
-using Core.PELRATOR.Twap;
-using Core.PELRATOR.Constant;
-using Core.PELRATOR.StrategyQty;
 using Core.PELRATOR.SettingList;
-using Core.PELRATOR.OrderAccountConcession;
 using PopupNotification;
 using Core.Strategy;
-using Core.PELRATOR.OrderAccountConcession.StrategyTimer;
 using Core.Setting;
 using Core.Setting.OrderAccount;
 using Core.PELRATOR.OrderID;
-using static Core.PELRATOR.ProductAggregator.CTP_ProductAggregatorMCOrder;
 using KwayExceptionLib;
 using System.Threading;
-using Core.PELRATOR.OrderAccountConcession.TickRoundDown;
 using Core.Setting.OrderGroupList;
 using Core.Setting.SymbolGroup;
-using Core.Setting.DeductRate;
 using System.IO;
-using Core.GlobalData.StrategicProduct;
 
 namespace Core.PELRATOR
 {
@@ -172,7 +161,7 @@ namespace Core.PELRATOR
                 WarningLog(msg);
                 // Every rejection path reports through OnOrderReply with an empty order number
                 // before returning false. No master order is created on these paths.
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             }
 
@@ -209,7 +198,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "下單失敗-無法從帳號群組載入帳號: " + account;
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -229,7 +218,7 @@ namespace Core.PELRATOR
             {
                 string msg = "下單失敗-找不到下單帳號(群組) " + account + ", " + symbol;
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             }
 
@@ -248,7 +237,7 @@ namespace Core.PELRATOR
                 {
                     string msg = string.Format("下單失敗-證券市場更新交易參數失敗: 證券進出場模式={0}, 進出場別={1}, 買賣別={2}", ModeForInOut, etype, action);
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -297,7 +286,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "下單失敗-組合商品單次交易數量限制為 1";
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -305,7 +294,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "下單失敗-未找到組合商品模組 " + groupSymbolModName;
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -321,7 +310,7 @@ namespace Core.PELRATOR
                 {
                     string msg = string.Format("下單失敗-組合商品設定錯誤(僅支援  [市價單/委託-市價]、[限價單/洗價-市價]、[停止單/洗價-市價]   ): 委託單別={0}, 限價單模式={1}, 停止單模式={2}, 停止限價單模式={3}", ptype, orderSetting.LimitOrder, orderSetting.StopOrder, orderSetting.StopLimitOrder);
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -400,7 +389,7 @@ namespace Core.PELRATOR
                 {
                     string msg = string.Format("下單失敗-一般商品設定錯誤(不支援 停止限價/洗價-市價): 委託單別={0}, 限價單模式={1}, 停止單模式={2}, 停止限價單模式={3}", ptype, orderSetting.LimitOrder, orderSetting.StopOrder, orderSetting.StopLimitOrder);
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                     return false;
                 }
 
@@ -423,7 +412,7 @@ namespace Core.PELRATOR
             {
                 string msg = "下單檢核-無可交易商品";
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             }
 
@@ -444,7 +433,7 @@ namespace Core.PELRATOR
             {
                 string msg = "下單失敗-超過警示設定，不可委託"; // 警示優先不處理
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             }
 
@@ -522,7 +511,7 @@ namespace Core.PELRATOR
             {
                 string msg = "委託失敗-委託讓價未取得報價";
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             };
 
@@ -531,7 +520,7 @@ namespace Core.PELRATOR
             {
                 string msg = "下單失敗-實際總委託數量為0";
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", price, triggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", price, triggerPrice, msg);
                 return false;
             };
 
@@ -565,7 +554,7 @@ namespace Core.PELRATOR
                                     // The simulated fill uses the caller's market price and the
                                     // lot quantity, not the share-converted quantity.
                                     DealReplyData dealData = DealReplyData.BuildDealbySingle(DateTime.Now.ToString("HHmmssfff"), lastPrice, tradeQty);
-                                    newMasterOrder.State = MasterOrderState.OrderFilled;
+                                    newMasterOrder.State = MasterOrderState.MasterFilled;
                                     newMasterOrder.DealedQty = tradeQty;
                                     OnDealReply?.Invoke(newMasterOrder, "下架模擬狀態成交", dealData, "未上架自動結案,狀態=" + strategyItem.StrategyStateDisplay);
                                     if (_masterOrders.ContainsKey(newMasterOrder.OrderID))
@@ -576,7 +565,7 @@ namespace Core.PELRATOR
                                 else
                                 {
                                     InfoLog($"策略商品:[{strategyItem.StrategySymbol}]未上架 狀態={strategyItem.StrategyState}");
-                                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, "自動下架取消處理");
+                                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, "自動下架取消處理");
                                     if (_masterOrders.ContainsKey(newMasterOrder.OrderID))
                                     {
                                         _masterOrders.Remove(newMasterOrder.OrderID);
@@ -629,7 +618,7 @@ namespace Core.PELRATOR
             {
                 string msg = "策略(補/平)倉失敗-取得委託模組失敗";
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                 return;
             }
 
@@ -656,7 +645,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "策略(補/平)倉失敗-無法從帳號群組載入帳號: " + account;
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                     return;
                 }
 
@@ -676,7 +665,7 @@ namespace Core.PELRATOR
             {
                 string msg = "策略(補/平)倉失敗-找不到下單帳號(群組) " + account + ", " + masterSymbol;
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                 return;
             }
 
@@ -688,7 +677,7 @@ namespace Core.PELRATOR
                 {
                     string msg = string.Format("策略(補/平)倉失敗-證券市場更新交易參數失敗: 證券進出場模式={0}, 買賣別={1}", ModeForInOut, action);
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                     return;
                 }
 
@@ -726,7 +715,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "策略(補/平)倉失敗-組合商品單次交易數量限制為 1";
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                     return;
                 }
 
@@ -734,7 +723,7 @@ namespace Core.PELRATOR
                 {
                     string msg = "策略(補/平)倉失敗-未找到組合商品模組 " + groupSymbolModName;
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                     return;
                 }
 
@@ -807,7 +796,7 @@ namespace Core.PELRATOR
                 {
                     string msg = string.Format("策略(補/平)倉失敗-一般商品設定錯誤(不支援 停止限價/洗價-市價):  限價單模式={0}, 停止單模式={1}, 停止限價單模式={2}", orderSetting.LimitOrder, orderSetting.StopOrder, orderSetting.StopLimitOrder);
                     WarningLog(msg);
-                    OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                    OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                     return;
                 }
 
@@ -830,7 +819,7 @@ namespace Core.PELRATOR
             {
                 string msg = "策略(補/平)倉檢核-無可交易商品";
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.OrderRejected, orderId, "", 0, 0, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, orderId, "", 0, 0, msg);
                 return;
             }
 

@@ -9,6 +9,7 @@ using Core.GlobalData;
 using Core.BelveLia.APPJson;
 using Core.MCOrderInterface;
 using Core.Setting;
+using Core.Setting.OrderGroupList;
 using Core.Strategy;
 using System;
 using System.Collections.Generic;
@@ -56,7 +57,7 @@ namespace Core.PELRATOR
             {
                 masterOrder.State = MasterOrderState.InWashPrice;
                 double price = 0;
-                EnLimitStop type = EnLimitStop.MakeBuy;
+                EnLimitStop type = EnLimitStop.LimitBuy;
                 // A market order is not matched by any case. It keeps the defaults MakeBuy and
                 // price 0.
                 switch (masterOrder.OriginalPtype)
@@ -64,33 +65,33 @@ namespace Core.PELRATOR
                     case OrderPType.Stop:
                         if (masterOrder.Action == BuySell.Buy)
                         {
-                            type = EnLimitStop.TakeBuy;
+                            type = EnLimitStop.StopBuy;
                         }
                         else
                         {
-                            type = EnLimitStop.TakeSell;
+                            type = EnLimitStop.StopSell;
                         }
                         price = masterOrder.TriggerPrice;
                         break;
                     case OrderPType.Limit:
                         if (masterOrder.Action == BuySell.Buy)
                         {
-                            type = EnLimitStop.MakeBuy;
+                            type = EnLimitStop.LimitBuy;
                         }
                         else
                         {
-                            type = EnLimitStop.MakeSell;
+                            type = EnLimitStop.LimitSell;
                         }
                         price = masterOrder.Price;
                         break;
                     case OrderPType.StopLimit:
                         if (masterOrder.Action == BuySell.Buy)
                         {
-                            type = EnLimitStop.MakeBuyStop;
+                            type = EnLimitStop.StopLimitBuy;
                         }
                         else
                         {
-                            type = EnLimitStop.MakeSellStop;
+                            type = EnLimitStop.StopLimitSell;
                         }
                         price = masterOrder.TriggerPrice;
                         break;
@@ -218,10 +219,10 @@ namespace Core.PELRATOR
             {
                 var msg = "建立券商委託單失敗:" + errorMsg;
                 WarningLog(msg);
-                OnOrderReply?.Invoke(MasterOrderState.Invalid, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, msg);
+                OnOrderReply?.Invoke(MasterOrderState.MasterRejected, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, msg);
                 SendAppOrderMsg(AppOrderStateEnum.Rejected, msg, masterOrder);                
 
-                masterOrder.State = MasterOrderState.Invalid;
+                masterOrder.State = MasterOrderState.MasterRejected;
                 _masterOrders.Remove(masterOrder.OrderID);
                 return;
             }
@@ -391,7 +392,7 @@ namespace Core.PELRATOR
                     InfoLog(string.Format("洗價失敗: TradeID={0}, OrderID={1}, Symbol={2}, State={3}",
                        masterOrder.TradeID, iOrderId, symbol, iState));
 
-                    masterOrder.State = MasterOrderState.Invalid;
+                    masterOrder.State = MasterOrderState.MasterRejected;
                     _masterOrders.Remove(iOrderId);
 
                     masterOrder.Setting.Base.OnCancelWashOrder(iOrderId);
@@ -467,11 +468,11 @@ namespace Core.PELRATOR
                     EnLimitStop type;
                     if (masterOrder.Action == BuySell.Buy)
                     {
-                        type = EnLimitStop.MakeBuy;
+                        type = EnLimitStop.LimitBuy;
                     }
                     else
                     {
-                        type = EnLimitStop.MakeSell;
+                        type = EnLimitStop.LimitSell;
                     }
                     price = masterOrder.Price;
                     masterOrder.RecordLog("洗價作業");
@@ -528,13 +529,13 @@ namespace Core.PELRATOR
                 {
                     InfoLog("策略商品:[" + masterOrder.LinkedStrategySymbol + "]下架時成交");
 
-                    OnOrderReply?.Invoke(MasterOrderState.TsServerUndealed, masterOrder.OrderID, PRE_ORDER_ORDERNUMBER_FLAG, masterOrder.Price, masterOrder.TriggerPrice, "自動下架成交處理");
+                    OnOrderReply?.Invoke(MasterOrderState.New_Sent, masterOrder.OrderID, PRE_ORDER_ORDERNUMBER_FLAG, masterOrder.Price, masterOrder.TriggerPrice, "自動下架成交處理");
 
                     // 依據下單機特性而已
                     double replyPrice;
                     // A stop-limit trigger reports the order's own limit price as the fill price.
                     // Other triggers report the wash price.
-                    if (MakLimit == EnLimitStop.MakeBuyStop || MakLimit == EnLimitStop.MakeSellStop)
+                    if (MakLimit == EnLimitStop.StopLimitBuy || MakLimit == EnLimitStop.StopLimitSell)
                         replyPrice = masterOrder.Price; // 使用設定中的限價而非行情價
                     else
                         replyPrice = washPrice;
@@ -544,7 +545,7 @@ namespace Core.PELRATOR
                     var dealReply = DealReplyData.BuildDealbySingle(DateTime.Now.ToString("HHmmssfff"), replyPrice, dealQty);
 
                     // 預防 OnDealReply -> DoPersistMasterOrderRecord 把券商成交數量加進去，所以必須修改
-                    masterOrder.State = MasterOrderState.TsMatchDone;
+                    masterOrder.State = MasterOrderState.MasterFilled;
                     // DealedQty is set to the original quantity before OnDealReply fires. This
                     // keeps the record written from that reply from adding broker fill quantities
                     // on top.
@@ -566,10 +567,10 @@ namespace Core.PELRATOR
                 // 商品委託設定 - 執行觸發動作
                 switch (MakLimit)
                 {
-                    case EnLimitStop.MakeBuy:
-                    case EnLimitStop.MakeSell:
+                    case EnLimitStop.LimitBuy:
+                    case EnLimitStop.LimitSell:
                         // 限價單的執行動作設定為改市價單送市場
-                        if (masterOrder.OrderSetting.LimitOrder == OrderGroupList.LimitOrderType.Market)
+                        if (masterOrder.OrderSetting.LimitOrder == LimitOrderType.Market)
                         {
                             InfoLog(string.Format("限價單洗價-更新(洗價-市價=>市價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, TIF={5}=>IOC, 委託價={6}=>0, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol, masterOrder.Ptype, OrderPType.Market, masterOrder.Tif, masterOrder.Price, masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, washPrice));
@@ -579,7 +580,7 @@ namespace Core.PELRATOR
                             masterOrder.TriggerPrice = 0;
                         }
                         // 限價單的執行動作設定為改讓價送市場
-                        else if (masterOrder.OrderSetting.LimitOrder == OrderGroupList.LimitOrderType.Allowance)
+                        else if (masterOrder.OrderSetting.LimitOrder == LimitOrderType.Allowance)
                         {
                             InfoLog(string.Format("限價單洗價-更新(洗價-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, 委託價={5}=>{6}, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol, masterOrder.Ptype,
@@ -592,10 +593,10 @@ namespace Core.PELRATOR
                         else
                             return;
                         break;
-                    case EnLimitStop.TakeBuy:
-                    case EnLimitStop.TakeSell:
+                    case EnLimitStop.StopBuy:
+                    case EnLimitStop.StopSell:
 
-                        if (masterOrder.OrderSetting.StopOrder == OrderGroupList.StopOrderType.Market)
+                        if (masterOrder.OrderSetting.StopOrder == StopOrderType.Market)
                         {
                             InfoLog(string.Format("停止單洗價-更新(洗價-市價=>市價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, TIF={5}=>{6}, 委託價={7}=>0, 觸發價={8}=>0, 原始委託價={9}=>{10}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol,
@@ -607,7 +608,7 @@ namespace Core.PELRATOR
                             masterOrder.Price = 0;
                             masterOrder.TriggerPrice = 0;
                         }
-                        else if (masterOrder.OrderSetting.StopOrder == OrderGroupList.StopOrderType.Allowance)
+                        else if (masterOrder.OrderSetting.StopOrder == StopOrderType.Allowance)
                         {
                             InfoLog(string.Format("停止單洗價-更新(洗價-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, 委託價={5}=>{6}, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                                 masterOrder.TradeID, masterOrder.OrderID, symbol,
@@ -621,8 +622,8 @@ namespace Core.PELRATOR
                         else
                             return;
                         break;
-                    case EnLimitStop.MakeBuyStop:
-                    case EnLimitStop.MakeSellStop:
+                    case EnLimitStop.StopLimitBuy:
+                    case EnLimitStop.StopLimitSell:
                         // A stop-limit order becomes a limit order at its own Price. The wash
                         // price is only logged.
                         double makeBuyStopLimitResult = masterOrder.Price;
@@ -680,14 +681,14 @@ namespace Core.PELRATOR
             switch (type)
             {
 
-                case EnLimitStop.MakeBuy:
-                case EnLimitStop.TakeSell:
-                case EnLimitStop.MakeSellStop:
+                case EnLimitStop.LimitBuy:
+                case EnLimitStop.StopSell:
+                case EnLimitStop.StopLimitSell:
                     return EWashDirection.Up;
 
-                case EnLimitStop.MakeSell:
-                case EnLimitStop.TakeBuy:
-                case EnLimitStop.MakeBuyStop:
+                case EnLimitStop.LimitSell:
+                case EnLimitStop.StopBuy:
+                case EnLimitStop.StopLimitBuy:
                     return EWashDirection.Down;
                 default:
                     return EWashDirection.None;
@@ -775,7 +776,7 @@ namespace Core.PELRATOR
                     // 洗價單時由於無法指定改單數量，所以只要回傳訂單編號即可
                     return orderId;
                 }
-                else if (master.State == MasterOrderState.TsDealEnd || master.State == MasterOrderState.TsServerUndealed
+                else if (master.State == MasterOrderState.PartFilled || master.State == MasterOrderState.New_Sent
                             || master.State == MasterOrderState.CsSending)
                 {
                     InfoLog(string.Format("改單刪單(PELRATOR 委託): TradeID={0}, OrderID={1}, 原始委託價={2}, 原始觸發價={3}, 原始數量={4}",
@@ -811,7 +812,7 @@ namespace Core.PELRATOR
                     };
 
                     // 暫時不做並洗現象
-                    if (master.State == MasterOrderState.CsSending || master.State == MasterOrderState.TsDealEnd)
+                    if (master.State == MasterOrderState.CsSending || master.State == MasterOrderState.PartFilled)
                     {
                         InfoLog(string.Format("改單保留(PELRATOR 委託):OrderID={0} State={1}", orderId, master.State));
                         master.IsPreModifyOrder = true;
@@ -819,14 +820,14 @@ namespace Core.PELRATOR
                     }
 
                     // 出現任何已收到委託單號的 case 時都要走這裡
-                    master.State = MasterOrderState.InUpdating;
+                    master.State = MasterOrderState.改單中;
                     if (CancelOrders(orderId, true))
                     {
                         return orderId;
                     }
                     else
                     {
-                        master.State = MasterOrderState.TsServerUndealed;
+                        master.State = MasterOrderState.New_Sent;
                         master.ModifyingData = null;
                         return GetAndShowModifyRejectMessange("改單失敗:刪單請求傳送至券商失敗", 2000);
                     }

@@ -13,13 +13,9 @@ using Core.Setting.OrderAccount;
 using DiffSnapshotLib;
 using Core.PELRATOR.SettingList;
 using Core.MCOrderInterface;
-using Core.ConcessionLogic;
 using Core.BusinessLogic.OrderSplit;
 using Core.Strategy;
-using Core.PELRATOR.Wash;
-using Core.PELRATOR.Allocation;
 using KwayExceptionLib;
-using Core.Core.PELRATOR.Order;
 
 namespace Core.PELRATOR
 {
@@ -34,37 +30,37 @@ namespace Core.PELRATOR
         {
             master.RecordLog("Cancel");
             int rtn;
-            EnLimitStop limitStop = EnLimitStop.MtP;
+            EnLimitStop limitStop = EnLimitStop.LimitBuy;
             switch (master.OriginalPtype)
             {
                 case OrderPType.StopLimit:
                     if (master.Action == BuySell.Buy)
                     {
-                        limitStop = EnLimitStop.StopByLimitBuy;
+                        limitStop = EnLimitStop.StopLimitBuy;
                     }
                     else
                     {
-                        limitStop = EnLimitStop.StopByLimitSell;
+                        limitStop = EnLimitStop.StopLimitSell;
                     }
                     break;
                 case OrderPType.Limit:
                     if (master.Action == BuySell.Buy)
                     {
-                        limitStop = EnLimitStop.MtP;
+                        limitStop = EnLimitStop.LimitBuy;
                     }
                     else
                     {
-                        limitStop = EnLimitStop.LtP;
+                        limitStop = EnLimitStop.LimitSell;
                     }
                     break;
                 case OrderPType.Stop:
                     if (master.Action == BuySell.Buy)
                     {
-                        limitStop = EnLimitStop.BuyStop;
+                        limitStop = EnLimitStop.StopBuy;
                     }
                     else
                     {
-                        limitStop = EnLimitStop.SellStop;
+                        limitStop = EnLimitStop.StopSell;
                     }
                     break;
             }
@@ -84,7 +80,7 @@ namespace Core.PELRATOR
                 InfoLog($"刪單(PELRATOR 已委託)-OrderId={orderId}");
                 // Only these states may send broker cancels. A PartFilled master order is accepted
                 // only after CancelOrder has moved it to Cancel_Requested.
-                if (masterOrder.State != MasterOrderState.New_Sent && masterOrder.State != MasterOrderState.Cancel_Requested && masterOrder.State != MasterOrderState.Modify_Requested)
+                if (masterOrder.State != MasterOrderState.New_Sent && masterOrder.State != MasterOrderState.Cancel_Requested && masterOrder.State != MasterOrderState.改單中)
                 {
                     string log = $"刪單失敗:此狀態不可更改委託({masterOrder.State.ToString()})";
                     InfoLog(log);
@@ -153,7 +149,7 @@ namespace Core.PELRATOR
                         case MasterOrderState.PartFilled:
                             // The state is set to Cancel_Requested before CancelOrders runs,
                             // because CancelOrders accepts only New_Sent, Cancel_Requested or
-                            // Modify_Requested. Without this step, a PartFilled order would be
+                            // 改單中. Without this step, a PartFilled order would be
                             // refused.
                             masterOrder.State = MasterOrderState.Cancel_Requested;
                             if (!CancelOrders(orderId))
@@ -168,7 +164,7 @@ namespace Core.PELRATOR
                         // told the order is invalid, and the order is removed at once. The state
                         // is set to Cancel_Requested first, because later broker or deal replies
                         // would otherwise change it before OnCancelWashOrder takes effect.
-                        case MasterOrderState.WashStart:
+                        case MasterOrderState.InWashPrice:
                             //State後續會被BrokerReply/DealReply改成Setting.Base.OnCancelWashOrder無法作用(PELRATOR_Trigger.OnOrderReply)
                             masterOrder.State = MasterOrderState.Cancel_Requested;
                             masterOrder.Setting.Base.OnCancelWashOrder(orderId);
@@ -181,16 +177,16 @@ namespace Core.PELRATOR
                             }
 
                             CancelWashMechineOrder(masterOrder);
-                            masterOrder.State = MasterOrderState.UI_InValid;
-                            OnOrderReply?.Invoke(MasterOrderState.UI_InValid, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, "洗價刪單");
+                            masterOrder.State = MasterOrderState.MasterCanceled;
+                            OnOrderReply?.Invoke(MasterOrderState.MasterCanceled, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, "洗價刪單");
                             _masterOrders.Remove(orderId);
                             break;
 
                         // While a new or modify request is still in flight, the cancel cannot be
                         // sent yet. It is only flagged with IsPreCancelOrder so that it can be
                         // applied once the request settles.
-                        case MasterOrderState.New_Requested:
-                        case MasterOrderState.Modify_Requested:
+                        case MasterOrderState.CsSending:
+                        case MasterOrderState.改單中:
                             InfoLog($"刪單保留(PELRATOR 委託):OrderID={ orderId } State={ masterOrder.State }");
                             masterOrder.IsPreCancelOrder = true;
                             break;
@@ -227,7 +223,7 @@ namespace Core.PELRATOR
             {
                 try
                 {
-                    if (_masterOrders[curOrderId].State == MasterOrderState.WashStart)
+                    if (_masterOrders[curOrderId].State == MasterOrderState.InWashPrice)
                     {
                         InfoLog($"清除洗價委託(PELRATOR): OrderID={curOrderId}");
                         CancelOrder(curOrderId);
@@ -308,7 +304,7 @@ namespace Core.PELRATOR
                     double price = (masterOrder.OriginalPtype == OrderPType.StopLimit) ? masterOrder.OrigOrderTriggerPrice : masterOrder.OrigOrderPrice;
                     int qty = masterOrder.OrigOrderQty;
                     DealReplyData deal = DealReplyData.BuildDealbySingle(DateTime.Now.ToString("HHmmssfff"), price, qty);
-                    masterOrder.State = MasterOrderState.FullFilled;
+                    masterOrder.State = MasterOrderState.MasterFilled;
                     masterOrder.DealedQty += deal.ThisQty;
                     InfoLog($"委託回報(PELRATOR) 委託價回報成交: TraderID={order.TradeID}, OrderID={order.OrderID}, RegID={order.RegID}, 委託書號={order.OrderNo}, 模擬成交價={deal.ThisAvgPrice}, 模擬成交量={deal.ThisQty}");
 
@@ -322,7 +318,7 @@ namespace Core.PELRATOR
                 switch (flag)
                 {
                     case OrderReplyFlag.NewOrder:
-                        if (masterOrder.State == MasterOrderState.Modify_Accepted)
+                        if (masterOrder.State == MasterOrderState.改單中)
                         {
                             InfoLog($"委託回報(PELRATOR) 改單刪舊單-已送單: OrderID={masterOrder.OrderID}");
                         }
@@ -341,7 +337,7 @@ namespace Core.PELRATOR
                                 setting.Base.AlarmManager.UpdateRejectOrder(order.OrderGroupName, order.AccRec.AccKey);
                             }
                         }
-                        if (masterOrder.State == MasterOrderState.Modify_Accepted)
+                        if (masterOrder.State == MasterOrderState.改單中)
                         {
                             masterOrder.ModifyingData = null;
                             // The failure callback is marshalled to the UI thread through
@@ -360,7 +356,7 @@ namespace Core.PELRATOR
                             //不重送，由User重送
                         }
                         //下單拒絕 or else  刪單拒絕=> 更新此masterOrder的DealedQuantity與CanceledQty
-                        if (masterOrder.State != MasterOrderState.Modify_Accepted)
+                        if (masterOrder.State != MasterOrderState.改單中)
                         {
                             // A reject without a cancel quantity returns early. The state update,
                             // UI event, app push and removal check below are all skipped for this
@@ -375,7 +371,7 @@ namespace Core.PELRATOR
                             // filled.
                             masterOrder.CanceledQty += thisCancelQty.Value;
                             WarningLog($"下單/委託回報(PELRATOR): 委託拒絕: OrderID={order.OrderID}, Msg={message}");
-                            //可能一部份成交、一部分拒絕 不要直接 {state = MasterOrderState.Invalid;}
+                            //可能一部份成交、一部分拒絕 不要直接 {state = MasterOrderState.MasterRejected;}
                         }
                         break;
 
@@ -387,7 +383,7 @@ namespace Core.PELRATOR
                             return;
                         }
                         masterOrder.CanceledQty += thisCancelQty.Value;
-                        if (masterOrder.State == MasterOrderState.Modify_Accepted)
+                        if (masterOrder.State == MasterOrderState.改單中)
                         {
                             // While a modify is in progress, the replacement order is sent only
                             // after the cancelled quantity covers the whole quantity. For example,
@@ -408,16 +404,16 @@ namespace Core.PELRATOR
                         {
                             //委託全部成交/部分成交@委託確認前
                             masterOrder.State = masterOrder.GetUpdateStateByOrderReply(OrderReplyFlag.CancelOrderOk);
-                            if (masterOrder.State == MasterOrderState.Canceled)
+                            if (masterOrder.State == MasterOrderState.MasterCanceled)
                             {
                                 ProcessOrderResend("下單/委託回報(PELRATOR)", masterOrder);
                                 return;
                             }
                         }
                         break;
-                    //改單過程中刪舊單被拒絕，MC會持有資料等使用者重新按刪為止(Modify_Accepted)
+                    //改單過程中刪舊單被拒絕，MC會持有資料等使用者重新按刪為止(改單中)
                     case OrderReplyFlag.CancelModifyOrderReject:
-                        if (masterOrder.State == MasterOrderState.Modify_Accepted)
+                        if (masterOrder.State == MasterOrderState.改單中)
                         {
                             //根據MC Cancel() Modify()會洗掉 ModifyingData ，但是如果是轉倉單刪不成功，這原始資料還有用(0254. new ModifyParam?)
                             masterOrder.ModifyingData = null;
@@ -479,7 +475,7 @@ namespace Core.PELRATOR
                 if (masterOrder.State == MasterOrderState.Trans)
                 {
                     masterOrder.State = masterOrder.GetUpdateStateByDealReply(flag);
-                    if (masterOrder.State == MasterOrderState.Canceled)
+                    if (masterOrder.State == MasterOrderState.MasterCanceled)
                     {
                         ProcessOrderResend("成交回報(PELRATOR)", masterOrder);
                         return;
@@ -540,14 +536,14 @@ namespace Core.PELRATOR
             AppInventories msg = new AppInventories();
             msg.brokerID = broker.Broker.BrokerID;
             msg.status = "Connect";
-            msg.userID = broker.ConnectInformation.ID;
+            msg.userID = broker.ConnectInformation.ConnectID;
             msg.inventories = new List<AppInventoryData>();
             foreach (RpInventory inventory in deals)
             {
                 AppInventoryData data = new AppInventoryData();
                 data.accNo = inventory.Account.AccKey;
                 data.bs = inventory.BuySell == BuySell.Buy ? "B" : "S";
-                data.id = broker.ConnectInformation.ID;
+                data.id = broker.ConnectInformation.ConnectID;
                 data.kind = inventory.Kind.ToString();
                 data.qty = inventory.Quantity;
                 data.symbol = inventory.Symbol.M_Code;
@@ -700,17 +696,17 @@ namespace Core.PELRATOR
         {
             switch (state)
             {
-                case MasterOrderState.New_Requested:
+                case MasterOrderState.CsSending:
                     return AppOrderStateEnum.PreSubmitted;
                 case MasterOrderState.New_Sent:
                     return AppOrderStateEnum.Submitted;
-                case MasterOrderState.UI_InValid:
+                case MasterOrderState.MasterCanceled:
                     return AppOrderStateEnum.Canceled;
-                case MasterOrderState.FullFilled:
+                case MasterOrderState.MasterFilled:
                     return AppOrderStateEnum.FullFilled;
                 case MasterOrderState.PartFilled:
                     return AppOrderStateEnum.PartFilled;
-                case MasterOrderState.Invalid:
+                case MasterOrderState.MasterRejected:
                     return AppOrderStateEnum.Rejected;
                 // Unmapped states such as Cancel_Requested or Trans are reported to the app as
                 // Rejected.

@@ -27,7 +27,6 @@ namespace Core.PELRATOR
 {
     public partial class PELRATOR : IDisposable
     {
-        public StrategyWindow StrategyWindow { get; set; }
 
         #region 應立即成交，在排隊轉單到新單
         private void ProcessOrderResend(string source, MasterOrder masterOrder)
@@ -167,11 +166,11 @@ namespace Core.PELRATOR
                                             }
 
                                             // Only when every pending order was cancelled does the
-                                            // master order move to WaitDelete. On any failure the
+                                            // master order move to Trans. On any failure the
                                             // orders are only cancelled where possible and are not
                                             // re-routed.
                                             if (cancelSuccess)
-                                                masterOrder.State = MasterOrderState.WaitDelete;
+                                                masterOrder.State = MasterOrderState.Trans;
 
                                             // This flag is set even when a cancel failed, so each
                                             // master order goes through the auto-market switch at
@@ -356,12 +355,12 @@ namespace Core.PELRATOR
             return strategyItemDatas.ToArray();
         }
 
-        private KwayPlusWeb.APPJson.MasterSymbolStrategy_ForAPP[] GetNowAllMasterSymbolStrategyDatas()
+        private Core.BelveLia.APPJson.MasterSymbolStrategy_ForAPP[] GetNowAllMasterSymbolStrategyDatas()
         {
-            List<KwayPlusWeb.APPJson.MasterSymbolStrategy_ForAPP> nowAllMasterSymbolStrategyList = new List<KwayPlusWeb.APPJson.MasterSymbolStrategy_ForAPP>();
+            List<Core.BelveLia.APPJson.MasterSymbolStrategy_ForAPP> nowAllMasterSymbolStrategyList = new List<Core.BelveLia.APPJson.MasterSymbolStrategy_ForAPP>();
             foreach (var item in StrategyWindow.MasterSymbolStrategyViewItems)
             {
-                nowAllMasterSymbolStrategyList.Add(new KwayPlusWeb.APPJson.MasterSymbolStrategy_ForAPP(item));
+                nowAllMasterSymbolStrategyList.Add(new Core.BelveLia.APPJson.MasterSymbolStrategy_ForAPP(item));
             }
             return nowAllMasterSymbolStrategyList.ToArray();
         }
@@ -373,7 +372,7 @@ namespace Core.PELRATOR
             {
                 if (_notifySettingsWindow == null)
                 {
-                    _notifySettingsWindow = new NotifySettingsWindow(GlobalData.GetInstance().ApplicationRegPath);
+                    _notifySettingsWindow = new NotifySettingsWindow(Core.GlobalData.GlobalData.GetInstance().ApplicationRegPath);
                     _notifySettingsWindow.Closed += OnNotifySettingsWindowClosed;
                 }
 
@@ -424,9 +423,9 @@ namespace Core.PELRATOR
                 var rmo = GetRecoverMasterOrderByFile(filePath);
                 if (rmo != null)
                 {
-                    // Any order recovered in a state other than Canceled, Completed or Failed is
+                    // Any order recovered in a state other than MasterCanceled, MasterFilled or MasterRejected is
                     // marked Exception. Its live state at the broker is unknown after a restart.
-                    if (rmo.State != MasterOrderState.Canceled && rmo.State != MasterOrderState.Completed && rmo.State != MasterOrderState.Failed)
+                    if (rmo.State != MasterOrderState.MasterCanceled && rmo.State != MasterOrderState.MasterFilled && rmo.State != MasterOrderState.MasterRejected)
                     {
                         rmo.State = MasterOrderState.Exception;
                     }
@@ -814,11 +813,11 @@ namespace Core.PELRATOR
             }
             else
             {
-                var permissionNotEnoughForm = new KwayPlusPermissionForm();
+                var permissionNotEnoughForm = new FenviviaPlusPermissionForm();
                 var dlgRes = permissionNotEnoughForm.ShowDialog();
                 if (dlgRes == System.Windows.Forms.DialogResult.Yes)
                 {
-                    KwayPlusWebAPI.ServicesLogin(true);
+                    BelveLiaAPI.ServicesLogin(true);
                     if (_globalData.StrategyPermissions)
                     {
                         // After a login attempt the method calls itself again, this time taking

@@ -2,9 +2,9 @@ using Core.BaseBroker;
 using Core.PELRATOR.SettingList;
 using Core.PELRATOR.WebApiForm;
 using Core.GlobalData;
-using Core.FenviviaPlusWeb;
-using Core.FenviviaPlusWeb.APPJson;
-using Core.FenviviaPlusWeb.Enums;
+using Core.BelveLia;
+using Core.BelveLia.APPJson;
+using Core.BelveLia.Enums;
 using Core.MCOrderInterface;
 using Core.Setting;
 using Core.Setting.Future.StrikePrice;
@@ -99,7 +99,7 @@ namespace Core.PELRATOR
             {
                 var log = ShelvesLogItem.BuildShelvesLog(time, name, msg);
                 InfoLog($"上下架狀態變更:{log.ToString()}");
-                SendAppNotify(EAPPNotificationType.StrategyLoseConnectHint, log.ToString());
+                SendAppNotify(EAPPNotificationType.StrategyLog, log.ToString());
 
                 // Converts the log into the format sent to the phone app. The "hh" pattern gives a
                 // 12-hour clock, so morning and afternoon times with the same clock reading
@@ -305,7 +305,7 @@ namespace Core.PELRATOR
                     var mo = kv.Value;
                     if (mo.MC_SymbolName == item.MasterSymbolName)
                     {
-                        if (mo.State == MasterOrderState.Washed)
+                        if (mo.State == MasterOrderState.InWashPrice)
                         {
                             sum_WashCount++;
                         }
@@ -331,7 +331,7 @@ namespace Core.PELRATOR
                 }
             }
 
-            item.TruePosition = sum_TruePosition;
+            item.TruePosition = (int)sum_TruePosition;
             item.WashCount = sum_WashCount;
             item.BrokerWorkingCount = sum_BrokerWorkingCount;
             item.BrokerWorkingMarketOrderCount = sum_BrokerWorkingMarketOrderCount;
@@ -561,7 +561,7 @@ namespace Core.PELRATOR
                 setting.Value.SetDataFeedConnectState(result);
             }
 
-            SendAppNotify(EAPPNotificationType.DataServerLoseConnectHint, $"行情連線狀態:{result}");
+            SendAppNotify(EAPPNotificationType.ConnectState, $"行情連線狀態:{result}");
             
             BroadcastAPPData_SubscribeConnect();
         }
@@ -570,10 +570,10 @@ namespace Core.PELRATOR
         #region 網路服務初始化
         private void InitFenviviaPlus()
         {
-            FenviviaPlusWebAPI.FenviviaPlusWebAPICallbackContainer container = new FenviviaPlusWebAPI.FenviviaPlusWebAPICallbackContainer(
+            BelveLiaAPI.BelveLiaAPICallbackContainer container = new BelveLiaAPI.BelveLiaAPICallbackContainer(
                 FenviviaPlusInfoLog, FenviviaPlusWarnLog, FenviviaPlusErrorLog, OnPermissionsUpdate, OnNotifyPermissionTimeLimit, OnStrategyPermissionErrorHint,
-                OnAppConnectorInited, InfoLog, FenviviaPlusWebAPI_OnAppMsgRecv);
-            FenviviaPlusWebAPI.Initialize(_mcKind, container, _globalData.ApplicationRegPath);
+                OnAppConnectorInited, InfoLog, BelveLiaAPI_OnAppMsgRecv);
+            BelveLiaAPI.Initialize(_mcKind, container, _globalData.ApplicationRegPath);
         }
 
         private void OnNotifyPermissionTimeLimit(DateTime limit)
@@ -756,7 +756,7 @@ namespace Core.PELRATOR
 
             // Without web API permission the form is created and kept in settingForm but never
             // shown or disposed, so later clicks just bring that form forward.
-            settingForm = new AppSettingForm(FenviviaPlusWebAPI);
+            settingForm = new AppSettingForm(BelveLiaAPI);
             settingForm.TopMost = true;
             if (!_globalData.FenviviaPlusPermissions)
             {
@@ -765,10 +765,10 @@ namespace Core.PELRATOR
             var dialogResult = settingForm.ShowDialog();
             // This is evaluated before SendApp is updated. It stays true even when the dialog is
             // cancelled, if the form's values differ.
-            bool needInitApp = settingForm.PwdModified || settingForm.SendAPP != FenviviaPlusWebAPI.SendApp; //後台密碼改變或app傳送狀況改變時需重新建置
+            bool needInitApp = settingForm.PwdModified || settingForm.SendAPP != BelveLiaAPI.SendApp; //後台密碼改變或app傳送狀況改變時需重新建置
             if (dialogResult == DialogResult.OK)
             {
-                FenviviaPlusWebAPI.SendApp = settingForm.SendAPP;
+                BelveLiaAPI.SendApp = settingForm.SendAPP;
             }
 
             if (needInitApp)
@@ -786,7 +786,7 @@ namespace Core.PELRATOR
             var result = dialog.ShowDialog();
             if (result == DialogResult.Yes)
             {
-                var loginResult = FenviviaPlusWebAPI.ServicesLogin(true);
+                var loginResult = BelveLiaAPI.ServicesLogin(true);
                 if (!loginResult.Success)
                 {
                     NotificationManager.Warning($"登入失敗:{loginResult.Msg}", 3000);
@@ -800,7 +800,7 @@ namespace Core.PELRATOR
         {
             // The local handler runs before the service rebuilds its connector.
             OnAppConnectorInited();
-            FenviviaPlusWebAPI.InitAppConnector();
+            BelveLiaAPI.InitAppConnector();
         }
 
         private void PublishAppDataTaskJob(string topic, string msg)
@@ -808,7 +808,7 @@ namespace Core.PELRATOR
             _applogger?.Info($"推送APP訊息工作排程:{msg}");
             // Messages are queued only while sending to the app is on. Otherwise they are logged
             // and dropped.
-            if (FenviviaPlusWebAPI.SendApp)
+            if (BelveLiaAPI.SendApp)
             {
                 _publishAppDataJobQueue.Enqueue(new Tuple<string, string>(topic, msg));
             }
@@ -817,7 +817,7 @@ namespace Core.PELRATOR
         private void PublishAppData(string topic, string msg, out string err)
         {
             _applogger?.Info($"實際送出APP訊息:{msg}");
-            FenviviaPlusWebAPI.PublishAppData(topic, msg, out err);
+            BelveLiaAPI.PublishAppData(topic, msg, out err);
             if (!string.IsNullOrEmpty(err))
             {
                 _applogger?.Info($"送出APP訊息Error:{err}");

@@ -27,8 +27,7 @@ namespace Core.PELRATOR
     using StatusBar = Core.UI.MCStatusBar;//轉成重用Core.UI.MCStatusBar
 #endif
     using Core.Strategy;
-    using Core.FenviviaPlusWeb;
-    using Core.FenviviaPlusWeb.APPJson;
+    using Core.BelveLia.APPJson;
 
 
     /// <summary> 文檔定義：CSTC類別
@@ -227,7 +226,7 @@ namespace Core.PELRATOR
                 {
                     string orderIDStr = OrderID.ToString("D10");
                     string yymmdd = orderIDdatetime.ToString("MMdd");
-                    return GlobalData.GetInstance().RunningDirectoryPath + @"PELRATOROrderDatas\" + yymmdd + @"\" + orderIDStr + ".msOrder";
+                    return Core.GlobalData.GlobalData.GetInstance().RunningDirectoryPath + @"PELRATOROrderDatas\" + yymmdd + @"\" + orderIDStr + ".msOrder";
                 }
                 else
                 {
@@ -432,9 +431,9 @@ namespace Core.PELRATOR
             {
                 switch (State)
                 {
-                    case MasterOrderState.母單錯誤: return true;
-                    case MasterOrderState.市場休市: return true;
-                    case MasterOrderState.全部成交: return true;
+                    case MasterOrderState.MasterRejected: return true;
+                    case MasterOrderState.MasterCanceled: return true;
+                    case MasterOrderState.MasterFilled: return true;
                     default: return false;
                 }
             }
@@ -808,25 +807,25 @@ namespace Core.PELRATOR
             {
                 return MasterOrderState.狀態預查中;
             }
-            if (State == MasterOrderState.初始中)
+            if (State == MasterOrderState.CsSending)
             {
                 if (flag == OrderReplyFlag.OrderOk)
                 {
-                    return MasterOrderState.委託確認;
+                    return MasterOrderState.MasterNew;
                 }
             }
-            if (State == MasterOrderState.追價退守中)
+            if (State == MasterOrderState.Trans)
             {
                 if (flag == OrderReplyFlag.OrderOk)
                 {
-                    return MasterOrderState.追價退守中;
+                    return MasterOrderState.Trans;
                 }
             }
-            if (State == MasterOrderState.取消中)
+            if (State == MasterOrderState.Cancel_Requested)
             {
                 if (flag == OrderReplyFlag.OrderOk)
                 {
-                    return MasterOrderState.取消中;
+                    return MasterOrderState.Cancel_Requested;
                 }
             }
             if (State == MasterOrderState.改單中)
@@ -843,7 +842,7 @@ namespace Core.PELRATOR
                 {
                     if (DealedQty == 0)
                     {
-                        return MasterOrderState.市場休市;
+                        return MasterOrderState.MasterCanceled;
                     }
                 }
             }
@@ -855,17 +854,17 @@ namespace Core.PELRATOR
                 }
                 if (Quantity - DealedQty <= 0 && CanceledQty <= 0)
                 {
-                    return State = MasterOrderState.全部成交;
+                    return State = MasterOrderState.MasterFilled;
                 }
                 if (AutoMarketOrderMode == EAutoMarketOrderMode.Enable_Execute_And_Modify && !IsGroupSymbol && !IsAccountGroup)
                 {
-                    return MasterOrderState.正常追價退守;
+                    return MasterOrderState.MasterReplaced;
                 }
                 if (DealedQty > 0)
                 {
-                    return MasterOrderState.全部成交;
+                    return MasterOrderState.MasterFilled;
                 }
-                return MasterOrderState.母單錯誤;
+                return MasterOrderState.MasterRejected;
             }
             switch (flag)
             {
@@ -878,11 +877,11 @@ namespace Core.PELRATOR
                         {
                             if (CanceledQty >= Quantity)
                             {
-                                return MasterOrderState.母單錯誤;
+                                return MasterOrderState.MasterRejected;
                             }
                             else
                             {
-                                return MasterOrderState.全部成交;
+                                return MasterOrderState.MasterFilled;
                             }
                         }
                     }
@@ -893,14 +892,14 @@ namespace Core.PELRATOR
                 if (DealedQty > 0)
                 {
                     InfoLog?.Invoke("成交處理(MasterOrder): 組合商品或帳號群組單-設置完全成交");
-                    return MasterOrderState.全部成交;//組合商品或帳號群組只要成交一部分就代表完成
+                    return MasterOrderState.MasterFilled;//組合商品或帳號群組只要成交一部分就代表完成
                 }
             }
             if (DealedQty == 0)
             {
-                return MasterOrderState.已掛出未成交;
+                return MasterOrderState.New_Sent;
             }
-            return MasterOrderState.已掛出有成交;
+            return MasterOrderState.PartFilled;
         }
 
         /// <summary> 依據單一成交記錄取得母單更新後的狀態 </summary>
@@ -920,27 +919,27 @@ namespace Core.PELRATOR
                 }
                 if (Quantity - DealedQty <= 0 && CanceledQty <= 0)
                 {
-                    return State = MasterOrderState.全部成交;
+                    return State = MasterOrderState.MasterFilled;
                 }
                 if (AutoMarketOrderMode == EAutoMarketOrderMode.Enable_Execute_And_Modify && !IsGroupSymbol && !IsAccountGroup)
                 {
-                    return MasterOrderState.正常追價退守;
+                    return MasterOrderState.MasterReplaced;
                 }
                 if (DealedQty > 0)
                 {
-                    return MasterOrderState.全部成交;
+                    return MasterOrderState.MasterFilled;
                 }
-                return MasterOrderState.母單錯誤;
+                return MasterOrderState.MasterRejected;
             }
             if (Quantity - DealedQty - CanceledQty <= 0)
             {
                 if (CanceledQty >= Quantity)
                 {
-                    return State = MasterOrderState.母單錯誤;
+                    return State = MasterOrderState.MasterRejected;
                 }
                 else
                 {
-                    return State = MasterOrderState.全部成交;
+                    return State = MasterOrderState.MasterFilled;
                 }
             }
             if (IsAccountGroup || IsGroupSymbol)
@@ -948,14 +947,14 @@ namespace Core.PELRATOR
                 if (DealedQty > 0)
                 {
                     InfoLog?.Invoke("成交處理(MasterOrder): 組合商品或帳號群組單-設置完全成交");
-                    return MasterOrderState.全部成交;//組合商品或帳號群組只要成交一部分就代表完成
+                    return MasterOrderState.MasterFilled;//組合商品或帳號群組只要成交一部分就代表完成
                 }
             }
             if (DealedQty == 0)
             {
-                return MasterOrderState.已掛出未成交;
+                return MasterOrderState.New_Sent;
             }
-            return MasterOrderState.已掛出有成交;
+            return MasterOrderState.PartFilled;
         }
         #endregion
 

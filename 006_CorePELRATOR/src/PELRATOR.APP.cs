@@ -6,35 +6,21 @@ using KwayCollections;
 using ExtLib.Enum;
 using KwayExceptionLib;
 using KWTools.JsonSupport;
-using Core.Setting.Entry;
 using Core.Strategy;
-using KwayPlusWeb;
 using Core.BelveLia;
 using Core.BelveLia.APPJson;
-using Core.BelveLia.WebRequestJson;
-using Core.Setting.Contracts.Quote;
 using Logger;
 using System.Threading;
 using Core.BelveLia.Enums;
 using DiffSnapshotLib;
-using Core.BelveLia.WebMessageDto;
-using Core.Setting.KwayClientSetting;
 using System.Security.Cryptography;
-using Core.Setting.Contracts;
 using Core.PELRATOR.SettingList;
-using Core.BusinessLogic.BusinessEntity;
 using Core.Setting.Inventory;
-using Core.Setting.TaifexQuota;
 using Core.BaseBroker;
 using Core.UI;
 using Core.GlobalData;
-using Core.PELRATOR.DataSource;
-using System.Linq.Dynamic;
 using Core.MCOrderInterface;
-using Core.PELRATOR.AppSolaceHandler;
-using Core.Setting.Entry.TradePermit;
 using WindowDialog = System.Windows.Forms.Form;
-using Core.Setting.TradeDay;
 namespace Core.PELRATOR
 {
     public partial class PELRATOR
@@ -173,7 +159,7 @@ namespace Core.PELRATOR
         /// </summary>
         private void BroadcastAPPData_SubscribeConnect()
         {
-            if (KwayPlusWebAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.ConnectState])
+            if (BelveLiaAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.ConnectState])
             {
                 lock (_broadcastLocker)
                 {
@@ -196,7 +182,7 @@ namespace Core.PELRATOR
                     });
                     // Topics follow "{UserGuid}/{DeviceID}/Data/{topic}", so each device only gets
                     // its own stream.
-                    PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.ConnectState}", jsonString);
+                    PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.ConnectState}", jsonString);
 
                     // The stored copies are updated only after the publish is queued. An early
                     // return keeps the old baseline, so an unsent change is still seen on the next
@@ -209,7 +195,7 @@ namespace Core.PELRATOR
 
         private void BroadcastAPPData_SubscribeRealPosition()
         {
-            if (KwayPlusWebAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.RealPosition])
+            if (BelveLiaAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.RealPosition])
             {
                 // Every broadcast shares _broadcastLocker, so the one-second thread and the first
                 // send from PrepareSubscribe cannot diff against the same baseline at once.
@@ -225,7 +211,7 @@ namespace Core.PELRATOR
                         mod = snapshot.Mod,
                         del = snapshot.Del
                     });
-                    PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.RealPosition}", jsonString);
+                    PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.RealPosition}", jsonString);
                     // The baseline moves forward only when something was published.
                     _realpositionsForAPP = result;
                 }
@@ -238,7 +224,7 @@ namespace Core.PELRATOR
             {
                 // This topic checks its flags inside the lock, unlike ConnectState, RealPosition
                 // and Wash, which check them before taking it.
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.Order])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.Order])
                     return;
                 var currentDatas = GetNowAllMasterOrderDatasForDisplay();
                 // Orders are keyed by int. The app payload wants string ids, so the deleted keys
@@ -257,7 +243,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Order}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Order}", jsonString);
                 // The baseline changes only after a send, so an unchanged cycle costs no publish.
                 _masterOrderDataForApp = currentDatas;
             }
@@ -267,7 +253,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyPosition])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyPosition])
                     return;
                 // StrategyList, StrategyPosition and StrategyKPI all read
                 // GetNowAllStrategyItemDatas. Each keeps its own baseline, so a change in one view
@@ -294,7 +280,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyPosition}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyPosition}", jsonString);
                 _strategyPositionDatasForApp = strategyPositions;
             }
         }
@@ -303,7 +289,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyKPI])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyKPI])
                     return;
                 var result = GetNowAllStrategyItemDatas();
                 var strategyKPIList = new List<StrategyKPI_ForApp>();
@@ -326,7 +312,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyKPI}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyKPI}", jsonString);
                 _strategyKPIDatasForApp = strategyKPIs;
             }
         }
@@ -335,7 +321,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyMain])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyMain])
                     return;
                 var result = GetNowAllMasterSymbolStrategyDatas();
                 var snapshot = new DiffDataSnapshot<string, MasterSymbolStrategy_ForAPP>(result, _masterSymbolStrategyDatasForApp);
@@ -352,7 +338,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyMain}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyMain}", jsonString);
                 _masterSymbolStrategyDatasForApp = result;
             }
         }
@@ -361,7 +347,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyList])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyList])
                     return;
                 var result = GetNowAllStrategyItemDatas();
                 var snapshot = new DiffDataSnapshot<string, StrategyItem_DataObject>(result, _strategyItemDatasForApp);
@@ -378,7 +364,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyList}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyList}", jsonString);
                 _strategyItemDatasForApp = result;
             }
         }
@@ -387,7 +373,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.WarnOrder])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.WarnOrder])
                     return;
                 var result = GetNowAllIncompleteOrderDatas();
                 // Warning orders have their own int-keyed baseline, separate from the Order topic,
@@ -406,7 +392,7 @@ namespace Core.PELRATOR
                     mod = snapshot.Mod,
                     del = dels
                 });
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.WarnOrder}", jsonString);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.WarnOrder}", jsonString);
                 _incompleteOrdersForApp = result;
             }
         }
@@ -419,7 +405,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.Log])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.Log])
                     return;
                 var LogList = new List<LogInfo_ForApp>();
                 lock (_logInfosForAPPLocker)
@@ -441,7 +427,7 @@ namespace Core.PELRATOR
                 if (LogList.Count <= 0)
                     return;
                 var jsonstring = JsonHelper.Serialize(send);
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Log}", jsonstring);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Log}", jsonstring);
             }
         }
 
@@ -453,7 +439,7 @@ namespace Core.PELRATOR
         {
             lock (_broadcastLocker)
             {
-                if (!KwayPlusWebAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyActionLog])
+                if (!BelveLiaAPI.SendApp || !_subscribedDictionary[SolacePublishTypeNames.StrategyActionLog])
                     return;
                 var LogList = new List<StrategyLog_ForAPP>();
                 lock (_strategyLogInfosForAPPLocker)
@@ -472,13 +458,13 @@ namespace Core.PELRATOR
                 if (LogList.Count <= 0)
                     return;
                 var jsonstring = JsonHelper.Serialize(send);
-                PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyActionLog}", jsonstring);
+                PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.StrategyActionLog}", jsonstring);
             }
         }
 
         private void BroadcastAPPData_SubscribeWashState()
         {
-            if (KwayPlusWebAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.Wash])
+            if (BelveLiaAPI.SendApp && _subscribedDictionary[SolacePublishTypeNames.Wash])
             {
                 lock (_broadcastLocker)
                 {
@@ -494,7 +480,7 @@ namespace Core.PELRATOR
                         mod = snapshot.Mod,
                         del = snapshot.Del
                     });
-                    PublishAppDataTaskJob($"{KwayPlusWebAPI.UserGuid}/{KwayPlusWebAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Wash}", jsonString);
+                    PublishAppDataTaskJob($"{BelveLiaAPI.UserGuid}/{BelveLiaAPI.CurrentDeviceID}/Data/{SolacePublishTypeNames.Wash}", jsonString);
 
                     _wsashStatesForApp = result;
                 }
@@ -506,12 +492,12 @@ namespace Core.PELRATOR
         /// that lookup throws, the reply falls back to the Unknow code and its description rather
         /// than failing.
         /// </summary>
-        private KwayPlusBaseResponse BuildAPPResponse(int rspCode, string customMsg = null)
+        private FenviviaPlusBaseResponse BuildAPPResponse(int rspCode, string customMsg = null)
         {
             try
             {
                 string rspMsg = string.IsNullOrEmpty(customMsg) ? ((EAppSolaceRspCode)rspCode).GetEnumDescription() : customMsg;
-                return new KwayPlusBaseResponse()
+                return new FenviviaPlusBaseResponse()
                 {
                     rspCode = rspCode.ToString(),
                     rspMsg = rspMsg,
@@ -520,7 +506,7 @@ namespace Core.PELRATOR
             }
             catch
             {
-                return new KwayPlusBaseResponse()
+                return new FenviviaPlusBaseResponse()
                 {
                     rspCode = ((int)EAppSolaceRspCode.Unknow).ToString(),
                     rspMsg = EAppSolaceRspCode.Unknow.GetEnumDescription(),

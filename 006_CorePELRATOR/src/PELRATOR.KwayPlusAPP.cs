@@ -4,15 +4,13 @@ using Core.GlobalData;
 using Core.BelveLia;
 using Core.BelveLia.APPJson;
 using Core.Setting;
-using Core.Setting.Enum;
 using Core.Setting.LogUpload;
-using Core.Setting.Utility;
 using Core.Strategy;
 using Core.UI;
 using ExtLib.Enum;
 using KWTools.JsonSupport;
 using KwayExceptionLib;
-using KwaySolace.Net;
+using FenviviaSolace.Net;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -25,13 +23,13 @@ namespace Core.PELRATOR
 {
     public partial class PELRATOR : IDisposable
     {
-        private string KwayPlusWebAPI_OnAppMsgRecv(SolaceTopic topic, string jsonStr)
+        private string BelveLiaAPI_OnAppMsgRecv(SolaceTopic topic, string jsonStr)
         {
             _applogger?.Info("[PELRATOR]接收APP訊息:topic=" + topic.OriginalTopicString);
             try
             {
                 var firstTopicElement = topic.Head;
-                if (KwayPlusWebAPI.TopicIsLineServices(topic))
+                if (BelveLiaAPI.TopicIsLineServices(topic))
                 {
                     var child = firstTopicElement.Child.Child;
                     var request = JsonHelper.Deserialize<BasicAPPRequest>(jsonStr);
@@ -127,12 +125,12 @@ namespace Core.PELRATOR
                     }
                     return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.NotSupported));
                 }
-                else if (firstTopicElement != null && firstTopicElement.Name == KwayPlusWebAPI.UserGuid)
+                else if (firstTopicElement != null && firstTopicElement.Name == BelveLiaAPI.UserGuid)
                 {
                     var secondTopicElement = firstTopicElement.Child;
-                    if (secondTopicElement.Name == KwayPlusWebAPI.CurrentDeviceID)
+                    if (secondTopicElement.Name == BelveLiaAPI.CurrentDeviceID)
                     {
-                        _applogger?.Info("[PELRATOR]接收來自此DeviceID的APP請求=" + KwayPlusWebAPI.CurrentDeviceID);
+                        _applogger?.Info("[PELRATOR]接收來自此DeviceID的APP請求=" + BelveLiaAPI.CurrentDeviceID);
                         var child = secondTopicElement.Child;
                         var request = JsonHelper.Deserialize<BasicAPPRequest>(jsonStr);
                         _applogger?.Info($"[PELRATOR]APP-{child.Name}:{request.term}");
@@ -233,7 +231,7 @@ namespace Core.PELRATOR
                                             return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.InvalidParam));
                                         }
                                         PrepareSubscribe(request.term);
-                                        return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+                                        return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
                                     }
                                     catch (Exception ex)
                                     {
@@ -246,13 +244,13 @@ namespace Core.PELRATOR
                                     if (_subscribedDictionary.ContainsKey(request.term))
                                     {
                                         _subscribedDictionary[request.term] = false;
-                                        return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+                                        return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
                                     }
                                     return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.InvalidParam));
                                 }
                             case "h":
                                 {
-                                    KwayPlusWebAPI.LastAppHeartBeatTime = DateTime.Now;
+                                    BelveLiaAPI.LastAppHeartBeatTime = DateTime.Now;
                                     break;
                                 }
                         }
@@ -265,7 +263,7 @@ namespace Core.PELRATOR
 
                     _applogger?.Info("[PELRATOR]接收到非登入狀態的裝置ID");
 
-                    var response = new KwayPlusBaseResponse();
+                    var response = new FenviviaPlusBaseResponse();
                     response.rspCode = ((int)EAppSolaceRspCode.NoLogin).ToString();
                     response.rspMsg = EAppSolaceRspCode.NoLogin.GetEnumDescription();
                     response.data = null;
@@ -292,8 +290,8 @@ namespace Core.PELRATOR
             var request = JsonHelper.Deserialize<APPSignOn_Request>(jsonStr);
             string nowDeviceToken = request.token;
 
-            string userToken = KwayPlusWebAPI.UserGuid;
-            string oldDeviceToken = KwayPlusWebAPI.CurrentDeviceID;
+            string userToken = BelveLiaAPI.UserGuid;
+            string oldDeviceToken = BelveLiaAPI.CurrentDeviceID;
 
             // 登錄切希望終中斷所有現在的訂閱
             var subKeys = _subscribedDictionary.Keys.ToArray();
@@ -320,12 +318,12 @@ namespace Core.PELRATOR
                 time = DateTime.Now.ToString("yyyyMMddhhmmss")
             };
 
-            KwayPlusWebAPI.CurrentDeviceID = nowDeviceToken;
+            BelveLiaAPI.CurrentDeviceID = nowDeviceToken;
             _applogger?.Info("[PELRATOR]APP裝置已登錄，Devicetoken = " + nowDeviceToken);
 
             PublishAppDataTaskJob($"{userToken}/{nowDeviceToken}/signon", JsonHelper.Serialize(data));
 
-            return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+            return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
         }
 
         private string ProcessAPPStrategyActionChange(string jsonStr)
@@ -354,7 +352,7 @@ namespace Core.PELRATOR
                         }
                     }
                 }
-                responseStr = JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+                responseStr = JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
             }
             catch (Exception ex)
             {
@@ -374,7 +372,7 @@ namespace Core.PELRATOR
 
                 UploadLogByData(appReq.data);
 
-                return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+                return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
             }
             catch (Exception ex)
             {
@@ -484,7 +482,7 @@ namespace Core.PELRATOR
                     }
                 }
 
-                return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.OK));
+                return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
             }
             catch (Exception ex)
             {
@@ -558,7 +556,7 @@ namespace Core.PELRATOR
 
             try
             {
-                return JsonHelper.Serialize(new KwayPlusBaseResponse
+                return JsonHelper.Serialize(new FenviviaPlusBaseResponse
                 {
                     data = new { broker = brokerStates.ToArray(), datafeed = datafeedStateList.ToArray() },
                     rspCode = ((int)EAppSolaceRspCode.Success).ToString(),
@@ -567,7 +565,7 @@ namespace Core.PELRATOR
             }
             catch (Exception ex)
             {
-                var response = new KwayPlusBaseResponse();
+                var response = new FenviviaPlusBaseResponse();
                 response.data = null;
                 response.rspCode = ((int)EAppSolaceRspCode.Exception).ToString();
                 response.rspMsg = EAppSolaceRspCode.Exception.GetEnumDescription();
@@ -583,7 +581,7 @@ namespace Core.PELRATOR
         {
             try
             {
-                return JsonHelper.Serialize(new KwayPlusBaseResponse_Array
+                return JsonHelper.Serialize(new FenviviaPlusBaseResponse_Array
                 {
                     data = arg,
                     rspCode = ((int)EAppSolaceRspCode.Success).ToString(),
@@ -592,7 +590,7 @@ namespace Core.PELRATOR
             }
             catch (Exception ex)
             {
-                var response = new KwayPlusBaseResponse_Array();
+                var response = new FenviviaPlusBaseResponse_Array();
                 response.data = new object[0];
                 response.rspCode = ((int)EAppSolaceRspCode.Exception).ToString();
                 response.rspMsg = EAppSolaceRspCode.Exception.GetEnumDescription();
@@ -606,7 +604,7 @@ namespace Core.PELRATOR
         {
             try
             {
-                return JsonHelper.Serialize(new KwayPlusBaseResponse
+                return JsonHelper.Serialize(new FenviviaPlusBaseResponse
                 {
                     data = arg,
                     rspCode = ((int)EAppSolaceRspCode.Success).ToString(),
@@ -615,7 +613,7 @@ namespace Core.PELRATOR
             }
             catch (Exception ex)
             {
-                var response = new KwayPlusBaseResponse();
+                var response = new FenviviaPlusBaseResponse();
                 response.data = "";
                 response.rspCode = ((int)EAppSolaceRspCode.Exception).ToString();
                 response.rspMsg = EAppSolaceRspCode.Exception.GetEnumDescription();

@@ -7,15 +7,10 @@ using System.Threading;
 using System.Windows.Forms;
 using Core.BaseBroker;
 using Core.BusinessLogic;
-using Core.BusinessLogic.Interface;
 using Core.BusinessLogic.OrderSplit;
-using Core.BusinessLogic.WashOutQuote;
 using Core.PELRATOR.SettingList;
-using Core.PELRATOR.SettingList.Router.Strategy;
-using Core.FenviviaPlusWeb.Enums;
+using Core.BelveLia.Enums;
 using Core.MCOrderInterface;
-using Core.Principal;
-using Core.Script.Interface;
 using Core.Setting;
 using Core.Setting.Alarm;
 using DiffSnapshotLib;
@@ -340,21 +335,21 @@ namespace Core.PELRATOR
         /// </summary>
         public void SendAppNotify_MCConnect()
         {
-            this.SendAppNotify(EAPPNotificationType.Notify, "Multicharts 連線完成");
+            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 連線完成");
         }
         /// <summary>
         /// 傳送APP通知:MC執行連線程序
         /// </summary>
         public void SendAppNotify_ExecuteMCConnect()
         {
-            this.SendAppNotify(EAPPNotificationType.Notify, "Multicharts 執行連線");
+            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 執行連線");
         }
         /// <summary>
         /// 傳送APP通知:MC斷線訊息
         /// </summary>
         public void SendAppNotify_MCDisconnect()
         {
-            this.SendAppNotify(EAPPNotificationType.Notify, "Multicharts 連線中斷");
+            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 連線中斷");
         }
 
         /// <summary>
@@ -362,7 +357,7 @@ namespace Core.PELRATOR
         /// </summary>
         public void SendAppNotify_ExecuteMCDisconnect()
         {
-            this.SendAppNotify(EAPPNotificationType.Notify, "Multicharts 執行斷線");
+            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 執行斷線");
         }
 
         #endregion
@@ -613,7 +608,7 @@ namespace Core.PELRATOR
         private void Broker_OnConnectState(StateFlag flag, string message, BrokerWrapper broker)
         {
             this.OnBrokerStateEvent(flag, broker, message);
-            this.SendAppNotify(EAPPNotificationType.Notify, broker.BrokerKey + ":" + flag.GetEnumDescription() + " - " + message);
+            this.SendAppNotify(EAPPNotificationType.ConnectState, broker.BrokerKey + ":" + flag.GetEnumDescription() + " - " + message);
             this.BroadcastAPPData_SubscribeConnect();
         }
         private void OnBrokerStateEvent(StateFlag flag, BrokerWrapper bw, string message)
