@@ -512,11 +512,12 @@ namespace Core.Setting
         }
 
         /// <summary>
-        /// The tray tooltip and icon follow the kind. Kinds not listed use the default icon.
+        /// The tray tooltip and icon follow the kind. Kinds not listed use the plug-in's logo, or
+        /// without one the default icon.
         /// </summary>
         private void SetNotifyIconByMCKind(NotifyIcon icon, MCKind kind)
         {
-            Icon icon2 = Resources.FenviviaFuture;
+            Icon icon2 = GlobalData.GetInstance().Logo ?? Resources.FenviviaFuture;
 
             switch (kind)
             {

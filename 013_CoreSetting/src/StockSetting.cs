@@ -451,8 +451,9 @@ namespace Core.Setting
         /// <param name="kind">目前的MCKind參數</param>
         private void SetNotifyIconByMCKind(NotifyIcon icon, MCKind kind)
         {
-            // This icon is shared by every kind that has no logo of its own.
-            Icon brokerIcon = Properties.Resources.FenviviaStock;
+            // This icon (the plug-in's logo when it has one) is shared by every kind that has no
+            // logo of its own.
+            Icon brokerIcon = Core.GlobalData.GlobalData.GetInstance().Logo ?? Properties.Resources.FenviviaStock;
 
             switch (kind)
             {

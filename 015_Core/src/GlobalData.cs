@@ -86,6 +86,11 @@ namespace Core.GlobalData
         /// 启动时验证
         /// </summary>
         public bool VerifyOnStart { get; set; }
+
+        /// <summary>
+        /// 下单外挂的 logo (设定的系统匣图示用); null 时用各设定自己的图示
+        /// </summary>
+        public System.Drawing.Icon Logo { get; set; }
         #endregion
 
         #region 6006通知 && K線通知

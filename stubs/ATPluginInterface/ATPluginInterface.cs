@@ -37,7 +37,7 @@ namespace ATPluginInterface
 
         /// <summary>
         /// 要求更新: 持倉 → PELRATOR.QueryInventory (回報 OnPosition), 帳號 → PELRATOR.GetAccountList
-        /// (回報 OnAccounts), 委託 → PELRATOR.QueryOrder (回報 OnOrderStatus)
+        /// (回報 OnAccounts), 委託 → PELRATOR.GetNowAllMasterOrderDatasForDisplay (各母單回報 OnOrderStatus)
         /// </summary>
         void RequestUpdate(MTPA_UpdatableItems items);
     }
@@ -56,10 +56,13 @@ namespace ATPluginInterface
         /// <summary> 委託狀態與委託價、觸發價. ← PELRATOR.OnOrderReply (MasterOrderState 對應 MTPA_OrdrsStatus) </summary>
         void OnOrderStatus(int orderID, MTPA_OrdrsStatus status, double price, double stopPrice, string message);
 
-        /// <summary> 成交. ← PELRATOR.OnDealReply </summary>
+        /// <summary> 成交. ← PELRATOR.OnDealReply (其後 OnOrderStatus 報成交後的母單狀態) </summary>
         void OnOrderFilled(int orderID, double price, int quantity);
 
-        /// <summary> 持倉口數 (買正賣負). ← PELRATOR.OnQueryInventoryReply </summary>
+        /// <summary>
+        /// 持倉口數 (買正賣負). ← PELRATOR.OnQueryInventoryReply. 其 RpInventory 只有帳號、商品、買賣與口數,
+        /// 沒有 MTPA_PositionAttribites 的均價、損益與保證金, 故只報口數
+        /// </summary>
         void OnPosition(string account, string symbol, int quantity);
     }
 }

@@ -163,10 +163,15 @@ namespace Core.BaseImplMCTP.OEM
         }
 
         /// <summary>
-        /// 啟用或停用此券商的期貨連線: 下單機啟動時只連線啟用的連線
+        /// 啟用或停用期貨交易模組 (下單機設定機碼的 "Futures" 為 "1" 時 PELRATOR 才建立期貨設定)
+        /// 與此券商的期貨連線 (下單機啟動時只連線啟用的連線)
         /// </summary>
         public void SetFutureParts(bool enable)
         {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(OEMDefData.BrokerRegTraderServerRootPath))
+            {
+                key.SetValue(ETradeModule.Futures.ToString(), enable ? "1" : "0");
+            }
             EditConnectList(SettingType.Futures, list => list.Where(o => o.Broker == BrokerName).ToList().ForEach(o => o.Enable = enable));
         }
 
