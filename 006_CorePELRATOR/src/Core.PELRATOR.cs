@@ -487,8 +487,8 @@ namespace Core.PELRATOR
             {
 
                 // A cancel or modify asked for before the order was accepted is only flagged on
-                // the MasterOrder. It is sent here once a reply shows the order in the MasterNew (委託確認) state.
-                if (masterOrder.State == MasterOrderState.MasterNew)
+                // the MasterOrder. It is sent here once the broker's OrderOk shows the order New_Sent.
+                if (masterOrder.State == MasterOrderState.New_Sent)
                 {
                     if(masterOrder.IsPreCancelOrder)
                     {

@@ -809,9 +809,15 @@ namespace Core.PELRATOR
             }
             if (State == MasterOrderState.CsSending)
             {
-                if (flag == OrderReplyFlag.OrderOk)
+                // The broker reports NewOrder before its OrderOk: the order stays CsSending until
+                // the OrderOk (New_Sent below); one the broker never sent is rejected.
+                if (flag == OrderReplyFlag.NewOrder)
                 {
-                    return MasterOrderState.MasterNew;
+                    return MasterOrderState.CsSending;
+                }
+                if (flag == OrderReplyFlag.SendFail)
+                {
+                    return MasterOrderState.MasterRejected;
                 }
             }
             if (State == MasterOrderState.Trans)

@@ -116,10 +116,10 @@ namespace Concord64.Tests
             Assert.True(TestWait.Until(() => BrokerStates.Any(s => s.flag == StateFlag.Connected)));
         }
 
-        /// <summary> PlaceOrder on the group's symbol for the account, with an ID from GetMCOrderID. </summary>
-        protected int Place(OrderPType ptype, BuySell side, double price, double trigger, int qty)
+        /// <summary> PlaceOrder on the group's symbol for the account, with an ID from GetMCOrderID (or the one given). </summary>
+        protected int Place(OrderPType ptype, BuySell side, double price, double trigger, int qty, int id = 0)
         {
-            int id = Engine.GetMCOrderID();
+            if (id == 0) id = Engine.GetMCOrderID();
             Assert.True(Engine.PlaceOrder(id, AccKey, Exchange, Symbol, Group, ptype, TimeInForce.Rod, side, OrderEType.New, price, trigger, qty));
             return id;
         }
@@ -134,6 +134,8 @@ namespace Concord64.Tests
             if (Engine != null) Engine.Dispose();
             _pump?.BeginInvoke(new Action(Application.ExitThread));
             Registry.CurrentUser.DeleteSubKeyTree(RegPath, false);
+            // the broker's worker logs its end after Dispose; the logger writes every 500 ms
+            Thread.Sleep(1000);
             try { Directory.Delete(LogPath, true); } catch (IOException) { }
         }
     }
