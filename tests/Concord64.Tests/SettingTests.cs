@@ -22,8 +22,10 @@ namespace Concord64.Tests
 {
     /// <summary>
     /// The settings (013) as the engine creates and uses them, each test under registry keys of
-    /// its own that it deletes afterwards.
+    /// its own that it deletes afterwards. The connection form's save writes every live setting,
+    /// the engine tests' too: they run one after the other.
     /// </summary>
+    [Collection("ConnectionParams")]
     public class SettingTests : IDisposable
     {
         private readonly List<string> _regPaths = new List<string>();
