@@ -963,7 +963,7 @@ namespace Core.PELRATOR
         /// <returns>資料結構</returns>
         public MasterOrder_DataObject MakeDataObject()
         {
-            if (!IsRecoverOrder || !IsStrategyOffShelves)
+            if (!IsRecoverOrder && !IsStrategyOffShelves)
             {
                 MasterOrderDealedQtyForAPP = OrigFilledQty;
             }

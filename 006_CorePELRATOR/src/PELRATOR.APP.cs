@@ -416,7 +416,7 @@ namespace Core.PELRATOR
                     {
                         MCLogger.LogInfo item;
                         _logInfosForAPP.TryDequeue(out item);
-                        LogList.Add(new LogInfo_ForApp() { level = (int)item.Type, log = item.OrigMsg, time = item.LogTime.ToString("yyyyMMddhhmmss") });
+                        LogList.Add(new LogInfo_ForApp() { level = (int)item.Type, log = item.OrigMsg, time = item.LogTime.ToString("yyyyMMddHHmmss") });
                     }
                 }
                 Log_PublishData send = new Log_PublishData()

@@ -306,7 +306,7 @@ namespace Core.PELRATOR
                 {
                     state = -1,
                     msg = "已登出",
-                    time = DateTime.Now.ToString("yyyyMMddhhmmss")
+                    time = DateTime.Now.ToString("yyyyMMddHHmmss")
                 };
                 PublishAppDataTaskJob($"{userToken}/{oldDeviceToken}/signon", JsonHelper.Serialize(signoffPub));
             }
@@ -315,7 +315,7 @@ namespace Core.PELRATOR
             {
                 state = 0,
                 msg = "已登入",
-                time = DateTime.Now.ToString("yyyyMMddhhmmss")
+                time = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
             BelveLiaAPI.CurrentDeviceID = nowDeviceToken;
@@ -370,9 +370,7 @@ namespace Core.PELRATOR
                 _applogger?.Info("[遠端APP操控]上傳LOG");
                 var appReq = JsonHelper.Deserialize<APPUploadLog_Request>(jsonStr);
 
-                UploadLogByData(appReq.data);
-
-                return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
+                return JsonHelper.Serialize(BuildAPPResponse((int)(UploadLogByData(appReq.data) ? EAppSolaceRspCode.Success : EAppSolaceRspCode.Exception)));
             }
             catch (Exception ex)
             {
@@ -446,7 +444,7 @@ namespace Core.PELRATOR
             {
                 _applogger?.Warn($"[遠端指令上傳LOG]發生問題:{outFilePath}");
             }
-            if (!string.IsNullOrEmpty(outFilePath))
+            if (!result)
             {
                 _applogger?.Warn($"[遠端指令上傳LOG]發生問題:{message}");
             }

@@ -195,7 +195,7 @@ namespace Concord64.Tests
             return phone;
         }
 
-        private static string Ask(SolaceMessenger phone, string topic, string json, string appPwd, int timeoutMs = 5000)
+        internal static string Ask(SolaceMessenger phone, string topic, string json, string appPwd, int timeoutMs = 5000)
         {
             ReturnCode rtn = phone.SendRequest(topic, Pack(json, appPwd), out byte[] reply, true, timeoutMs);
             return rtn == ReturnCode.SOLCLIENT_OK ? Unpack(reply, appPwd) : null;
@@ -210,9 +210,9 @@ namespace Concord64.Tests
             }
         }
 
-        private static byte[] Pack(string json, string appPwd) => Crypter(appPwd).Encrypt(Encoding.UTF8.GetBytes(json).Gzip());
+        internal static byte[] Pack(string json, string appPwd) => Crypter(appPwd).Encrypt(Encoding.UTF8.GetBytes(json).Gzip());
 
-        private static string Unpack(byte[] data, string appPwd) => Encoding.UTF8.GetString(Crypter(appPwd).Decrypt(data).UnGzip());
+        internal static string Unpack(byte[] data, string appPwd) => Encoding.UTF8.GetString(Crypter(appPwd).Decrypt(data).UnGzip());
 
         private static int FreePort()
         {

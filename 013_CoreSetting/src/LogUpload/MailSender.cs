@@ -56,6 +56,7 @@ namespace Core.Setting.LogUpload
             try
             {
                 _zipPath = Path.Combine(Path.GetTempPath(), string.Format("{0}_Log_{1:yyyyMMddHHmmss}.zip", _kind, DateTime.Now));
+                File.Delete(_zipPath); // an upload in the same second leaves a zip of this name, which ZipFile would update
                 using (var zip = new ZipFile(_zipPath, System.Text.Encoding.UTF8))
                 {
                     foreach (var file in Directory.GetFiles(_logPath, "*", SearchOption.AllDirectories)
