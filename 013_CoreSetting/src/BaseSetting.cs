@@ -20,6 +20,7 @@ using KwayExceptionLib;
 using Logger;
 using Microsoft.Win32;
 using PopupNotification;
+using RegistryKeyRepository;
 using static Logger.MCLogger;
 
 namespace Core.Setting
@@ -47,10 +48,12 @@ namespace Core.Setting
         protected string _root;
         protected string _regPath;
 
-        private RegistryKey _regRoot;
-        private RegistryKey _regKey;
-        private RegistryKey _regAccListKey;
-        private RegistryKey _regInventoryKey;
+        // Each key is kept by its name and opened where it is used (see RegistryHelper.Reopen).
+        private string _regRootName, _regKeyName, _regAccListKeyName, _regInventoryKeyName;
+        private RegistryKey _regRoot { get { return RegistryHelper.Reopen(_regRootName); } set { _regRootName = value?.Name; } }
+        private RegistryKey _regKey { get { return RegistryHelper.Reopen(_regKeyName); } set { _regKeyName = value?.Name; } }
+        private RegistryKey _regAccListKey { get { return RegistryHelper.Reopen(_regAccListKeyName); } set { _regAccListKeyName = value?.Name; } }
+        private RegistryKey _regInventoryKey { get { return RegistryHelper.Reopen(_regInventoryKeyName); } set { _regInventoryKeyName = value?.Name; } }
         protected static AppSetting _appSetting = new AppSetting("");
         protected AlarmManager _alarmManager;
         

@@ -31,7 +31,8 @@ namespace Core.Setting
         private Core.Setting.Future.Forms.LogShowForm _logShowForm;
         private Core.Setting.Future.Forms.LogUpload.LogUploadForm _logUploadForm;
         private WashStateForm _washStateForm;
-        private RegistryKey _switchMonthKey;
+        private string _switchMonthKeyName;
+        private RegistryKey _switchMonthKey { get { return RegistryKeyRepository.RegistryHelper.Reopen(_switchMonthKeyName); } set { _switchMonthKeyName = value?.Name; } }
         private bool _isSymbolNameTraning;
         private object _symbolMonthLock = new object();
         private Dictionary<string, string> _symbolMonthMods = new Dictionary<string, string>();

@@ -12,7 +12,9 @@ namespace RegistryKeyRepository
     /// </summary>
     public abstract class ARegistryRepository
     {
-        private RegistryKey _currentReg;
+        // The key is kept by its name and opened where it is used (see RegistryHelper.Reopen).
+        private string _currentRegName;
+        private RegistryKey _currentReg { get { return RegistryHelper.Reopen(_currentRegName); } set { _currentRegName = value?.Name; } }
         public string RegistryKeyRoot { get; private set; }
 
         public ARegistryRepository(string root)

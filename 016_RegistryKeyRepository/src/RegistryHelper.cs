@@ -10,7 +10,7 @@ namespace RegistryKeyRepository
     {
         /// <summary>
         /// Keys are cached by path for the life of the process and stay open until Dispose is
-        /// called.
+        /// called. A cached key is handed out opened again by its name (see Reopen).
         /// </summary>
         private static readonly Dictionary<string, RegistryKey> _REGISTRY_CACHE = new Dictionary<string, RegistryKey>();
         private static readonly object _LOCK = new object();
@@ -24,7 +24,7 @@ namespace RegistryKeyRepository
             // not guard against.
             if (_REGISTRY_CACHE.TryGetValue(baseKeyPath, out key))
             {
-                return key;
+                return Reopen(key.Name);
             }
 
             // Creates sub-key for get value.
@@ -34,7 +34,7 @@ namespace RegistryKeyRepository
                 // cache a key for the same path.
                 if (_REGISTRY_CACHE.TryGetValue(baseKeyPath, out key))
                 {
-                    return key;
+                    return Reopen(key.Name);
                 }
                 // The permission argument only applies when the key is first cached. A later call
                 // for the same path gets the cached key whatever permission it asks for.
@@ -45,8 +45,19 @@ namespace RegistryKeyRepository
                 }
                 // If CreateSubKey returned null, nothing was stored and this indexer throws
                 // KeyNotFoundException rather than returning null.
-                return _REGISTRY_CACHE[baseKeyPath];
+                return Reopen(_REGISTRY_CACHE[baseKeyPath].Name);
             }
+        }
+
+        /// <summary>
+        /// Opens a current-user key again from the name of one opened before (null stays null).
+        /// Under Mono, closing any handle of a path ends every other handle of that path, so a
+        /// class that keeps a key for its life keeps the name and opens the key where it is used.
+        /// The hive and empty parts (Mono keeps the one left by a path that ends in "\") are dropped.
+        /// </summary>
+        public static RegistryKey Reopen(string name)
+        {
+            return name == null ? null : Registry.CurrentUser.CreateSubKey(string.Join(@"\", name.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Skip(1)));
         }
 
         /// <summary>

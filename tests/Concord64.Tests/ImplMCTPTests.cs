@@ -10,11 +10,17 @@ using ATPluginInterface;
 using Concord.API.Future.Client;
 using Core.BaseImplMCTP;
 using Core.BaseImplMCTP.OEM;
+using Core.BaseBroker;
+using Core.Setting;
+using Core.Setting.BrokerConnect;
+using Core.Setting.Future.Forms;
+using Core.Setting.Future.SwitchMonth;
 using DalteZa;
 using DataFeedStub;
 using libOrderVerifyApi;
 using MCTP.Concord;
 using Microsoft.Win32;
+using RegistryKeyRepository;
 using Xunit;
 
 namespace Concord64.Tests
@@ -162,6 +168,8 @@ namespace Concord64.Tests
                 }
             }
 
+            public void OnHostThread(Action action) { _hostUI.Invoke(action); }
+
             public void Dispose()
             {
                 _hostUI?.Invoke((Action)(() =>
@@ -225,6 +233,39 @@ namespace Concord64.Tests
 
             Assert.True(TestWait.Until(() => _host.Callback.Has(stop, MTPA_OrdrsStatus.eMTPA_OS_Filled)));
             Assert.Contains(Tuple.Create(stop, 16940.0, 1), _host.Callback.Fills);
+        }
+
+        [Fact]
+        public void TheTrayDialogsSaveFromTheRunningPluginAlsoAfterThePropertyDialogWasShownAndClosed()
+        {
+            // the property dialog's own setting on the same key is disposed when the dialog closes
+            _host.OnHostThread(() =>
+            {
+                EventHandler close = (s, e) => Application.OpenForms.OfType<CommonSettingForm>().FirstOrDefault(f => f.Modal && !f.InvokeRequired)?.Close();
+                Application.Idle += close;
+                new PSCPropertyDlg().Show();
+                Application.Idle -= close;
+            });
+            // and the host's login saves again while the plug-in runs
+            new ConcordBrokerLogin().SetFutureParts(true);
+
+            object engine = typeof(BaseImplMCTP).GetField("_engine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_host.Plugin);
+            var settings = (Core.PELRATOR.SettingList.SettingList)engine.GetType().GetField("_settingList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+            var setting = (FutureSetting)settings[ETradeModule.Futures].Base;
+            // what the connection, general and month-model dialogs change, saved as each of them saves
+            setting.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "Concord", ConnectID = "Saved" + _host.LoginID, ConnectHost = "tradeapi.saved" });
+            setting.ReconnectWaitSeconds = 30;
+            setting.SwitchMonthGroupList["測試轉倉"] = new SwitchMonthGroup();
+            setting.SaveRegistry();
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ImplMCTP.CommonRegKey))
+            {
+                Assert.Equal("30", key.GetValue("ReconnectWaitSeconds").ToString());
+                Assert.Contains("Saved" + _host.LoginID, key.OpenSubKey("Futures").GetValue("Connect") as string);
+                Assert.Contains("測試轉倉", key.OpenSubKey(@"Futures\SwitchMonth").GetValueNames());
+            }
+            // the start's own key, read through the one that RegistryHelper has kept since the engine started
+            Assert.Equal(setting.LogPath, RegistryHelper.GetValue(ImplMCTP.CommonRegKey, "LogPath"));
         }
     }
 }

@@ -310,8 +310,10 @@ namespace Core.BelveLia
         private MCKind _mcKind;
         private string _root;
         private string _regPath;
-        private RegistryKey _regRoot;
-        private RegistryKey _regKey;
+        // Each key is kept by its name and opened where it is used (see RegistryHelper.Reopen).
+        private string _regRootName, _regKeyName;
+        private RegistryKey _regRoot { get { return RegistryKeyRepository.RegistryHelper.Reopen(_regRootName); } set { _regRootName = value?.Name; } }
+        private RegistryKey _regKey { get { return RegistryKeyRepository.RegistryHelper.Reopen(_regKeyName); } set { _regKeyName = value?.Name; } }
         private void InitializeRegistry(string root)
         {
             InfoLog(string.Format("初始化Reg資料"));
