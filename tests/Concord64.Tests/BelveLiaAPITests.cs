@@ -108,6 +108,19 @@ namespace Concord64.Tests
         }
 
         [Fact]
+        public void AUserInfoThatKeepsAskingForANewLoginDoesNotStartTheLoginAgainFromTheLogin()
+        {
+            var api = BelveLiaAPI.Instance;
+            int checks = 0;
+            // the service answers the user info with "please log in again" (-9100) each time: the check sends a token it does not know
+            api.Events.OnLog = msg => { if (msg.Contains("策略控管驗證") && ++checks <= 5) api.JWT_Token = "stale"; };
+
+            Assert.True(api.ServicesLogin(true).Success);
+            Assert.Equal(1, checks);
+            Assert.True(api.PermissionErrored);
+        }
+
+        [Fact]
         public void AppConnectorHandsAPhoneQueryToTheCallbackAndAnswersAHeartbeat()
         {
             using (var phone = ConnectPhoneApp("1234"))
@@ -118,11 +131,28 @@ namespace Concord64.Tests
                 Assert.Equal($"{api.UserGuid}/dev1/Query|{query}", _appMessages.Take());
 
                 // the signed-on device's heartbeat is answered by the API itself with a 24-hour stamp
+                // and keeps the device signed on (20 minutes without one sign it off)
                 api.CurrentDeviceID = "dev1";
+                api.LastAppHeartBeatTime = DateTime.Now.AddMinutes(-19);
                 string beat = Ask(phone, $"{api.UserGuid}/dev1/h", "{\"t\":\"1\"}", "1234");
                 DateTime rt = DateTime.ParseExact(beat.Deserialize<APPHeartBeat_Response>().rt, "yyyyMMddHHmmss", null);
                 Assert.InRange((DateTime.Now - rt).TotalMinutes, -1, 1);
+                Assert.InRange((DateTime.Now - api.LastAppHeartBeatTime).TotalMinutes, 0, 1);
                 Assert.Empty(_appMessages);
+            }
+        }
+
+        [Fact]
+        public void ADisposedApisAppConnectorStopsAnsweringThePhone()
+        {
+            using (var phone = ConnectPhoneApp("1234"))
+            {
+                string topic = $"{BelveLiaAPI.Instance.UserGuid}/dev1/Query";
+                Assert.Equal(Answer, Ask(phone, topic, "{}", "1234"));
+
+                // as Initialize does to the previous instance
+                BelveLiaAPI.Instance.Dispose();
+                Assert.True(TestWait.Until(() => Ask(phone, topic, "{}", "1234", 200) == null));
             }
         }
 

@@ -797,7 +797,11 @@ namespace Core.BelveLia
                     case EServicesRspCodeType.Reconnect:
                     default:
                         WarnLog(string.Format("查詢策略控管權限發生問題:rspCode={0}|msg={1}", rspObject.rspCode, rspObject.rspMsg));
-                        ServicesLogin();
+                        // 由登入呼叫時不再重新登入，否則登入與查詢互相呼叫不止
+                        if (!withServicesLogin)
+                        {
+                            ServicesLogin();
+                        }
                         PermissionErrored = true;
                         return false;
                     case EServicesRspCodeType.Warn:
@@ -1502,7 +1506,7 @@ namespace Core.BelveLia
         public bool _appSolaceCriticalDisconnect = false;
         private void AppConnectorThread()
         {
-            while (true)
+            while (!_threadClose)
             {
                 try
                 {
@@ -1625,6 +1629,8 @@ namespace Core.BelveLia
 
                 Thread.Sleep(500);
             }
+
+            _appConnecter?.Dispose();
         }
 
         private void APPStartConnectInit()
@@ -1689,6 +1695,7 @@ namespace Core.BelveLia
 
                     if (topic.OriginalTopicString == $"{UserGuid}/{CurrentDeviceID}/h")
                     {
+                        LastAppHeartBeatTime = DateTime.Now;
                         string rspRT = new APPHeartBeat_Response()
                         {
                             rt = DateTime.Now.ToString("yyyyMMddHHmmss")
