@@ -141,14 +141,15 @@ namespace RegistryKeyRepository
         }
 
         /// <summary>
-        /// A missing value reaches the converter as null. A NotSupportedException yields
-        /// default(T), not defaultValue.
+        /// A missing value gives defaultValue. A NotSupportedException yields default(T), not
+        /// defaultValue.
         /// </summary>
         protected T GetValueByType<T>(string name, T defaultValue = default(T))
         {
             try
             {
                 string value = GetValue(name, null);
+                if (value == null) return defaultValue;
                 var converter = TypeDescriptor.GetConverter(typeof(T));
                 return converter != null ? (T)converter.ConvertFromString(value) : default(T);
             }
@@ -188,6 +189,7 @@ namespace RegistryKeyRepository
         protected T GetValueFromJson<T>(string name, T defaulValue = default(T))
         {
             string value = GetValue(name);
+            if (value == null) return defaulValue;
             T result = JsonHelper.Deserialize<T>(value);
             return result;
         }

@@ -19,12 +19,14 @@ namespace RegistryKeyRepository
         {
             // Try to get sub-key from cache by base key path.
             RegistryKey key;
-            // This first lookup runs without the lock so cached paths return quickly. A writer
-            // inside the lock can change the dictionary at the same time, which Dictionary does
-            // not guard against.
-            if (_REGISTRY_CACHE.TryGetValue(baseKeyPath, out key))
+            // This first lookup also takes the lock: a writer inside the lock can change the
+            // dictionary at the same time, which Dictionary does not guard against.
+            lock (_LOCK)
             {
-                return Reopen(key.Name);
+                if (_REGISTRY_CACHE.TryGetValue(baseKeyPath, out key))
+                {
+                    return Reopen(key.Name);
+                }
             }
 
             // Creates sub-key for get value.
@@ -111,10 +113,11 @@ namespace RegistryKeyRepository
         public static T GetValueByType<T>(RegistryKey key, string name, T defaultValue = default(T))
         {
             // Only NotSupportedException is caught, so other conversion failures such as
-            // FormatException reach the caller. The defaultValue argument is not used on any path.
+            // FormatException reach the caller. A missing value gives defaultValue.
             try
             {
                 string value = GetValue(key, name);
+                if (value == null) return defaultValue;
                 var converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(T));
                 return converter != null ? (T)converter.ConvertFromString(value) : default(T);
             }
@@ -210,8 +213,9 @@ namespace RegistryKeyRepository
         /// <returns></returns>
         public static T GetValueFromJson<T>(RegistryKey key, string name, T defaulValue = default(T))
         {
-            // defaulValue is ignored; a missing value goes to the deserializer as null.
+            // A missing value gives defaulValue.
             string value = GetValue(key, name);
+            if (value == null) return defaulValue;
             T result = JsonHelper.Deserialize<T>(value);
             return result;
         }

@@ -17,7 +17,7 @@ namespace PropertyMapping
         /// </summary>
         private static Dictionary<TypeMap, IEnumerable<PropertyInfoPair>> _PROPERTIES_MAP = new Dictionary<TypeMap,IEnumerable<PropertyInfoPair>>();
         /// <summary>
-        /// Guards creation of cache entries; lookups that find an entry run without taking it.
+        /// Guards the cache: every lookup and every creation of an entry takes it.
         /// </summary>
         private static object _LOCK = new object();
 
@@ -40,15 +40,18 @@ namespace PropertyMapping
                 output = new TOutput();
             }
 
+            // A value type is boxed once here, so every property is set on the same copy.
+            object boxed = output;
+
             // Matching uses the runtime types of both objects, so properties declared only on a
             // derived type still count.
             foreach (PropertyInfoPair p in FindSameProperties(input.GetType(), output.GetType()))
             {
                 // Try to store the value of the property.
-                p.Destination.SetValue(output, p.Source.GetValue(input));
+                p.Destination.SetValue(boxed, p.Source.GetValue(input));
             }
 
-            return output;
+            return (TOutput)boxed;
         }
 
         /// <summary>
@@ -112,8 +115,13 @@ namespace PropertyMapping
             TypeMap map = new TypeMap(source, destination);
 
             IEnumerable<PropertyInfoPair> output;
-            // The first check avoids the lock when the pair is already cached.
-            if (!_PROPERTIES_MAP.TryGetValue(map, out output))
+            // The first check takes the lock too, as another thread may be adding to the cache.
+            bool found;
+            lock (_LOCK)
+            {
+                found = _PROPERTIES_MAP.TryGetValue(map, out output);
+            }
+            if (!found)
             {
                 lock (_LOCK)
                 {

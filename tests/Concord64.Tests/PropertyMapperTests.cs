@@ -34,5 +34,19 @@ namespace Concord64.Tests
             Assert.Equal("TXF", existing.Name);
             Assert.Equal("kept", existing.Price);
         }
+
+        public struct Quote
+        {
+            public string Name { get; set; }
+            public int Qty { get; set; }
+        }
+
+        [Fact]
+        public void FillsANewStruct()
+        {
+            var quote = PropertyMapper.From<Quote>(new Source { Name = "TXF", Qty = 3 });
+            Assert.Equal("TXF", quote.Name);
+            Assert.Equal(3, quote.Qty);
+        }
     }
 }

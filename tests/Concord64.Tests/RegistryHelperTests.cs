@@ -35,6 +35,30 @@ namespace Concord64.Tests
             Assert.Null(RegistryHelper.GetValue(KeyPath, "Host"));
         }
 
+        private class Repository : ARegistryRepository
+        {
+            public Repository(string root) : base(root) { }
+            public T ByType<T>(string name, T defaultValue) { return GetValueByType(name, defaultValue); }
+            public T FromJson<T>(string name, T defaultValue) { return GetValueFromJson(name, defaultValue); }
+        }
+
+        [Fact]
+        public void AValueNeverSavedReadsAsTheCallersDefault()
+        {
+            var sample = new Sample { Account = "F001" };
+            Assert.Equal(30, RegistryHelper.GetValueByType(KeyPath, "Seconds", 30));
+            Assert.True(RegistryHelper.GetValueByType(KeyPath, "Enable", true));
+            Assert.Same(sample, RegistryHelper.GetValueFromJson(KeyPath, "Sample", sample));
+
+            var repository = new Repository(KeyPath);
+            Assert.Equal(30, repository.ByType("Seconds", 30));
+            Assert.Same(sample, repository.FromJson("Sample", sample));
+
+            RegistryHelper.SetValue(KeyPath, "Seconds", "5");
+            Assert.Equal(5, RegistryHelper.GetValueByType(KeyPath, "Seconds", 30));
+            Assert.Equal(5, repository.ByType("Seconds", 30));
+        }
+
         public void Dispose()
         {
             RegistryHelper.Dispose();
