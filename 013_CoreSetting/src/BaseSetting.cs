@@ -119,10 +119,9 @@ namespace Core.Setting
             // (about 110 ms) are allowed for it to appear.
             while (!_sideUIThread.IsHandleCreated)
             {
-                // On timeout the constructor returns early. The instance then neither listens for
-                // inventory collection changes nor joins the shared settings set, so other
-                // instances never sync to it.
-                if (count > 10) return;
+                // On timeout the wait ends and the instance still listens for inventory collection
+                // changes and joins the shared settings set; the side thread is used only later.
+                if (count > 10) break;
                 count++;
                 System.Threading.Thread.Sleep(sleep);
             }
@@ -209,16 +208,13 @@ namespace Core.Setting
 
         private static void UnregisterSetting(BaseSetting setting)
         {
-            // This is a cheap check outside the lock. The second check under the lock guards
-            // against another thread removing the entry in between.
-            if (_SETTINGS.Contains(setting))
+            // The set is read only under the lock: the finalizer thread may call this while
+            // another thread adds a setting to the set.
+            lock (_LOCK)
             {
-                lock (_LOCK)
+                if (_SETTINGS.Contains(setting))
                 {
-                    if (_SETTINGS.Contains(setting))
-                    {
-                        _SETTINGS.Remove(setting);
-                    }
+                    _SETTINGS.Remove(setting);
                 }
             }
         }
@@ -251,14 +247,13 @@ namespace Core.Setting
                 setting.Common.VerifyOnStart = basic.Common.VerifyOnStart;
                 var list = setting.BrokerConnectInformations;
                 // Only TimeJobs is copied here, and only onto an entry matching both Broker and
-                // ID. Once the first match is found, the loop stops for this peer.
+                // ID, for every entry of the source.
                 foreach (var info in infoList)
                 {
                     var find = list.FirstOrDefault(o => o.Broker == info.Broker && o.ConnectID == info.ConnectID);
                     if (find != null)
                     {
                         find.TimeJobs = info.TimeJobs;
-                        break;
                     }
                 }
 

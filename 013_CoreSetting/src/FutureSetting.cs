@@ -227,9 +227,13 @@ namespace Core.Setting
         public override bool TryGetSwitchMonthModeYM(string mod, out string YM)
         {
             string key = mod;
-            if (_symbolMonthMods.TryGetValue(key, out YM))
+            // Read under the lock that the refresh thread takes when it adds to the cache.
+            lock (_symbolMonthMods)
             {
-                return true;
+                if (_symbolMonthMods.TryGetValue(key, out YM))
+                {
+                    return true;
+                }
             }
             return false;
         }
@@ -246,7 +250,14 @@ namespace Core.Setting
             if (_isSymbolNameTraning) return;
             _isSymbolNameTraning = true;
 
-            foreach (var kvp in _switchMonthGroupList)
+            // The groups are copied under the list's lock: the UI thread reloads or replaces them
+            // (LoadRegistry, SwitchMonthForm) while this runs on the refresh thread.
+            KeyValuePair<string, SwitchMonthGroup>[] groups;
+            lock (_switchMonthGroupList)
+            {
+                groups = _switchMonthGroupList.ToArray();
+            }
+            foreach (var kvp in groups)
             {
                 SwitchMonth smMap = kvp.Value.FindNowSwitchMonth();
                 if (smMap != null)
@@ -620,7 +631,10 @@ namespace Core.Setting
                 if (_switchMonthGroupList.ContainsKey("預設轉倉") &&
                     !string.IsNullOrEmpty(val))
                 {
-                    _switchMonthGroupList["預設轉倉"] = new SwitchMonthGroup(val);
+                    lock (_switchMonthGroupList)
+                    {
+                        _switchMonthGroupList["預設轉倉"] = new SwitchMonthGroup(val);
+                    }
                 }
 
                 SaveSwitchMonthGroupNew();
@@ -642,13 +656,19 @@ namespace Core.Setting
         {
             RegistryKey key = _switchMonthKey;
             string[] names = key.GetValueNames();
-            _switchMonthGroupList.Clear();
+            lock (_switchMonthGroupList)
+            {
+                _switchMonthGroupList.Clear();
+            }
             foreach (var name in names)
             {
                 try
                 {
                     SwitchMonthGroup added = new SwitchMonthGroup(key.GetValue(name) as string);
-                    _switchMonthGroupList[name] = added;
+                    lock (_switchMonthGroupList)
+                    {
+                        _switchMonthGroupList[name] = added;
+                    }
 
                     InfoLog(string.Format("載入換月模組[{0}]: {1}", name, added));
                 }

@@ -31,7 +31,7 @@ namespace Core.Setting
             // Forces the window handle to be created now, so the BeginInvoke calls in Reload,
             // OnTick and OnWashParamChanged work while the form is still hidden.
             this.CreateControl(); //產生CreateControl()
-            this.CreateGraphics(); //產生CreateGraphics()
+            this.CreateGraphics().Dispose(); //產生CreateGraphics()
             _listViewSorter = new ListViewColumnSorter();
 
             this.Text = Title;
@@ -164,7 +164,7 @@ namespace Core.Setting
             // Shows placeholder text until the first tick. The Name lets OnTick find this cell by
             // key.
             item.SubItems.Add("等待報價").Name = COLUMNS_KEY_MARKETPRICE;
-            item.SubItems.Add(data.WashPriceDisplay.ToString());
+            item.SubItems.Add(data.WashPriceDisplay);
 
             // WashRange is a fraction, and 0 means no range check; for example, 0.015 shows as
             // "1.5%".
@@ -254,13 +254,15 @@ namespace Core.Setting
         }
 
         /// <summary>
-        /// Cancels the close and only hides the form, so StockSetting keeps reusing the same
-        /// instance. Unsubscribing stops updates until the next Reload.
+        /// Cancels the user's close and only hides the form, so StockSetting keeps reusing the same
+        /// instance; an application exit or a shutdown closes it. Unsubscribing stops updates
+        /// until the next Reload.
         /// </summary>
         private void WashStateForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
             _setting.OnWashParamChanged -= OnWashParamChanged;
             _setting.OnWashPriceRecieve -= OnTick;
+            if (e.CloseReason != CloseReason.UserClosing) return;
             e.Cancel = true;
             this.Visible = false;
         }

@@ -283,5 +283,103 @@ namespace Concord64.Tests
             Assert.Contains("\"TimeJobs\":\"0845~1345\"", saved);
             Assert.Equal("0845~1345", peer.BrokerConnectInformations.Single().TimeJobs);
         }
+
+        [Fact]
+        public void EveryEditedConnectionsTimeJobsReachTheOtherSettings()
+        {
+            var peer = NewFutureSetting(NewRegPath());
+            var setting = NewFutureSetting(NewRegPath());
+            foreach (var s in new[] { peer, setting })
+            {
+                s.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "康和期貨", ConnectID = "A1", TimeJobs = "" });
+                s.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "康和期貨", ConnectID = "A2", TimeJobs = "" });
+            }
+
+            using (var form = new Core.Setting.Future.Forms.BrokerConnectForm(setting, BrokerManager.Manager.FutureTypeInfos))
+            {
+                form.Show();
+                Application.DoEvents();
+                var grid = (DataGridView)form.Controls.Find("dgvConnect", true).Single();
+                grid.Rows[0].Cells["TimeJobs"].Value = "0845~1345";
+                grid.Rows[1].Cells["TimeJobs"].Value = "1500~0500";
+                ((Button)form.Controls.Find("btnSave", true).Single()).PerformClick();
+            }
+
+            Assert.Equal(new[] { "0845~1345", "1500~0500" }, peer.BrokerConnectInformations.Select(o => o.TimeJobs));
+        }
+
+        [Fact]
+        public void TheConnectionStateFormHidesOnTheUsersCloseAndClosesOnShutdown()
+        {
+            var setting = NewFutureSetting(NewRegPath());
+            using (var form = new Core.Setting.Future.Forms.BrokerConnectStateForm(setting))
+            {
+                var onClosing = typeof(Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var user = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                var shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                onClosing.Invoke(form, new object[] { user });
+                onClosing.Invoke(form, new object[] { shutdown });
+                Assert.True(user.Cancel);
+                Assert.False(shutdown.Cancel);
+            }
+        }
+
+        [Fact]
+        public void TheWashStateFormListsAModelWithoutADirection()
+        {
+            var setting = NewFutureSetting(NewRegPath());
+            setting.OnBeginWashOrder(7, new WashParamViewModel { OrderID = 7, Symbol = "TXF1", Qty = 1, Price = 17000 });
+            Exception thrown = null;
+            System.Threading.ThreadExceptionEventHandler onError = (s, e) => thrown = e.Exception;
+            Application.ThreadException += onError;
+            try
+            {
+                using (var form = new WashStateForm(setting, "洗價狀態視窗"))
+                {
+                    form.Reload();
+                    Application.DoEvents();
+                    var list = (ListView)form.Controls.Find("WashState_ListView", true).Single();
+                    Assert.Null(thrown);
+                    Assert.Equal("7", list.Items.Cast<ListViewItem>().Single().Text);
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+            }
+        }
+
+        [Fact]
+        public void MultiplePriceIsReadBackUnderADecimalCommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var saved = new Core.Setting.SymbolGroup.SymbolSetting { SymbolMod = new SymbolMod("TXF1", false), OrderQuantity = 2, MultiplePrice = 1.5 };
+                var loaded = new Core.Setting.SymbolGroup.SymbolSetting();
+                loaded.FromString(saved.ToSerialize());
+                Assert.Equal(1.5, loaded.MultiplePrice);
+                loaded.FromString("SymbolMod=TXF1,Quantity=2,Market=0,Cate=0,MultiplePrice=2.5");
+                Assert.Equal(2.5, loaded.MultiplePrice);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void TheMonthRefreshRunsWhileTheMonthGroupsAreReloaded()
+        {
+            var setting = NewFutureSetting(NewRegPath());
+            string groups = string.Concat(Enumerable.Range(0, 20).Select(i => "月" + i + "[2020/11/18 13:45,2020/11,2020/12|2020/12/16 13:45,2020/12,2021/01]"));
+            var reload = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 3000; i++) setting.SwitchMonthGroupList.FromString(groups); });
+            while (!reload.IsCompleted) setting.UpdateCurrentOrderSettingSymbol();
+            reload.Wait();
+            setting.UpdateCurrentOrderSettingSymbol();
+            Assert.True(setting.TryGetSwitchMonthModeYM("月19", out string ym));
+            Assert.Equal("2101", ym);
+        }
     }
 }

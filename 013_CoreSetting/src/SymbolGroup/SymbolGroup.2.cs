@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 namespace Core.Setting.SymbolGroup
@@ -115,7 +116,7 @@ namespace Core.Setting.SymbolGroup
                         // A bad value leaves the default of 1 in place.
                         case "MultiplePrice":
                             double d;
-                            if (double.TryParse(kv[1], out d))
+                            if (double.TryParse(kv[1], NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                                 this.MultiplePrice = d;
 
                             break;
@@ -125,9 +126,9 @@ namespace Core.Setting.SymbolGroup
         }
         public string ToSerialize()
         {
-            // The numbers use the current culture, so a locale with a decimal comma would break
+            // The numbers use the invariant culture, so a locale with a decimal comma cannot break
             // the ',' split for MultiplePrice.
-            return string.Format("SymbolMod={0},Quantity={1},Market={2},Cate={3},MultiplePrice={4}",
+            return string.Format(CultureInfo.InvariantCulture, "SymbolMod={0},Quantity={1},Market={2},Cate={3},MultiplePrice={4}",
                this.SymbolMod.Original,
                this.OrderQuantity,
                (int)this.Market,

@@ -26,7 +26,7 @@ namespace Core.Setting.Future.Forms
             Controls.Add(tbLog);
             Controls.Add(lbFiles);
             VisibleChanged += (s, e) => { if (Visible) LoadFiles(); };
-            FormClosing += (s, e) => { e.Cancel = true; Visible = false; };
+            FormClosing += (s, e) => { if (e.CloseReason != CloseReason.UserClosing) return; e.Cancel = true; Visible = false; };
         }
 
         private string Folder

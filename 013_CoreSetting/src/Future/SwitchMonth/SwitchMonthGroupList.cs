@@ -4,14 +4,18 @@ namespace Core.Setting.Future.SwitchMonth
 {
     /// <summary>
     /// 換月模組清單 by name. Each group is its own registry value; FromString reads the older
-    /// single value "name[group]name2[group]".
+    /// single value "name[group]name2[group]". FromString refills the list holding the list
+    /// itself as the lock, under which FutureSetting's month refresh copies it.
     /// </summary>
     public class SwitchMonthGroupList : Dictionary<string, SwitchMonthGroup>
     {
         public void FromString(string str)
         {
-            Clear();
-            foreach (var g in SettingText.Groups(str)) this[g.Key] = new SwitchMonthGroup(g.Value);
+            lock (this)
+            {
+                Clear();
+                foreach (var g in SettingText.Groups(str)) this[g.Key] = new SwitchMonthGroup(g.Value);
+            }
         }
 
         public override string ToString()

@@ -13,8 +13,8 @@ using WinFormExtLib.DataGridViewExt;
 namespace Core.Setting.Stock.Forms
 {
     /// <summary>
-    /// Lists the broker connections of one setting, one row per BrokerKey. Closing only hides
-    /// it, so rows and subscriptions last as long as the instance.
+    /// Lists the broker connections of one setting, one row per BrokerKey. The user's close only
+    /// hides it, so rows and subscriptions last as long as the instance.
     /// </summary>
     public class BrokerConnectStateForm : Form
     {
@@ -22,7 +22,7 @@ namespace Core.Setting.Stock.Forms
         {
             InitializeComponent();
             this.CreateControl();
-            this.CreateGraphics();
+            this.CreateGraphics().Dispose();
 
             _setting = setting;
             _connectStateList = _setting.BrokerConnectStateList;
@@ -120,10 +120,13 @@ namespace Core.Setting.Stock.Forms
         //這兩個reference沒事不能打開!
         private void RemoveFromScreen(StateModel model)
         {
-            // Removing a model that is not in the list does nothing.
+            // Removing a model that is not in the list does nothing. A removed model stops
+            // following its state and refreshing the rows.
             if (_dgvList.Contains(model))
             {
                 _dgvList.Remove(model);
+                model.PropertyChanged -= OnStateItemChange;
+                model.Detach();
             }
         }
 
@@ -196,7 +199,8 @@ namespace Core.Setting.Stock.Forms
 
         private void dgvConnectState_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == this.csDisconnect.Index)
+            // A click on the column header comes with row index -1.
+            if (e.ColumnIndex == this.csDisconnect.Index && e.RowIndex >= 0)
             {
                 DataGridViewRow row = this.dgvConnectState.Rows[e.RowIndex];
                 StateModel model;
@@ -218,7 +222,9 @@ namespace Core.Setting.Stock.Forms
         //理由是不希望使用者關掉, 因為Dispear等於把資訊丟掉, 所以用hide接著show.
         private void BrokerConnectStateForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Cancelling every close keeps the form and its rows for the next Show.
+            // Cancelling the user's close keeps the form and its rows for the next Show; an
+            // application exit or a shutdown closes it.
+            if (e.CloseReason != CloseReason.UserClosing) return;
             e.Cancel = true;
             this.Visible = false;
         }
@@ -395,6 +401,11 @@ namespace Core.Setting.Stock.Forms
             {
                 this.SetParam(state);
             }
+
+            public void Detach()
+            {
+                this._stateObj.OnBrokerConnectStateChanged -= OnBrokerConnectStateChanged;
+            }
         }
 
         #region Private Method
@@ -422,6 +433,10 @@ namespace Core.Setting.Stock.Forms
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                _recheckTimer.Dispose();
             }
             base.Dispose(disposing);
         }
