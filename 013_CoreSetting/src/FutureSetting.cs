@@ -250,7 +250,7 @@ namespace Core.Setting
             if (_isSymbolNameTraning) return;
             _isSymbolNameTraning = true;
 
-            // The groups are copied under the list's lock: the UI thread reloads or replaces them
+            // The groups are copied under the list's lock: the UI thread reloads or refills them
             // (LoadRegistry, SwitchMonthForm) while this runs on the refresh thread.
             KeyValuePair<string, SwitchMonthGroup>[] groups;
             lock (_switchMonthGroupList)

@@ -14,7 +14,7 @@ namespace Core.Setting.Stock.Forms
 {
     /// <summary>
     /// Lists the broker connections of one setting, one row per BrokerKey. The user's close only
-    /// hides it, so rows and subscriptions last as long as the instance.
+    /// hides it, so its rows last as long as the instance.
     /// </summary>
     public class BrokerConnectStateForm : Form
     {
