@@ -142,9 +142,9 @@ namespace libZENTEDEXQuoteApi
 
             lock (_connectLock)
             {
-                // The pipe is closed only if it is connected. A pipe that was never connected
-                // stays in m_Pipe, and Connect returns early while m_Pipe is not null.
-                if (m_Pipe != null && m_Pipe.IsConnected)
+                // The pipe is closed also when it is not (or no longer) connected, so that the next
+                // Connect, which returns early while m_Pipe is not null, builds a new one.
+                if (m_Pipe != null)
                 {
                     m_Pipe.Close();
                     m_Pipe.Dispose();
@@ -163,7 +163,13 @@ namespace libZENTEDEXQuoteApi
                 if (m_Pipe != null && m_Pipe.IsConnected)
                 {
                     if (IsTraceLog) TraceLog(string.Format("{0}--行情Api 接收行情資料 ReadPipe({1})", DateTime.Now.ToLocalTime(), Ar.ToString()));
-                    m_Pipe.EndRead(Ar);
+                    // A read of no bytes is the end of the stream: the server closed the pipe, and
+                    // the read chain ends as for a disconnected pipe.
+                    if (m_Pipe.EndRead(Ar) == 0)
+                    {
+                        OnConnectState?.Invoke(0, "Pipe連線中斷");
+                        return;
+                    }
 
                     // The buffer is zeroed before every read, so the first zero byte marks the end
                     // of this message. If the message fills all 8096 bytes, idx is -1, Take(-1)
@@ -554,11 +560,12 @@ namespace libZENTEDEXQuoteApi
                             // Disconnect sets it back to true.
                             _canConnect = false;
 
-                            // A timeout of 0 means wait with no limit.
+                            // A timeout of 0 means wait with no limit, one second at a time, so
+                            // that the loop sees IsStop and Disconnect gets the lock.
                             if (m_iConnectTimeout != 0)
                                 m_Pipe.Connect(m_iConnectTimeout);
                             else
-                                m_Pipe.Connect();
+                                m_Pipe.Connect(1000);
                         }
 
                         isConnectedSuccessfully = true;
@@ -570,6 +577,7 @@ namespace libZENTEDEXQuoteApi
                     }
                     catch (TimeoutException ex)
                     {
+                        if (m_iConnectTimeout == 0) continue;
                         OnConnectState?.Invoke(-2, ex.Message);
                         ErrorLog(string.Format("{0}--行情Api 處理行情連線OnThread -> Error:msg({1})", DateTime.Now.ToLocalTime(), ex.Message));
                     }

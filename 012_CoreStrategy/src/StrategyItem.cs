@@ -67,8 +67,10 @@ namespace Core.Strategy
 
         /// <summary>
         /// Assigns backing fields directly, so no rule check runs. EntryDate is stored as given,
-        /// without reformatting. StrategyState goes through its setter, which builds the matching
-        /// mode object (and raises its PropertyChanged).
+        /// without reformatting. EntryTime was saved as its getter shows it ("13:45", "未進場"), so
+        /// it is turned back into the signal's form ("1345", "0") that the getter formats.
+        /// StrategyState goes through its setter, which builds the matching mode object (and
+        /// raises its PropertyChanged).
         /// </summary>
         public void SetValueByStrategyItemDataObject(StrategyItem_DataObject data)
         {
@@ -78,7 +80,7 @@ namespace Core.Strategy
             _dd = data.DD;
             _entryDate = data.EntryDate;
             _entryPrice = data.EntryPrice;
-            _entryTime = data.EntryTime;
+            _entryTime = data.EntryTime == "未進場" ? "0" : data.EntryTime?.Replace(":", "");
             _lastUpdateDateTime = data.LastUpdateDateTime;
             _manualEnable = data.ManualEnable;
             _marketPosition = data.MarketPosition;
@@ -636,7 +638,9 @@ namespace Core.Strategy
             {
                 string[] eachDataSet = eachData.Split(splitKeyFlag);
 
-                if (!Output.ContainsKey(eachDataSet[0]))
+                // A piece without the key-value separator (such as the empty one after a last
+                // item separator) has no value and is skipped.
+                if (eachDataSet.Length > 1 && !Output.ContainsKey(eachDataSet[0]))
                 {
                     Output.Add(eachDataSet[0], eachDataSet[1]);
                 }
@@ -685,7 +689,8 @@ namespace Core.Strategy
         public void SaveDataToREG(RegistryKey regPath)
         {
             string SaveData = JsonConvert.SerializeObject(this.MakeData());
-            regPath.CreateSubKey("StrategyItem").SetValue(this.StrategySymbol, SaveData);
+            using (RegistryKey itemKey = regPath.CreateSubKey("StrategyItem"))
+                itemKey.SetValue(this.StrategySymbol, SaveData);
         }
 
         /// <summary>

@@ -141,9 +141,9 @@ namespace Core.Strategy
         }
 
         /// <summary>
-        /// Removes every "/" from EntryDate for the serialized "entryDate".
+        /// Removes every "/" from EntryDate for the serialized "entryDate" (null without an entry date).
         /// </summary>
-        public String entryDate { get => EntryDate.Replace("/", "");  }
+        public String entryDate { get => EntryDate?.Replace("/", "");  }
 
         /// <summary>
         /// 策略狀態
@@ -176,7 +176,8 @@ namespace Core.Strategy
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal objects have the same idx, so the hash stays consistent with Equals.
+            return idx.GetHashCode();
         }
         /// <summary>
         /// Compares only idx, so this is true for the same master symbol and strategy name even

@@ -1003,7 +1003,8 @@ namespace Core.Strategy
                     InfoLog(string.Format("儲存Reg資料:key={0}", item.Key));
                     string serializedData = JsonHelper.Serialize(item.Value);
                     string key_strategySymbol = item.Key;
-                    _regKey.CreateSubKey("ActionRules").SetValue(key_strategySymbol, serializedData);
+                    using (RegistryKey ruleKey = _regKey.CreateSubKey("ActionRules"))
+                        ruleKey.SetValue(key_strategySymbol, serializedData);
                 }
                 catch (Exception ex)
                 {
@@ -1086,6 +1087,7 @@ namespace Core.Strategy
             }
 
             InfoLog("還原策略狀態");
+            regKey.Close();
             regKey = _regKey.CreateSubKey("StrategyItem");
             names = regKey.GetValueNames();
             lock (_strategyItems.Lock)
@@ -1097,6 +1099,11 @@ namespace Core.Strategy
                         string strV_Data = regKey.GetValue(name, "") as string;
                         StrategyItem strategyItem = new StrategyItem();
                         strategyItem.SetValueByStrategyItemDataObject(JsonConvert.DeserializeObject<StrategyItem_DataObject>(strV_Data));
+                        // A strategy already live (loaded before or built from its signals) is
+                        // kept: a reload, as after deleting a rule, neither replaces it nor adds it
+                        // to the master-symbol view again.
+                        if (_strategyItems.ContainsKey(strategyItem.StrategySymbol))
+                            continue;
                         // The item is stored before the handlers run. A handler that replaces the
                         // ref changes only what is added to the master-symbol view.
                         _strategyItems[strategyItem.StrategySymbol] = strategyItem;
@@ -1115,6 +1122,8 @@ namespace Core.Strategy
                     }
                 }
             }
+
+            regKey.Close();
 
             InfoLog("讀取環境設定");
             // SetValue with a bool stores the text "True" or "False". A missing value defaults to
@@ -1146,7 +1155,7 @@ namespace Core.Strategy
         private void DeleteREG_Rule(string ruleName)
         {
             InfoLog(string.Format("刪除Reg資料:{0}", ruleName));
-            RegistryKey ruleKey = _regKey.CreateSubKey("ActionRules");
+            using RegistryKey ruleKey = _regKey.CreateSubKey("ActionRules");
             string[] esvName = ruleKey.GetValueNames();
             foreach (string strName in esvName)
             {

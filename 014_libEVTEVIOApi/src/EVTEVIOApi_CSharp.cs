@@ -205,7 +205,7 @@ namespace libEVTEVIOApi
         public delegate void OnSubscribeWMEvent(Int32 iOrderId, string symbol, double val, EnLimitStop iMakLimit);
         public event OnSubscribeWMEvent OnSubscribeWM;
         public delegate void OnSubscribeQuoteEvent(String cExch, String cComm, Int32 count = 1);
-        public event OnUnSubscribeQuoteEvent OnSubscribeQuote;
+        public event OnSubscribeQuoteEvent OnSubscribeQuote;
         public delegate void OnUnSubscribeQuoteEvent(String cExch, String cComm, Int32 count = 1);
         public event OnUnSubscribeQuoteEvent OnUnSubscribeQuote;
         public delegate void OnErrorLogEvent(String cMsg);
@@ -734,19 +734,19 @@ namespace libEVTEVIOApi
             _SWMO.iEndTime = EndTime;
 
 
-            // The side selects both the queue and the dictionary the worker uses. An unknown type
-            // returns -11 and queues nothing.
+            // The side selects both the queue and the dictionary the worker uses. An unknown type,
+            // or a side whose queue already holds 5000 requests, returns -11 and queues nothing.
             switch (OdType)
             {
                 case EnLimitStop.LimitBuy:
                 case EnLimitStop.StopSell:
                 case EnLimitStop.StopLimitSell:
-                    _CycQType[0].Enqueue(_SWMO);
+                    if (!_CycQType[0].Enqueue(_SWMO)) return -11;
                     break;
                 case EnLimitStop.LimitSell:
                 case EnLimitStop.StopBuy:
                 case EnLimitStop.StopLimitBuy:
-                    _CycQType[1].Enqueue(_SWMO);
+                    if (!_CycQType[1].Enqueue(_SWMO)) return -11;
                     break;
                 default:
                     return -11;

@@ -26,7 +26,7 @@ namespace Core.UI
             TradingSerrverTegRoot = regPath;
             // CreateSubKey opens the key or creates it under the current user, so opening the form
             // creates the path even if nothing is ever saved.
-            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regPath);
+            using RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regPath);
             if (regKey == null) return;
 
             object isSaveObj = regKey.GetValue("LineNotifyToken");
@@ -43,7 +43,7 @@ namespace Core.UI
         /// </summary>
         private void Submit_Button_Click(object sender, EventArgs e)
         {
-            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(TradingSerrverTegRoot);
+            using RegistryKey regKey = Registry.CurrentUser.CreateSubKey(TradingSerrverTegRoot);
             if (regKey != null)
             {
                 // An empty box is stored as is. The label says that an empty token sends no

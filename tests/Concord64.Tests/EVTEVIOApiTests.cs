@@ -38,6 +38,26 @@ namespace Concord64.Tests
         }
 
         [Fact]
+        public void RefusesARequestWhileItsSideQueueIsFull()
+        {
+            using (var api = new EVTEVIOApi(AllowKey))
+            {
+                var busy = new System.Threading.ManualResetEventSlim();
+                var release = new System.Threading.ManualResetEventSlim();
+                api.OnSubscribeWMState += (id, symbol, adm, state) => { busy.Set(); release.Wait(); };
+
+                Assert.Equal(0, api.FunSubscribeWM(0, "TAIFEX", "TXF", EnLimitStop.LimitBuy, 100, 0, 0, -1, -1));
+                Assert.True(busy.Wait(10000));
+                // The worker is held in the first request's report: 5000 more fill the buy side.
+                for (int id = 1; id <= 5000; id++)
+                    Assert.Equal(0, api.FunSubscribeWM(id, "TAIFEX", "TXF", EnLimitStop.LimitBuy, 100, 0, 0, -1, -1));
+                Assert.NotEqual(0, api.FunSubscribeWM(5001, "TAIFEX", "TXF", EnLimitStop.LimitBuy, 100, 0, 0, -1, -1));
+                Assert.Equal(0, api.FunSubscribeWM(5002, "TAIFEX", "TXF", EnLimitStop.LimitSell, 110, 0, 0, -1, -1));
+                release.Set();
+            }
+        }
+
+        [Fact]
         public void RefusesAWrongAllowKey()
         {
             Assert.Throws<System.ArgumentException>(() => new EVTEVIOApi("wrong"));

@@ -186,6 +186,28 @@ namespace Concord64.Tests
             Assert.Equal("20240315213005", item.MakeData().time);
         }
 
+        [Fact]
+        public void ARestoredItemShowsTheSavedEntryTime()
+        {
+            var item = NewItem(false, true);
+            var restored = new StrategyItem();
+            restored.SetValueByStrategyItemDataObject(item.MakeData());
+            Assert.Equal("13:45", restored.EntryTime);
+
+            item.EntryTime = "0";
+            restored.SetValueByStrategyItemDataObject(item.MakeData());
+            Assert.Equal("未進場", restored.EntryTime);
+        }
+
+        [Fact]
+        public void DataWithoutAnEntryDateSerializesAndCompares()
+        {
+            var data = new StrategyItem_DataObject { MasterSymbolName = Master, StrategyName = _name };
+
+            Assert.Contains("\"entryDate\":null", Newtonsoft.Json.JsonConvert.SerializeObject(data));
+            Assert.True(data.IsDataSame(new StrategyItem_DataObject { MasterSymbolName = Master, StrategyName = _name }));
+        }
+
         public void Dispose()
         {
             Core.GlobalData.GlobalData.GetInstance().StrategySymbolTraderIDs.Remove(Master + "_" + _name);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using DataFeedStub;
 using libZENTEDEXQuoteApi;
@@ -38,6 +39,68 @@ namespace Concord64.Tests
                 Assert.Equal(17001, last);
                 api.Disconnect();
             }
+        }
+
+        [Fact]
+        public void ReportsThatTheServerClosedThePipeAndStopsReading()
+        {
+            string pipeName = "ZENTEDEX_" + Guid.NewGuid().ToString("N");
+            var api = new ZENTEDEXQuoteApi(AllowKey);
+            var states = new BlockingCollection<string>();
+            var errors = new BlockingCollection<string>();
+            api.OnConnectState += (state, msg) => states.Add(state + " " + msg);
+            api.OnErrorLog += msg => errors.Add(msg);
+            api.FunInitalQuot(0, pipeName);
+            using (var server = new QuotePipeServer(pipeName))
+            {
+                server.Start();
+                api.Connect(5000);
+                Assert.True(TestWait.Until(() => api.ConnectState));
+            }
+
+            Assert.True(TestWait.Until(() => states.Contains("0 Pipe連線中斷")));
+            Thread.Sleep(200);
+            Assert.Empty(errors);
+            api.Disconnect();
+        }
+
+        [Fact]
+        public void ConnectsAgainAfterTheServerClosedThePipe()
+        {
+            string pipeName = "ZENTEDEX_" + Guid.NewGuid().ToString("N");
+            var api = new ZENTEDEXQuoteApi(AllowKey);
+            api.FunInitalQuot(0, pipeName);
+            using (var server = new QuotePipeServer(pipeName))
+            {
+                server.Start();
+                api.Connect(5000);
+                Assert.True(TestWait.Until(() => api.ConnectState));
+            }
+            // The subscribe written to the closed pipe finds it broken.
+            Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "TXF", true, true));
+            Assert.True(TestWait.Until(() => !api.ConnectState));
+
+            api.Disconnect();
+            using (var server = new QuotePipeServer(pipeName))
+            {
+                server.Start();
+                api.Connect(5000);
+                Assert.True(TestWait.Until(() => api.ConnectState));
+                api.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void DisconnectReturnsWhileAConnectWithoutTimeoutWaitsForTheServer()
+        {
+            var api = new ZENTEDEXQuoteApi(AllowKey);
+            api.FunInitalQuot(0, "ZENTEDEX_" + Guid.NewGuid().ToString("N"));
+            api.Connect(0);
+            Thread.Sleep(500);
+
+            var disconnect = new Thread(api.Disconnect) { IsBackground = true };
+            disconnect.Start();
+            Assert.True(disconnect.Join(10000));
         }
     }
 }
