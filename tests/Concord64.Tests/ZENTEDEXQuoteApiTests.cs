@@ -56,6 +56,12 @@ namespace Concord64.Tests
                 server.Start();
                 api.Connect(5000);
                 Assert.True(TestWait.Until(() => api.ConnectState));
+                // a served tick shows that the client reads the pipe before the server closes it
+                Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "TXF", true, true));
+                Assert.True(TestWait.Until(() => server.IsSubscribed("TAIFEX", "TXF")));
+                Assert.True(server.PublishTick("TAIFEX", "TXF", new DateTime(2026, 12, 14, 9, 0, 5), 17001, 17000, 17002));
+                Assert.True(TestWait.Until(() => api.FunGetQuote("TAIFEX", "TXF", out double last) && last == 17001));
+                Thread.Sleep(100);
             }
 
             Assert.True(TestWait.Until(() => states.Contains("0 Pipe連線中斷")));
