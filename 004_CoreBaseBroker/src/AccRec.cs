@@ -213,8 +213,10 @@ namespace Core.BaseBroker
         {
             get
             {
-                // Wraps the registry's live value list in key order. It is not a snapshot.
-                return new ReadOnlyCollection<AccRec>(_GLOBAL_ACCRECS.Values);
+                // Wraps a snapshot of the registry's value list in key order, taken under the
+                // registry lock.
+                lock (_LOCKER)
+                    return new ReadOnlyCollection<AccRec>(new List<AccRec>(_GLOBAL_ACCRECS.Values));
             }
         }
 
@@ -228,7 +230,8 @@ namespace Core.BaseBroker
         {
             // Returns null when the key is unknown. It never creates a record.
             AccRec accRec = null;
-            _GLOBAL_ACCRECS.TryGetValue(accKey, out accRec);
+            lock (_LOCKER)
+                _GLOBAL_ACCRECS.TryGetValue(accKey, out accRec);
             return accRec;
         }
 

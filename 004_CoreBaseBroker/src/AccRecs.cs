@@ -138,9 +138,9 @@ namespace Core.BaseBroker
         public void SetPersistentString(string value)
         {
             // The list is cleared before parsing, so a null value throws after the old contents
-            // are gone. An empty value still yields one token and so one record.
+            // are gone. An empty value yields no token and so an empty list.
             Clear();
-            var tokens = value.Split(';');
+            var tokens = value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string token in tokens)
             {
                 Add(CreateByAccKey(token));

@@ -485,7 +485,7 @@ namespace Core.BaseBroker
         {
             if (_timeout != 0)
             {
-                _timeoutTimer?.Stop();
+                _timeoutTimer?.Dispose();
                 _timeoutTimer = new System.Timers.Timer();
                 _timeoutTimer.Interval = _timeout;
                 _timeoutTimer.Elapsed += new ElapsedEventHandler(timeoutTimer_Elapsed);

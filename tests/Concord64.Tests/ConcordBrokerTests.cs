@@ -68,6 +68,11 @@ namespace Concord64.Tests
             Assert.Equal(Branch + "-" + accNo + "-", acc.AccKey);
             Assert.Equal(AccMarket.TwFut, acc.AccMarket);
             Assert.IsType<ConcordsDigSgnCreater>(acc.DigSgnCreater);
+            // the list's persistent string loads back as the same list, an empty list's too
+            var copy = new AccRecs { PersistentString = list.PersistentString };
+            Assert.Equal(new[] { acc }, copy.ToArray());
+            copy.PersistentString = new AccRecs().PersistentString;
+            Assert.Empty(copy);
             Assert.True(TestWait.Until(() => states.Count == 3));
             Assert.Equal(new[] { StateFlag.Connecting, StateFlag.WaitAccount, StateFlag.Connected }, states.ToArray());
             Assert.True(broker.IsConnected && broker.CanSendOrder);
