@@ -235,6 +235,7 @@ namespace Core.PELRATOR
 
         bool _enableClearOrder = false;                       //啟用收盤清單
         int _timeToCloseOrder = 0;                            //時間判斷，自動清除洗價池資訊，觸價清單
+        int _lastTimeJobTime = 0;                             //上一次TimeJob的時間, 開始時為開始的時間
         bool _isConnected = false;
         private const int keepOrderDataDay = 90;
 

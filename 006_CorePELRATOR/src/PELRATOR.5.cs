@@ -213,8 +213,10 @@ namespace Core.PELRATOR
         private void OnOrderShowWindowReset()
         {
             // Clearing the last snapshot makes the next update send every current item as an add.
+            // The update runs off the window's thread: a background update holds the lock while it
+            // waits on that thread.
             _lastOrderShowViewItems = new MasterOrder_DataObject[0];
-            UpdateOrderShowWindow();
+            System.Threading.ThreadPool.QueueUserWorkItem(o => UpdateOrderShowWindow());
         }
 
         private void OrderShowWindowClosing(object sender, EventArgs e)
@@ -296,24 +298,15 @@ namespace Core.PELRATOR
                     var date2Orders = symbol.Value;
                     var now = DateTime.Now.Date;
 
-                    // A date later than today is moved back one year before sorting. This treats
-                    // it as belonging to the previous year.
+                    // A date later than today sorts as if moved back one year. This treats it as
+                    // belonging to the previous year; the date itself stays the key.
                     var dates = date2Orders.Keys.ToList();
-                    for (int i = 0; i < dates.Count; i++)
-                    {
-                        if (dates[i].Date > now)
-                        {
-                            dates[i] = dates[i].AddYears(-1);
-                        }
-                    }
-                    dates.Sort();
+                    dates.Sort((a, b) => (a.Date > now ? a.AddYears(-1) : a).CompareTo(b.Date > now ? b.AddYears(-1) : b));
 
                     // Dates are walked from newest to oldest. Today's orders never count toward
                     // the limit, so the result is today plus at most two earlier dates per symbol.
                     for (int i = dates.Count - 1; i >= 0 && cCount < 2; i--)
                     {
-                        // A date shifted back a year is only used if that shifted date also exists
-                        // as a key.
                         if (date2Orders.ContainsKey(dates[i]))
                         {
                             masterOrders.AddRange(date2Orders[dates[i]].Values.ToList());

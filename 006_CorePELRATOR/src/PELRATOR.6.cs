@@ -101,14 +101,12 @@ namespace Core.PELRATOR
                 InfoLog($"上下架狀態變更:{log.ToString()}");
                 SendAppNotify(EAPPNotificationType.StrategyLog, log.ToString());
 
-                // Converts the log into the format sent to the phone app. The "hh" pattern gives a
-                // 12-hour clock, so morning and afternoon times with the same clock reading
-                // produce the same string.
+                // Converts the log into the format sent to the phone app, on a 24-hour clock.
                 var log_FORTEST = new StrategyLog_ForAPP()
                 {
                     msg = log.Msg,
                     s_symb = log.StrategySymbol,
-                    time = log.LogTime.ToString("yyyyMMddhhmmss")
+                    time = log.LogTime.ToString("yyyyMMddHHmmss")
                 };
                 // The log is queued here and sent later by the state-change job, not sent inline.
                 _strategyStateChangeJobQueue.Enqueue(log_FORTEST);
@@ -146,17 +144,10 @@ namespace Core.PELRATOR
                     DateTime today = DateTime.Now.Date;
 
                     var keys = dic.Keys.ToList();
-                    // Dictionary keys that fall after today are moved back one year, so a key that
-                    // is really from late last year still sorts before today's orders.
-                    for (int i = 0; i < keys.Count; i++)
-                    {
-                        if (keys[i].Date > today)
-                        {
-                            keys[i] = keys[i].AddYears(-1);
-                        }
-                    }
-
-                    keys.Sort();
+                    // Dictionary keys that fall after today sort as if moved back one year, so a key
+                    // that is really from late last year still sorts before today's orders; the key
+                    // itself is looked up.
+                    keys.Sort((a, b) => (a.Date > today ? a.AddYears(-1) : a).CompareTo(b.Date > today ? b.AddYears(-1) : b));
                     // Walks the sorted keys from newest to oldest. Today's key does not count
                     // toward the limit of two, so the result holds today plus the two latest
                     // earlier trading days.

@@ -74,6 +74,9 @@ namespace Core.PELRATOR
                     });
                     _subscribedDictionary[SolacePublishTypeNames.StrategyActionLog] = true;
                     var lists = ShelvesLogStorageFile.LoadShelvesLogToList();
+                    // The file holds every state change, this run's too, so the strategy log
+                    // backlog is filled again from it.
+                    _strategyLogs = new ConcurrentQueue<StrategyLog_ForAPP>();
                     foreach (var item in lists)
                     {
                         if (_strategyLogs.Count > LOGINFOS_APP_MAX)
@@ -81,6 +84,7 @@ namespace Core.PELRATOR
                             StrategyLog_ForAPP _;
                             _strategyLogs.TryDequeue(out _);
                         }
+                        _strategyLogs.Enqueue(new StrategyLog_ForAPP() { msg = item.Msg, s_symb = item.StrategySymbol, time = item.LogTime.ToString("yyyyMMddHHmmss") });
                     }
                     // The strategy log backlog is copied under the lock that
                     // BroadcastAPPData_SubscribeStrategyLog drains it with.

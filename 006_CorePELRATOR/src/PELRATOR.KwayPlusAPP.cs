@@ -251,7 +251,7 @@ namespace Core.PELRATOR
                             case "h":
                                 {
                                     BelveLiaAPI.LastAppHeartBeatTime = DateTime.Now;
-                                    break;
+                                    return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.Success));
                                 }
                         }
                         return JsonHelper.Serialize(BuildAPPResponse((int)EAppSolaceRspCode.NotSupported));

@@ -137,8 +137,9 @@ namespace Core.PELRATOR
                     {
                         NotificationManager.Warning("載入Broker失敗[" + brokerKey + "]： " + ex.Message, null, 5000);
                         WarningLog("載入Broker失敗[" + brokerKey + "]： " + ex.Message + ", " + ex.GetSimplifiedStackTrace());
-                        // One broker failing to load ends Start before any broker connects.
-                        // IsConnectionBusy stays true in this case.
+                        // One broker failing to load ends Start before any broker connects, and
+                        // frees Start and Close again.
+                        IsConnectionBusy = false;
                         return;
                     }
                 }
@@ -302,6 +303,7 @@ namespace Core.PELRATOR
                 this._timer.Tick -= new EventHandler(this.Timer_TimeJob);
                 this._timer.Tick += new EventHandler(this.Timer_TimeJob);
                 this._timer.Interval = 1000;
+                this._lastTimeJobTime = DateTime.Now.Hour * 10000 + DateTime.Now.Minute * 100 + DateTime.Now.Second;
                 this._timer.Start();
             }
         }
@@ -309,9 +311,14 @@ namespace Core.PELRATOR
         {
             DateTime now = DateTime.Now;
             int time = now.Hour * 10000 + now.Minute * 100 + now.Second;
-            // Fires only when the second matches exactly. A tick that skips that second, for
-            // example because the UI thread is busy, skips the cancel for that day.
-            if (_enableClearOrder && this._timeToCloseOrder == time)
+            // Fires when the set second lies after the last tick and up to this one (across
+            // midnight too), so a tick that is late or skips that second, for example because the
+            // UI thread is busy, still cancels once that day.
+            int lastTime = this._lastTimeJobTime;
+            this._lastTimeJobTime = time;
+            if (_enableClearOrder && (lastTime <= time
+                ? lastTime < this._timeToCloseOrder && this._timeToCloseOrder <= time
+                : lastTime < this._timeToCloseOrder || this._timeToCloseOrder <= time))
             {
                 this.CancelAllOrder();
             }
@@ -481,6 +488,8 @@ namespace Core.PELRATOR
                 }
             }
             BrokerWrapper[] bks = _enableBrokerDic.Values.ToArray();
+            HashSet<BrokerWrapper> closedBks = new HashSet<BrokerWrapper>();
+            bool isDenied = false;
             foreach (Core.PELRATOR.SettingList.Setting set in _settingList.Values)
             {
                 Core.Setting.BaseSetting baseSet = set.Base;
@@ -489,21 +498,25 @@ namespace Core.PELRATOR
                     string msg = string.Format("{0}-禁止MC切斷連線, 如有需要請手動斷線!", baseSet.Type);
                     InfoLog(msg);
                     NotificationManager.Warning(msg, 5000);
-                    // One module that refuses disconnection clears the busy flag, while other
-                    // modules still go on to close their brokers.
-                    IsConnectionBusy = false;
+                    // One module that refuses disconnection clears the busy flag once the other
+                    // modules have gone on to close their brokers.
+                    isDenied = true;
                     continue;
                 }
                 bool checkOrder = baseSet.Common.CheckOrderDisconnect;
-                // A broker shared by several modules can be passed to CloseBroker more than once,
-                // once for each module that contains it.
+                // A broker shared by several modules is passed to CloseBroker once, by the first
+                // module that contains it.
                 foreach (var bk in bks)
                 {
-                    if (baseSet.ContainsBroker(bk.BrokerKey))
+                    if (baseSet.ContainsBroker(bk.BrokerKey) && closedBks.Add(bk))
                     {
                         CloseBroker(bk, checkOrder);
                     }
                 }
+            }
+            if (isDenied)
+            {
+                IsConnectionBusy = false;
             }
         }
 
@@ -843,7 +856,9 @@ namespace Core.PELRATOR
             }
             else if ((stateFlag == VerifyStateFlag.NoPermission
                  || stateFlag == VerifyStateFlag.TickOut
-                 || stateFlag == VerifyStateFlag.ServiceError) 
+                 || stateFlag == VerifyStateFlag.ServiceError
+                 || stateFlag == VerifyStateFlag.Timeout
+                 || stateFlag == VerifyStateFlag.Disconnect) 
                )
             {
                 BrokerWrapper bw;
@@ -853,8 +868,8 @@ namespace Core.PELRATOR
                 }
 
 
-                // A NoPermission, TickOut or ServiceError result for any one ID disconnects every
-                // enabled broker, not only the brokers using that ID.
+                // A NoPermission, TickOut, ServiceError, Timeout or Disconnect result for any one ID
+                // disconnects every enabled broker, not only the brokers using that ID.
                 foreach (BrokerWrapper bw2 in _enableBrokerDic.Values)
                 {
                     

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Core.BaseBroker;
 using Core.BelveLia;
 using Core.BelveLia.Enums;
+using Core.PELRATOR;
+using Core.Strategy;
 using FenviviaSolace.Net;
 using FenviviaSolace.Net.Native;
 using libOrderVerifyApi;
@@ -58,7 +61,7 @@ namespace Concord64.Tests
             _phone = new SolaceMessenger(service.TransportHost, "OrderV2", "default", "", 3, false, false);
             Assert.Equal(CatchedReturnCode.Success, _phone.Connect());
             _phone.OnReceive += r => _published.Enqueue((r.TopicName, BelveLiaAPITests.Unpack(r.BinaryAttachment, AppPwd)));
-            foreach (string topic in new[] { "dev1/signon", "dev2/signon", "dev1/Data/Log" })
+            foreach (string topic in new[] { "dev1/signon", "dev2/signon", "dev1/Data/Log", "dev1/Data/StrategyActionLog" })
                 _phone.SubscribeTopic($"{_user}/{topic}");
         }
 
@@ -76,14 +79,23 @@ namespace Concord64.Tests
             JObject accounts = Ask("dev1/Query", "{\"term\":\"Account\"}");
             Assert.Equal(AccKey + " 康和期貨", string.Join(" ", accounts["data"][0]["acct"], accounts["data"][0]["bk"]));
             Assert.Equal("0", (string)Ask("dev1/Subscribe", "{\"term\":\"Log\"}")["rspCode"]);
+            // the strategy logs on disk go to the phone that subscribes them, and a later one too
+            DateTime afternoon = DateTime.Today.AddHours(15.5);
+            ShelvesLogStorageFile.Write(ShelvesLogItem.BuildShelvesLog(afternoon, "T10TXF", "手動啟用規則"));
+            Assert.Equal("0", (string)Ask("dev1/Subscribe", "{\"term\":\"StrategyActionLog\"}")["rspCode"]);
+            typeof(PELRATOR).GetMethod("OnStrategyItemStateChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Engine, new object[] { afternoon.AddMinutes(1), "T10TXF", "手動關閉規則" });
+            var strategyLogs = _published.Where(p => p.topic.EndsWith("/StrategyActionLog")).SelectMany(p => JObject.Parse(p.json)["log"]);
+            Assert.True(TestWait.Until(() => strategyLogs.Count() == 2));
+            Assert.Equal(new[] { "手動啟用規則 " + afternoon.ToString("yyyyMMdd") + "153000", "手動關閉規則 " + afternoon.ToString("yyyyMMdd") + "153100" },
+                strategyLogs.Select(l => l["msg"] + " " + l["time"]));
             // a second device signs on: the first is signed off
             Assert.Equal("0", (string)Ask("signon", "{\"token\":\"dev2\"}")["rspCode"]);
 
-            Assert.True(TestWait.Until(() => _published.Count(p => p.topic.EndsWith("signon")) == 3 && _published.Any(p => p.topic.EndsWith("Log"))));
+            Assert.True(TestWait.Until(() => _published.Count(p => p.topic.EndsWith("signon")) == 3 && _published.Any(p => p.topic.EndsWith("/Log"))));
             Assert.Equal(new[] { "dev1 0", "dev1 -1", "dev2 0" }, _published.Where(p => p.topic.EndsWith("signon"))
                 .Select(p => p.topic.Split('/')[1] + " " + JObject.Parse(p.json)["state"]));
             var stamps = _published.Where(p => p.topic.EndsWith("signon")).Select(p => (string)JObject.Parse(p.json)["time"])
-                .Concat(_published.Where(p => p.topic.EndsWith("Log")).SelectMany(p => JObject.Parse(p.json)["log"].Select(l => (string)l["time"])));
+                .Concat(_published.Where(p => p.topic.EndsWith("/Log")).SelectMany(p => JObject.Parse(p.json)["log"].Select(l => (string)l["time"])));
             Assert.All(stamps, t => Assert.InRange((DateTime.Now - DateTime.ParseExact(t, "yyyyMMddHHmmss", null)).TotalMinutes, -1, 5));
         }
 

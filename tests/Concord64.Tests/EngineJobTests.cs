@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
@@ -8,6 +9,7 @@ using Core.PELRATOR;
 using Core.Setting.Future.SwitchMonth;
 using Core.Setting.OrderGroupList;
 using libOrderVerifyApi;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Concord64.Tests
@@ -71,11 +73,21 @@ namespace Concord64.Tests
 
             Engine.Dispose();
             OnEngineThread(Application.ExitThread);
+            // the working order was made by a strategy on a day after today (the clock has been set back since)
+            string workingFile = filledFile.Replace(filled.ToString("D10"), working.ToString("D10"));
+            Assert.True(TestWait.Until(() => File.Exists(workingFile)));
+            JObject workingData = JObject.Parse(File.ReadAllText(workingFile));
+            workingData["OrderGenerateTime"] = DateTime.Now.AddDays(1);
+            workingData["LinkedStrategyName"] = "T10TXF";
+            File.WriteAllText(workingFile, workingData.ToString());
             CreateEngine();
 
             var read = Engine.GetNowAllMasterOrderDatasForDisplay().Where(o => o.OrderID == filled || o.OrderID == working).OrderBy(o => o.OrderID);
             Assert.Equal(new[] { (filled, MasterOrderState.MasterFilled, 2.0), (working, MasterOrderState.Exception, 0.0) },
                 read.Select(o => (o.OrderID, o.State, o.OrigFilledQty)));
+            // and it is one of the strategies' orders left open
+            var incomplete = (MasterOrder_DataObject[])typeof(PELRATOR).GetMethod("GetNowAllIncompleteOrderDatas", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Engine, null);
+            Assert.Contains(incomplete, o => o.OrderID == working);
             Assert.True(Engine.GetMCOrderID() > working);
         }
 

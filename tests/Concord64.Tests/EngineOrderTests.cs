@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
 using Core.PELRATOR;
+using Core.Setting.BrokerConnect;
 using Core.Setting.OrderGroupList;
 using libOrderVerifyApi;
 using Xunit;
@@ -28,6 +31,21 @@ namespace Concord64.Tests
             Assert.False(Engine.IsConnected);
             Assert.DoesNotContain(BrokerStates, s => s.flag == StateFlag.Connected);
             Assert.Empty(AccountLists);
+
+            // the check's timeout (-98) and any other state refuse too, and Start can be asked
+            // again: the test hands the engine these results in place of the stand-in
+            var verifyApi = (OrderVerifyApi)typeof(PELRATOR).GetField("_verifyApi", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Engine);
+            MethodInfo onLogonState = typeof(PELRATOR).GetMethod("VerifyApi_OnLogonState", BindingFlags.NonPublic | BindingFlags.Instance);
+            verifyApi.OnLogonState -= (OrderVerifyApi.LogonStateEventHandler)Delegate.CreateDelegate(typeof(OrderVerifyApi.LogonStateEventHandler), Engine, onLogonState);
+            foreach (int state in new[] { -98, -1 })
+            {
+                int refusals = BrokerStates.Count(s => s.message?.StartsWith("下單機驗證失敗") == true);
+                OnEngineThread(() => Engine.Start());
+                Assert.Equal((StateFlag.Wait, "FENVIVIA 權限驗證中..."), BrokerStates.Last());
+                onLogonState.Invoke(Engine, new object[] { "", "", LoginID, state, "" });
+                Assert.True(TestWait.Until(() => BrokerStates.Count(s => s.message?.StartsWith("下單機驗證失敗") == true) > refusals));
+                Assert.False(Engine.IsConnectionBusy);
+            }
 
             PassCheck();
 
@@ -102,10 +120,23 @@ namespace Concord64.Tests
             // the refusal's disconnect stopped the daily clear; the host's next Start sets it going
             OnEngineThread(() => Engine.Start());
             Assert.True(DateTime.Now < clearTime);
+            // the engine's thread is busy over the clear's second, so its timer skips that second
+            OnEngineThread(() => Thread.Sleep(clearTime - DateTime.Now + TimeSpan.FromSeconds(1.5)));
             Assert.True(WaitReply(working, MasterOrderState.MasterCanceled, 15000));
             Assert.True(WaitReply(toModify, MasterOrderState.MasterCanceled));
             Assert.True(WaitReply(stop, MasterOrderState.MasterCanceled));
             Assert.Empty(DealReplies);
+        }
+
+        [Fact]
+        public void ABrokerThatFailsToLoadEndsStartAndLeavesStartAndCloseFree()
+        {
+            CreateEngine(setting => setting.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "未註冊期貨", ConnectID = LoginID, ConnectPwd = "pwd", ConnectHost = Host, Enable = true }));
+
+            OnEngineThread(() => Engine.Start());
+
+            Assert.False(Engine.IsConnectionBusy);
+            Assert.DoesNotContain(BrokerStates, s => s.flag == StateFlag.Wait);
         }
 
         [Fact]
