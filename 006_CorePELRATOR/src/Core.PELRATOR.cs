@@ -754,16 +754,13 @@ namespace Core.PELRATOR
 
         private void RemoveWaitVerifyBrokers_ThreadSafe(BrokerWrapper bk)
         {
-            // Same double check as the add: the list is modified only while _waitVerifyLock is
-            // held.
-            if (_waitVerifyBrokers.Contains(bk))
+            // The list is read only while _waitVerifyLock is held: an unlocked read while another
+            // broker is removed can miss this one, and then it would stay waiting.
+            lock (_waitVerifyLock)
             {
-                lock (_waitVerifyLock)
+                if (_waitVerifyBrokers.Contains(bk))
                 {
-                    if (_waitVerifyBrokers.Contains(bk))
-                    {
-                        _waitVerifyBrokers.Remove(bk);
-                    }
+                    _waitVerifyBrokers.Remove(bk);
                 }
             }
         }

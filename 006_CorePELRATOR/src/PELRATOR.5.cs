@@ -852,9 +852,9 @@ namespace Core.PELRATOR
             foreach (var pair in allData)
             {
                 var kv = pair.Split(splitKeyFlag);
-                // With duplicate keys the first value wins. Each pair must contain the key
-                // separator, or kv[1] throws.
-                if (!res.ContainsKey(kv[0]))
+                // With duplicate keys the first value wins. A piece without the key separator
+                // (such as the empty one after a last item separator) has no value and is skipped.
+                if (kv.Length > 1 && !res.ContainsKey(kv[0]))
                 {
                     res.Add(kv[0], kv[1]);
                 }
