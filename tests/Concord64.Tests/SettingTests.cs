@@ -265,30 +265,8 @@ namespace Concord64.Tests
             var disposed = NewFutureSetting(NewRegPath());
             disposed.Dispose();
             var peer = NewFutureSetting(NewRegPath());
-            peer.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "康和期貨", ConnectID = "A1", TimeJobs = "" });
             string regPath = NewRegPath();
             var setting = NewFutureSetting(regPath);
-            setting.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "康和期貨", ConnectID = "A1", TimeJobs = "" });
-
-            using (var form = new Core.Setting.Future.Forms.BrokerConnectForm(setting, BrokerManager.Manager.FutureTypeInfos))
-            {
-                form.Show();
-                Application.DoEvents();
-                var grid = (DataGridView)form.Controls.Find("dgvConnect", true).Single();
-                grid.Rows[0].Cells["TimeJobs"].Value = "0845~1345";
-                ((Button)form.Controls.Find("btnSave", true).Single()).PerformClick();
-            }
-
-            string saved = (string)Registry.CurrentUser.OpenSubKey(regPath + @"\Futures").GetValue("Connect");
-            Assert.Contains("\"TimeJobs\":\"0845~1345\"", saved);
-            Assert.Equal("0845~1345", peer.BrokerConnectInformations.Single().TimeJobs);
-        }
-
-        [Fact]
-        public void EveryEditedConnectionsTimeJobsReachTheOtherSettings()
-        {
-            var peer = NewFutureSetting(NewRegPath());
-            var setting = NewFutureSetting(NewRegPath());
             foreach (var s in new[] { peer, setting })
             {
                 s.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "康和期貨", ConnectID = "A1", TimeJobs = "" });
@@ -305,6 +283,9 @@ namespace Concord64.Tests
                 ((Button)form.Controls.Find("btnSave", true).Single()).PerformClick();
             }
 
+            string saved = (string)Registry.CurrentUser.OpenSubKey(regPath + @"\Futures").GetValue("Connect");
+            Assert.Contains("\"TimeJobs\":\"0845~1345\"", saved);
+            // every edited connection's time jobs reach the other settings
             Assert.Equal(new[] { "0845~1345", "1500~0500" }, peer.BrokerConnectInformations.Select(o => o.TimeJobs));
         }
 
