@@ -80,10 +80,12 @@ namespace Concord64.Tests
             {
                 server.Start();
                 api.Connect(5000);
-                Assert.True(TestWait.Until(() => api.ConnectState));
+                // a subscribe that the server reads shows that it took the connection before it closes
+                Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "TXF", true, true));
+                Assert.True(TestWait.Until(() => server.IsSubscribed("TAIFEX", "TXF")));
             }
             // The subscribe written to the closed pipe finds it broken.
-            Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "TXF", true, true));
+            Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "MXF", true, true));
             Assert.True(TestWait.Until(() => !api.ConnectState));
 
             api.Disconnect();
