@@ -80,6 +80,7 @@ namespace Concord64.Tests
             {
                 server.Start();
                 api.Connect(5000);
+                Assert.True(TestWait.Until(() => api.ConnectState));
                 // a subscribe that the server reads shows that it took the connection before it closes
                 Assert.Equal(0, api.FunSubscribeCommodity("TAIFEX", "TXF", true, true));
                 Assert.True(TestWait.Until(() => server.IsSubscribed("TAIFEX", "TXF")));
