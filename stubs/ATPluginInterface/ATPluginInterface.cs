@@ -1,9 +1,9 @@
 // Stand-in for the interfaces of the charting host's plug-in type library (ATPluginInterface),
-// which cannot be had. Its enums and structs are in part 001 (001_Core/src/ATPluginInterface);
+// which cannot be had. Its enums and structs are in src/ATPluginInterface (BrokerAPInterface.cs);
 // this file holds only the two interfaces that Core.BaseImplMCTP.BaseImplMCTP implements and
 // calls: the trading plug-in that the host drives, and the callback the host hands in to receive
 // the plug-in's reports. Each member hands on to one PELRATOR call or event (noted at each).
-// Since they name 001's types, src/Concord64.csproj compiles this file (a link) and Stubs.csproj
+// Since they name those types, src/Concord64.csproj compiles this file (a link) and Stubs.csproj
 // leaves it out.
 namespace ATPluginInterface
 {
