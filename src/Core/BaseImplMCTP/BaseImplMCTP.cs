@@ -18,9 +18,9 @@ namespace Core.BaseImplMCTP
     [ComVisible(true)]
     public abstract class BaseImplMCTP : IMTPA_BrokerPlugin, IDisposable
     {
-        /// <summary> 014 EVTEVIOApi 宣告的 allow key, PELRATOR 交給洗價機 </summary>
+        /// <summary> EVTEVIOApi 宣告的 allow key, PELRATOR 交給洗價機 </summary>
         private const string _WASH_API_ALLOW_KEY = "<ALLOW_KEY>";
-        /// <summary> 011 ZENTEDEXQuoteApi 宣告的 allow key </summary>
+        /// <summary> ZENTEDEXQuoteApi 宣告的 allow key </summary>
         private const string _QUOTE_API_ALLOW_KEY = "827A47D3-F6E8-4D77-A60A-08B022723A6A";
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Core.BaseImplMCTP
         private readonly ZENTEDEXQuoteApi _quoteApi;
         private IMTPA_BrokerCallback _callback;
 
-        /// <param name="flag">主程式的子類傳入的旗標 (原程式未見其用途, 保留)</param>
+        /// <param name="flag">主程式的子類傳入的旗標 (此類未使用)</param>
         protected BaseImplMCTP(MCKind kind, string regKey, string defaultLogPath, Icon logo, string caption, bool flag, params ETradeModule[] modules)
         {
             Caption = caption;
