@@ -14,7 +14,7 @@ using Xunit;
 namespace Concord64.Tests
 {
     /// <summary>
-    /// The host login (002): the DRM check refuses; what a passed login saves is read back by the
+    /// The host login (DalteZa): the DRM check refuses; what a passed login saves is read back by the
     /// settings and by ConnectionParams. The login's registry places come from the OEMDefaultData
     /// that the test login builds (its own keys, deleted afterwards); ConnectionParams' root is
     /// pointed at the test's key (the same collection as OrderVerifyApiTests, which does too).
