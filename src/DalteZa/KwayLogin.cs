@@ -39,8 +39,7 @@ namespace DalteZa
             if(loginfo.NeedUpdateComponent)
             {
                 string updExeFile = "ConcordComponent64.exe";
-                var defUrl = loign.OEMDefData;
-                string args = this.BuildUpdateArgs(loginfo, defUrl.BrokerWeb);
+                string args = this.BuildUpdateArgs(loginfo, loign.OEMDefData.BrokerWeb);
                 this.OpenUpdateProcess("康和期貨下單", updExeFile, args, null);
                 if (loginfo.NeedUpdateFource)
                     return false;

@@ -150,10 +150,10 @@ namespace DalteZa.Forms
 			DateTime now = DateTime.Now;
 
 			// MUILti安裝路徑中，log存放路徑
-			string mcLogPath = Path.Combine(Application.LocalUserAppDataPath.ToString(), "Logs");
+			string mcLogPath = Path.Combine(Application.LocalUserAppDataPath, "Logs");
 
 			// Zip 存放位置
-			string zipPath = Path.Combine(Application.LocalUserAppDataPath.ToString(), "MCLogZip");
+			string zipPath = Path.Combine(Application.LocalUserAppDataPath, "MCLogZip");
 			// One archive per minute, named with 12 digits (yyyyMMddHHmm). Opening again within
 			// the same minute replaces that zip.
 			string zipFileName = Path.Combine(zipPath, $@"{now.ToString("yyyyMMddHHmm")}.zip");
@@ -212,10 +212,9 @@ namespace DalteZa.Forms
 				return;
 			}
 
-			var m_BQLogin = this._brokerLogin;
 			try
 			{
-				var oemLogin = m_BQLogin.GetOEMLoginInformation(username, password, null);
+				var oemLogin = this._brokerLogin.GetOEMLoginInformation(username, password, null);
 
 				if (oemLogin != null && oemLogin.HasInfo)
 				{
