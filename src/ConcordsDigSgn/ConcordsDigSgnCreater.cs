@@ -36,13 +36,13 @@ namespace ConcordsDigSgn
             Signature = null;
             CertNo = null;
 
-            string ret001, sgn, certNo, msg;
-            ret001 = Signer_.GetSignature(IDNO, clearText, out sgn, out certNo, out msg);
+            string retCode, sgn, certNo, msg;
+            retCode = Signer_.GetSignature(IDNO, clearText, out sgn, out certNo, out msg);
             // "120" is the only return code taken as success; any other code is treated as a
             // failure and reported together with the client's message.
-            if (ret001 != "120")
+            if (retCode != "120")
             {
-                err = string.Format("{0} {1}", ret001, msg);
+                err = string.Format("{0} {1}", retCode, msg);
                 return false;
             }
 
