@@ -368,13 +368,13 @@ namespace Core.BaseBroker
             // Cleared first, so a failed load leaves no creator. CreateAssemblyObject returns an
             // error string on failure; the cast turns it into null and the message is dropped.
             DigSgnCreater = null;
-            var objectOrMsg = CreateAssemblyObject(dllFile, className) as DefaultDigSgnCreater;
+            var creater = CreateAssemblyObject(dllFile, className) as DefaultDigSgnCreater;
 
-            if (objectOrMsg == null)
+            if (creater == null)
             {
                 return false;
             }
-            return LoadDigSgnCreater(objectOrMsg, subjectName, userid);
+            return LoadDigSgnCreater(creater, subjectName, userid);
         }
         public  bool LoadDigSgnCreater(DefaultDigSgnCreater creater, string subjectName, string userid)
         {
@@ -457,7 +457,7 @@ namespace Core.BaseBroker
                     ex = ex.InnerException;
                 }
 
-                return "asmb->CreateInstance fail: " + className + "\r\nMsg=" + ex.Message + "\r\n" + ex.GetSimplifiedStackTrace().ToString();
+                return "asmb->CreateInstance fail: " + className + "\r\nMsg=" + ex.Message + "\r\n" + ex.GetSimplifiedStackTrace();
             }
             return "Cannot create object: " + className;
         }

@@ -24,11 +24,11 @@ namespace Core.BaseBroker
         /// </summary>
         private string orderKey = (BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0) % short.MaxValue).ToString();
         
-        private enum EWorK : int { Send, Cancel, QueryOrder, QueryInventory, CancelAll };
+        private enum EWork : int { Send, Cancel, QueryOrder, QueryInventory, CancelAll };
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         private struct TWorkOrder
         {
-            public EWorK work;
+            public EWork work;
             public Order order;
             public AccRec acc;
         };
@@ -252,7 +252,7 @@ namespace Core.BaseBroker
             {
                 switch (worder.work)
                 {
-                    case EWorK.Send:
+                    case EWork.Send:
                         // Sends and cancels rejected here are reported as SendFail. Rejected
                         // queries are only logged.
                         if (this.CanSendOrder)
@@ -267,7 +267,7 @@ namespace Core.BaseBroker
                         }
                         break;
 
-                    case EWorK.Cancel:
+                    case EWork.Cancel:
                         if (this.CanSendOrder)
                         {
                             InfoLog("執行刪單作業");
@@ -281,7 +281,7 @@ namespace Core.BaseBroker
 
                         break;
 
-                    case EWorK.QueryOrder:
+                    case EWork.QueryOrder:
                         if (this.CanSendOrder)
                         {
                             InfoLog("執行委託查詢");
@@ -293,7 +293,7 @@ namespace Core.BaseBroker
                         }
                         break;
 
-                    case EWorK.QueryInventory:
+                    case EWork.QueryInventory:
                         if (this.CanSendOrder)
                         {
                             InfoLog("執行庫存查詢");
@@ -305,7 +305,7 @@ namespace Core.BaseBroker
                         }
                         break;
 
-                    case EWorK.CancelAll:
+                    case EWork.CancelAll:
                         // CancelAll does not check CanSendOrder.
                         InfoLog("執行清除委託");
                         this.doCancelAllOrder();
@@ -512,7 +512,7 @@ namespace Core.BaseBroker
             {
                 TWorkOrder tempOrder;
                 tempOrder = default(TWorkOrder);
-                tempOrder.work = EWorK.Send;
+                tempOrder.work = EWork.Send;
                 tempOrder.order = order;
 
                 // 自動產生回報H編號
@@ -539,7 +539,7 @@ namespace Core.BaseBroker
             {
                 TWorkOrder tempOrder;
                 tempOrder = default(TWorkOrder);
-                tempOrder.work = EWorK.Send;
+                tempOrder.work = EWork.Send;
                 tempOrder.order = order;
                 if (string.IsNullOrEmpty(order.RegID)) order.RegID = $"{orderKey}{++regid}";
                 this.wpQueue.Enqueue(tempOrder);
@@ -562,8 +562,7 @@ namespace Core.BaseBroker
         /// <returns>簽章結果(格式:MIME standard)</returns>
         protected String SignRequest(DefaultDigSgnCreater sgnCreater, String reqString)
         {
-            var result = sgnCreater.Sign(reqString);
-            return result;
+            return sgnCreater.Sign(reqString);
         }
 
         virtual protected string GetSignNewOrderString(Order order)
@@ -580,7 +579,7 @@ namespace Core.BaseBroker
         {
             TWorkOrder tempOrder;
             tempOrder = default(TWorkOrder);
-            tempOrder.work = EWorK.Cancel;
+            tempOrder.work = EWork.Cancel;
             tempOrder.order = order;
             try
             {
@@ -599,7 +598,7 @@ namespace Core.BaseBroker
         {
             TWorkOrder tempOrder;
             tempOrder = default(TWorkOrder);
-            tempOrder.work = EWorK.Cancel;
+            tempOrder.work = EWork.Cancel;
             tempOrder.order = order;
             this.wpQueue.Enqueue(tempOrder);
             return true;
@@ -629,8 +628,8 @@ namespace Core.BaseBroker
             {
                 // Runs on the worker thread. Only orders in OrderOk or OrderPartFilled are cancelled,
                 // directly through doCancelOrder.
-                Order[] srch = _orderPool.WorkingOrders;
-                foreach (Order order in srch)
+                Order[] workingOrders = _orderPool.WorkingOrders;
+                foreach (Order order in workingOrders)
                 {
                     if (order.State == OrderState.OrderOk || order.State == OrderState.OrderPartFilled)
                     {
@@ -656,7 +655,7 @@ namespace Core.BaseBroker
         {
             TWorkOrder tempOrder;
             tempOrder = default(TWorkOrder);
-            tempOrder.work = EWorK.CancelAll;
+            tempOrder.work = EWork.CancelAll;
 
             try
             {
@@ -680,8 +679,7 @@ namespace Core.BaseBroker
 
             get
             {
-                int value = 0 + this._orderPool.WorkingOrders.Length;
-                return value;
+                return this._orderPool.WorkingOrders.Length;
             }
         }
         #endregion
@@ -699,7 +697,7 @@ namespace Core.BaseBroker
         {
             TWorkOrder tempOrder;
             tempOrder = default(TWorkOrder);
-            tempOrder.work = EWorK.QueryInventory;
+            tempOrder.work = EWork.QueryInventory;
             tempOrder.acc = acc;
             // Queries share the washing-price queue with that path's sends and cancels.
             this.wpQueue.Enqueue(tempOrder);
@@ -711,7 +709,7 @@ namespace Core.BaseBroker
         {
             TWorkOrder tempOrder;
             tempOrder = default(TWorkOrder);
-            tempOrder.work = EWorK.QueryOrder;
+            tempOrder.work = EWork.QueryOrder;
             tempOrder.acc = acc;
             this.wpQueue.Enqueue(tempOrder);
         }
