@@ -51,14 +51,13 @@ namespace Core.BusinessLogic.OrderSplit
         {
             List<Order> list = new List<Order>();
 
-            int max = MAX_QTY;
             int totalQty = Math.Abs(param.Quantity);
             Symbol symb = param.Symbol;
 
             // Only Limit orders in the HK market are capped at MAX_QTY per piece; others use
             // splitSize as given.
-            int xsplitSize = (param.Ptype == OrderPType.Limit && symb.Market == MarketType.HK) ?
-                Math.Min(splitSize, max) : splitSize;
+            int pieceSize = (param.Ptype == OrderPType.Limit && symb.Market == MarketType.HK) ?
+                Math.Min(splitSize, MAX_QTY) : splitSize;
 
             // Every piece keeps the sign of Quantity. For an HK limit with -12, the pieces are -5,
             // -5 and -2.
@@ -67,9 +66,8 @@ namespace Core.BusinessLogic.OrderSplit
             while (totalQty > 0)
             {
                 // The last piece takes whatever remains, so the pieces always sum to Quantity.
-                int size = Math.Min(xsplitSize, totalQty) * sign;
-                Order o = CreateOrder(broker, param, size);
-                list.Add(o);
+                int size = Math.Min(pieceSize, totalQty) * sign;
+                list.Add(CreateOrder(broker, param, size));
 
                 totalQty -= Math.Abs(size);
             }
