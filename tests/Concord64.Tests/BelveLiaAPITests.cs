@@ -29,7 +29,7 @@ using GlobalData = Core.GlobalData.GlobalData;
 namespace Concord64.Tests
 {
     /// <summary>
-    /// BelveLiaAPI (007) as it runs for MCKind.FenviviaPlus, over the vendor's service stand-in
+    /// Core.BelveLia.BelveLiaAPI as it runs for MCKind.FenviviaPlus, over the vendor's service stand-in
     /// under the host name that the code holds, with the permission handler doing what the engine's does.
     /// </summary>
     [Collection(nameof(ConnectionParams))]
