@@ -355,7 +355,7 @@ namespace Core.BelveLia
             object res_appPwd = _regKey.GetValue("AppPwd");
             if(res_appPwd == null)
             {
-                _ = string.Empty;
+                _appPwd = string.Empty;
             }
             else
             {
@@ -981,9 +981,7 @@ namespace Core.BelveLia
 
         public bool CheckPwdDiff()
         {
-            bool rtn = ChangeAppPwd(AppPwd, AppPwd, out _,false);
-
-            return !rtn;
+            return !ChangeAppPwd(AppPwd, AppPwd, out _,false);
         }
 
         private void AutoRenewToken()
@@ -1366,9 +1364,8 @@ namespace Core.BelveLia
             }
 
             AESCrypter crypter = new AESCrypter(Encoding, pwd, pwd);
-            byte[] gZipByte = Core.Gzip.GZip.UnGzip(dncryptByAppPwd ? crypter.Decrypt(data) : data);
-            string jsonStr = Encoding.GetString(gZipByte);
-            return jsonStr;
+            byte[] jsonBytes = Core.Gzip.GZip.UnGzip(dncryptByAppPwd ? crypter.Decrypt(data) : data);
+            return Encoding.GetString(jsonBytes);
         }
 
         private string[] GetAccountAndPwdFromDatafeed()
