@@ -1,6 +1,6 @@
 /*
  * Stand-in for Windows' kernel32.dll under Mono on Linux: only LoadLibrary, GetProcAddress and
- * FreeLibrary, which 009's OBDERAApi calls to load its native library, over dlopen, dlsym and
+ * FreeLibrary, which libOBDERAApi.OBDERAApi calls to load its native library, over dlopen, dlsym and
  * dlclose. Mono finds this file by the name it probes for "kernel32.dll" (libkernel32.so) in the
  * program's folder. As on Windows, a bare file name is looked for first in the program's folder
  * (the folder this library sits in).

@@ -1,6 +1,6 @@
 /*
  * Stand-in for libOBDERAApi.dll, the native client of the maker's order-machine permission
- * server, which cannot be had. 009's OBDERAApi loads it and looks up these three exports. It is
+ * server, which cannot be had. libOBDERAApi.OBDERAApi loads it and looks up these three exports. It is
  * a licence check and this stand-in always refuses: every FunOpenStart is answered, off the
  * caller's thread, through the registered callback with state 30 (no permission), the account
  * and password it was given and the ID (mc) it was asked for.
