@@ -24,10 +24,10 @@ namespace Core.BusinessLogic.Concession
             UnitPrice = unit;
         }
 
-		public bool InRange(double position)
+		public bool InRange(double price)
 		{
 			// The upper bound is exclusive, so a price equal to Top falls in the next band.
-			return position >= Under && position < Top;
+			return price >= Under && price < Top;
 		}
     }
 }

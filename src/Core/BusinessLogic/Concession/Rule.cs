@@ -9,9 +9,9 @@ namespace Core.BusinessLogic.Concession
     /// </summary>
     public class Rule
 	{
-		public const double MIN_VALUE = -1.7976931348623157E+308;
+		public const double MIN_VALUE = double.MinValue;
 
-		public const double MAX_VALUE = 1.7976931348623157E+308;
+		public const double MAX_VALUE = double.MaxValue;
 
 		public static Rule Default = new Rule();
 
@@ -136,9 +136,9 @@ namespace Core.BusinessLogic.Concession
 		/// Returns the first band containing the price, or null when none does, in which case each
 		/// step moves by 1.
 		/// </summary>
-		private LinkedListNode<Rank> FindRankNode(double position) {
+		private LinkedListNode<Rank> FindRankNode(double price) {
 			for (var current = Ranks.First; current != null; current = current.Next) {
-				if (current.Value.InRange(position)) {
+				if (current.Value.InRange(price)) {
 					return current;
 				}
 			}

@@ -33,13 +33,13 @@ namespace Core.BusinessLogic.Concession
                     // Every line is parsed as a rule, so a blank or malformed line throws
                     // ArgumentException and stops the load.
                     while ((line = reader.ReadLine()) != null) {
-                        var child = new Rule(line);
+                        var rule = new Rule(line);
 
                         // A later line with the same key replaces the earlier one.
-                        if (result.ContainsKey(child.Key)) {
-                            result[child.Key] = child;
+                        if (result.ContainsKey(rule.Key)) {
+                            result[rule.Key] = rule;
                         } else {
-                            result.Add(child.Key, child);
+                            result.Add(rule.Key, rule);
                         }
                     }
                 }
