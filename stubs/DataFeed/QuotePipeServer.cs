@@ -1,5 +1,5 @@
 // Stand-in for the charting host's datafeed: the local named-pipe quote server that
-// libZENTEDEXQuoteApi.ZENTEDEXQuoteApi (part 011) connects to. The real server belongs to the
+// libZENTEDEXQuoteApi.ZENTEDEXQuoteApi connects to. The real server belongs to the
 // host and cannot be had. This one speaks the same text protocol: it takes the client's
 // "S|exch|comm|Deal" / "U|exch|comm|Deal" commands, answers a subscribe with
 // "S|exch|comm|S|<last price>|$", and sends the ticks it is given for subscribed commodities as
