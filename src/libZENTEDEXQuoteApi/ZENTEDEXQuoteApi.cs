@@ -123,7 +123,7 @@ namespace libZENTEDEXQuoteApi
         class SubscribeObj
         {
             public string Exch { get; set; }
-            public string Conn { get; set; }
+            public string Comm { get; set; }
         }
 
         public bool IsStop { get; private set; }
@@ -212,7 +212,7 @@ namespace libZENTEDEXQuoteApi
                                                 _resend.Add(new SubscribeObj()
                                                 {
                                                     Exch = arData[1],
-                                                    Conn = arData[2],
+                                                    Comm = arData[2],
                                                 });
                                             }
                                         }
@@ -239,22 +239,20 @@ namespace libZENTEDEXQuoteApi
                                                 System.Threading.Thread.Sleep(5000);
                                                 InfoLog(string.Format("{0}--行情Api 重新訂閱商品[{1}]:({2})", DateTime.Now.ToLocalTime(), ouput_type, msg));
                                                 foreach (var p in param)
-                                                    SendSubscribe(true, p.Exch, p.Conn);
+                                                    SendSubscribe(true, p.Exch, p.Comm);
                                             });
                                         }
                                         break;
                                     case "T":
                                         InfoLog(string.Format("{0}--行情Api 訂閱失敗，五秒後嘗試重新訂閱商品[{1}]:({2})", DateTime.Now.ToLocalTime(), ouput_type, msg));
-                                        var exch1 = arData[1];
-                                        var comm1 = arData[2];
                                         // Unlike "C", a "T" reply queues one timed task for this
                                         // commodity. TimeoutResendThread sends it once ResendTime
                                         // has passed.
                                         var resendTask = new SubscribeResendTask()
                                         {
                                             sub = true,
-                                            exch = exch1,
-                                            symb = comm1,
+                                            exch = arData[1],
+                                            symb = arData[2],
                                             ResendTime = DateTime.Now.AddSeconds(5),
                                         };
                                         lock (_resendTasksLocker)
@@ -369,10 +367,10 @@ namespace libZENTEDEXQuoteApi
                     // 處理 _CycSubQuote
                     if (_CycSubQuote.Count > 0)
                     {
-                        object TickDataObj = _CycSubQuote.Dequeue();
-                        if (TickDataObj is sSubCommQuote)
+                        object queuedRequest = _CycSubQuote.Dequeue();
+                        if (queuedRequest is sSubCommQuote)
                         {
-                            sSubCommQuote sSCQ = (sSubCommQuote)TickDataObj;
+                            sSubCommQuote sSCQ = (sSubCommQuote)queuedRequest;
                             funDoProcessSubscribe(sSCQ);
                         }
                     }
@@ -736,7 +734,7 @@ namespace libZENTEDEXQuoteApi
         private void Run_Display()
         {
             var _dicDpPrice = new Dictionary<string, sDisPlayQuote>();
-            var dateTime = DateTime.Now;
+            var nextFlushTime = DateTime.Now;
             while (m_bStartTD)
             {
                 try
@@ -759,15 +757,15 @@ namespace libZENTEDEXQuoteApi
                         Thread.Sleep(100);
                     }
 
-                    var iNowDate = DateTime.Now;
-                    // The first flush happens on the first pass, because dateTime starts at the
+                    var now = DateTime.Now;
+                    // The first flush happens on the first pass, because nextFlushTime starts at the
                     // current time. After that, flushes run about one second apart.
-                    if (iNowDate >= dateTime)
+                    if (now >= nextFlushTime)
                     {
                         foreach (KeyValuePair<string, sDisPlayQuote> keyValuePair in _dicDpPrice)
                             OnDisplay?.Invoke(keyValuePair.Value.cExch, keyValuePair.Value.cComm,
                                 keyValuePair.Value.dDealPri, keyValuePair.Value.dBidPri, keyValuePair.Value.dAskPri);
-                        dateTime = iNowDate.AddSeconds(1);
+                        nextFlushTime = now.AddSeconds(1);
                         _dicDpPrice.Clear();
                     }
                 }
@@ -804,30 +802,30 @@ namespace libZENTEDEXQuoteApi
 
         public bool IsExistAll(T flag)
         {
-            long value = Convert.ToInt64(this.Exist);
-            long value2 = Convert.ToInt64(flag);
+            long bits = Convert.ToInt64(this.Exist);
+            long flagBits = Convert.ToInt64(flag);
             // Example: with Exist = 0b0110, flag 0b0010 gives true here, and flag 0b0011 gives
             // false because not every bit is set.
-            return (value & value2) == value2;
+            return (bits & flagBits) == flagBits;
         }
         public bool IsExistSome(T flag)
         {
-            long value = Convert.ToInt64(this.Exist);
-            long value2 = Convert.ToInt64(flag);
+            long bits = Convert.ToInt64(this.Exist);
+            long flagBits = Convert.ToInt64(flag);
             // True if any bit of flag is set in Exist. A flag of 0 always gives false.
-            return (value & value2) > 0L;
+            return (bits & flagBits) > 0L;
         }
         public bool IsUpdateAll(T flag)
         {
-            long value = Convert.ToInt64(this.Update);
-            long value2 = Convert.ToInt64(flag);
-            return (value & value2) == value2;
+            long bits = Convert.ToInt64(this.Update);
+            long flagBits = Convert.ToInt64(flag);
+            return (bits & flagBits) == flagBits;
         }
         public bool IsUpdateSome(T flag)
         {
-            long value = Convert.ToInt64(this.Update);
-            long value2 = Convert.ToInt64(flag);
-            return (value & value2) > 0L;
+            long bits = Convert.ToInt64(this.Update);
+            long flagBits = Convert.ToInt64(flag);
+            return (bits & flagBits) > 0L;
         }
     }
 }
