@@ -18,7 +18,7 @@ namespace Core.BaseImplMCTP
     [ComVisible(true)]
     public abstract class BaseImplMCTP : IMTPA_BrokerPlugin, IDisposable
     {
-        /// <summary> 014 EVTEVIOApi 宣告的 allow key, PELRATOR 交給洗價機 </summary>
+        /// <summary> libEVTEVIOApi.EVTEVIOApi 宣告的 allow key, PELRATOR 交給洗價機 </summary>
         private const string _WASH_API_ALLOW_KEY = "<ALLOW_KEY>";
         /// <summary> libZENTEDEXQuoteApi.ZENTEDEXQuoteApi 宣告的 allow key </summary>
         private const string _QUOTE_API_ALLOW_KEY = "827A47D3-F6E8-4D77-A60A-08B022723A6A";
