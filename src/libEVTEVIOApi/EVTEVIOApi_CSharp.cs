@@ -250,7 +250,7 @@ namespace libEVTEVIOApi
                     strMsg += string.Format("-> 洗價機有此商品(bTop:{0}, dTouchPrice{1})", _SWMO_UNION.bTop, _SWMO_UNION.dTouchPrice);
                     TraceLog(strMsg);
 
-                    int iPosIdx = 0;
+                    int iHitCount = 0;
                     List<int> lstHitId = new List<int>();
 
                     // The buy-side list is sorted by dPrice1 from high to low, and dTouchPrice is
@@ -282,7 +282,7 @@ namespace libEVTEVIOApi
                                 }
                                 continue;
                             }
-                            iPosIdx++;
+                            iHitCount++;
                             lstHitId.Add(_SWMO.iOrderId);
                             TraceLog(string.Format("{0}--洗價機 觸價 序號:{1} 交易所:{2} 商品:{3} 價格:{4} 單別:{5} 市價:{6}", DateTime.Now.ToLocalTime(), _SWMO.iOrderId, _SWMO.cExch, _SWMO.cComm, _SWMO.dPrice1, _SWMO.enLS, TQPD.LastPrice));
 
@@ -321,7 +321,7 @@ namespace libEVTEVIOApi
                                 continue;
                             }
 
-                            iPosIdx++;
+                            iHitCount++;
                             lstHitId.Add(_SWMO.iOrderId);
                             TraceLog(string.Format("{0}--洗價機 觸價 序號:{1} 交易所:{2} 商品:{3} 價格:{4} 單別:{5} 市價:{6}", DateTime.Now.ToLocalTime(), _SWMO.iOrderId, _SWMO.cExch, _SWMO.cComm, _SWMO.dPrice1, _SWMO.enLS, TQPD.LastPrice));
 
@@ -337,8 +337,8 @@ namespace libEVTEVIOApi
                     // This must run before the removals below: if every order hits, LWMO would be
                     // empty and LWMO[0] would throw. The count equals the number of hits, one
                     // release per order that had one subscribe.
-                    if (iPosIdx > 0)
-                    { OnUnSubscribeQuote?.Invoke(_SWMO_UNION.LWMO[0].cExch, _SWMO_UNION.LWMO[0].cComm, iPosIdx); }
+                    if (iHitCount > 0)
+                    { OnUnSubscribeQuote?.Invoke(_SWMO_UNION.LWMO[0].cExch, _SWMO_UNION.LWMO[0].cComm, iHitCount); }
 
                     // Hits are removed after the loop because a List cannot change while foreach
                     // walks it. LWMO and LOrderId are parallel, so one index removes the same
@@ -491,7 +491,6 @@ namespace libEVTEVIOApi
                     {
                         OnUnSubscribeQuote?.Invoke(sOrder.cExch, sOrder.cComm);
 
-                        sWMOrder _SWMO = _SWMO_UNION.LWMO[iPosIdx];
                         _SWMO_UNION.LWMO.RemoveAt(iPosIdx);
                         _SWMO_UNION.LOrderId.RemoveAt(iPosIdx);
                         iCheck = 1;
