@@ -26,7 +26,7 @@ namespace Core.Strategy
                 if (instance.R4 != null) instance.R4.IsChecked = (value == EStrategyDirection.Large);
                 // The value written back is the same one, so WPF raises no further change and the
                 // callback does not loop.
-                instance.SelectedDirection = (EStrategyDirection)e.NewValue;
+                instance.SelectedDirection = value;
             }
         }
 

@@ -153,16 +153,16 @@ namespace Core.Strategy
                 return ERuleRangeConflictType.FatalConflict;
             }
 
-            double tradeableThReferenceValue = 0;
-            double stopLossThValue = 0;
+            double ownValue = 0;
+            double opponentValue = 0;
             switch (unitType)
             {
                 case EStrategyUnitType.Delta:
                 case EStrategyUnitType.Percentage:
                 case EStrategyUnitType.Value:
                 default:
-                    tradeableThReferenceValue = this.Value;
-                    stopLossThValue = opponent.Value;
+                    ownValue = this.Value;
+                    opponentValue = opponent.Value;
                     break;
             }
 
@@ -172,7 +172,7 @@ namespace Core.Strategy
                 {
                     // A tie here implies different directions, because identical rules returned
                     // above, so strict Large wins over LargeOrEqual.
-                    if (tradeableThReferenceValue == stopLossThValue)
+                    if (ownValue == opponentValue)
                     {
                         if (this.Direction == EStrategyDirection.Large)
                         {
@@ -183,7 +183,7 @@ namespace Core.Strategy
                             return ERuleRangeConflictType.Lose;
                         }
                     }
-                    else if (tradeableThReferenceValue > stopLossThValue)
+                    else if (ownValue > opponentValue)
                     {
                         return ERuleRangeConflictType.Win;
                     }
@@ -197,7 +197,7 @@ namespace Core.Strategy
                 {
                     // Mirror of the Large side: a strict Less wins a tie, otherwise the smaller
                     // threshold wins.
-                    if (tradeableThReferenceValue == stopLossThValue)
+                    if (ownValue == opponentValue)
                     {
                         if (this.Direction == EStrategyDirection.Less)
                         {
@@ -209,7 +209,7 @@ namespace Core.Strategy
                         }
 
                     }
-                    else if (tradeableThReferenceValue < stopLossThValue)
+                    else if (ownValue < opponentValue)
                     {
                         return ERuleRangeConflictType.Win;
                     }
@@ -224,7 +224,7 @@ namespace Core.Strategy
             {
                 // Opposite sides. A tie overlaps only when both bounds are inclusive (≧ x with ≦ x
                 // share x). A lower bound below the opponent's upper bound always overlaps.
-                if (tradeableThReferenceValue == stopLossThValue)
+                if (ownValue == opponentValue)
                 {
                     if (this.Direction == EStrategyDirection.LargeOrEqual && opponent.Direction == EStrategyDirection.LessOrEqual)
                     {
@@ -236,7 +236,7 @@ namespace Core.Strategy
                     }
 
                 }
-                else if (tradeableThReferenceValue < stopLossThValue)
+                else if (ownValue < opponentValue)
                 {
                     return ERuleRangeConflictType.FatalConflict;
 
@@ -248,14 +248,14 @@ namespace Core.Strategy
             }
             else
             {
-                if (tradeableThReferenceValue == stopLossThValue)
+                if (ownValue == opponentValue)
                 {
                     if (this.Direction == EStrategyDirection.LessOrEqual && opponent.Direction == EStrategyDirection.LargeOrEqual)
                         return ERuleRangeConflictType.FatalConflict;
                     else
                         return ERuleRangeConflictType.NoneConflict;
                 }
-                else if (tradeableThReferenceValue > stopLossThValue)
+                else if (ownValue > opponentValue)
                 {
                     return ERuleRangeConflictType.FatalConflict;
                 }

@@ -66,7 +66,7 @@ namespace Core.Strategy
         private static void OnOnShelvesValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RuleListItem ins = d as RuleListItem;
-            (d as RuleListItem).StartMethod_Label.Text = e.NewValue?.ToString();
+            ins.StartMethod_Label.Text = e.NewValue?.ToString();
             // The icon follows the text: null, empty or whitespace-only text collapses it, so a
             // condition with no text leaves no gap in its row.
             ins.OnShelvesIcon.Visibility = string.IsNullOrWhiteSpace(e.NewValue?.ToString()) ? Visibility.Collapsed : Visibility.Visible;
@@ -82,7 +82,7 @@ namespace Core.Strategy
         private static void OnOffShelvesValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RuleListItem ins = d as RuleListItem;
-            (d as RuleListItem).StopMethod_Label.Text = e.NewValue?.ToString();
+            ins.StopMethod_Label.Text = e.NewValue?.ToString();
             // Same rule as the start icon: the red icon shows only when the stop text has
             // non-whitespace content.
             ins.OffShelvesIcon.Visibility = string.IsNullOrWhiteSpace(e.NewValue?.ToString()) ? Visibility.Collapsed : Visibility.Visible;

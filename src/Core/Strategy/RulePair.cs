@@ -151,8 +151,8 @@ namespace Core.Strategy
             Rule targetRule = checkOnRule ? this.OnRule : this.OffRule;
             Rule OppositionRule = checkOnRule ? this.OffRule : this.OnRule;
             double rightValue = 0;
-            bool IsTrueA = false;
-            bool IsTrueB = false;
+            bool targetRuleTrue = false;
+            bool opponentNegationTrue = false;
             if (!targetRule.Enable)
             {
                 return false;
@@ -167,11 +167,11 @@ namespace Core.Strategy
                 case EStrategyUnitType.Value: rightValue = targetRule.Value; break;
             }
 
-            IsTrueA = new ComparisonPair() { Direction = targetRule.Direction, leftValue = leftInput, rightValue = rightValue }.IsTrue;
+            targetRuleTrue = new ComparisonPair() { Direction = targetRule.Direction, leftValue = leftInput, rightValue = rightValue }.IsTrue;
 
 
             // Only a Lose result adds the negated opponent condition, matching the "&" line of the
-            // display text. Win, NoneConflict and FatalConflict leave IsTrueB true, so this rule
+            // display text. Win, NoneConflict and FatalConflict leave opponentNegationTrue true, so this rule
             // alone decides.
             if (OppositionRule.Enable && targetRule.GetRuleRangeConflictType(OppositionRule, this.StrategyUnitType) == ERuleRangeConflictType.Lose)
             {
@@ -190,14 +190,14 @@ namespace Core.Strategy
                     case EStrategyDirection.LessOrEqual: opDirection = EStrategyDirection.Large; break;
                     case EStrategyDirection.Less: opDirection = EStrategyDirection.LargeOrEqual; break;
                 }
-                IsTrueB = new ComparisonPair() { Direction = opDirection, leftValue = leftInput, rightValue = rightValue }.IsTrue;
+                opponentNegationTrue = new ComparisonPair() { Direction = opDirection, leftValue = leftInput, rightValue = rightValue }.IsTrue;
 
             }
             else
             {
-                IsTrueB = true;
+                opponentNegationTrue = true;
             }
-            if (IsTrueA && IsTrueB)
+            if (targetRuleTrue && opponentNegationTrue)
             {
                 // Reuses the simple display string, so the message shows the narrowed range
                 // whenever this rule loses.

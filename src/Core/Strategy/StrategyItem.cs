@@ -288,8 +288,7 @@ namespace Core.Strategy
                         TimeString = TimeString.Substring(0, TimeString.Length - 2);
                         string Hour = TimeString;
 
-                        string ShowingTimeString = Hour + ":" + Minute;
-                        return ShowingTimeString;
+                        return Hour + ":" + Minute;
                     }
                 }
                 catch
@@ -655,7 +654,7 @@ namespace Core.Strategy
         /// <returns></returns>
         public StrategyItem_DataObject MakeData()
         {
-            StrategyItem_DataObject Output = new StrategyItem_DataObject()
+            return new StrategyItem_DataObject()
             {
                 // 基本資訊
                 AccountInfo = this.AccountInfo,
@@ -679,7 +678,6 @@ namespace Core.Strategy
                 TotalTrades = this.TotalTrades,
                 Win = this.Win,
             };
-            return Output;
         }
 
         /// <summary>

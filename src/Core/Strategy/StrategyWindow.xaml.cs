@@ -398,7 +398,7 @@ namespace Core.Strategy
         {
             get
             {
-                List<StrategyItem> rules = new List<StrategyItem>(StrategyItems);
+                List<StrategyItem> items = new List<StrategyItem>(StrategyItems);
                 Comparison<StrategyItem> comp = null;
 
                 comp = new Comparison<StrategyItem>((rl, rr) =>
@@ -493,11 +493,11 @@ namespace Core.Strategy
 
                     return k;
                 });
-                rules.Sort(comp);
+                items.Sort(comp);
                 // Every read of the ranking resets the timer, so KeepRefreshThread's 10-second
                 // check counts from the last time the grid re-read it, from whatever source.
                 LastProfitRankRefreshTime = DateTime.Now;
-                return new ObservableCollection<StrategyItem>(rules);
+                return new ObservableCollection<StrategyItem>(items);
             }
         }
 
@@ -1002,9 +1002,8 @@ namespace Core.Strategy
                 {
                     InfoLog(string.Format("儲存Reg資料:key={0}", item.Key));
                     string serializedData = JsonHelper.Serialize(item.Value);
-                    string key_strategySymbol = item.Key;
                     using (RegistryKey ruleKey = _regKey.CreateSubKey("ActionRules"))
-                        ruleKey.SetValue(key_strategySymbol, serializedData);
+                        ruleKey.SetValue(item.Key, serializedData);
                 }
                 catch (Exception ex)
                 {
@@ -1156,8 +1155,8 @@ namespace Core.Strategy
         {
             InfoLog(string.Format("刪除Reg資料:{0}", ruleName));
             using RegistryKey ruleKey = _regKey.CreateSubKey("ActionRules");
-            string[] esvName = ruleKey.GetValueNames();
-            foreach (string strName in esvName)
+            string[] valueNames = ruleKey.GetValueNames();
+            foreach (string strName in valueNames)
             {
                 if (strName == ruleName)
                 {
@@ -1195,13 +1194,13 @@ namespace Core.Strategy
                             // strategies shows MinValue as its last update.
                             DateTime lastUpdateDateTime = new DateTime();
 
-                            MasterSymbolStrategyViewItem item2 = item.Value;
+                            MasterSymbolStrategyViewItem viewItem = item.Value;
                             // The handler gets a ref to the local copy. Reassigning it changes
                             // only what this pass aggregates into, not the dictionary entry.
-                            OnNeedUpdateMasterSymbolStrategyData?.Invoke(ref item2);
+                            OnNeedUpdateMasterSymbolStrategyData?.Invoke(ref viewItem);
 
                             int subPosition = 0;
-                            foreach (StrategyItem subStrategyItem in item2.StrategyItems)
+                            foreach (StrategyItem subStrategyItem in viewItem.StrategyItems)
                             {
                                 // StrategyPosition is the plain sum of the strategies'
                                 // MarketPosition. Example: 2 and -1 give 1.
@@ -1209,14 +1208,14 @@ namespace Core.Strategy
                                 if(subStrategyItem.LastUpdateDateTime > lastUpdateDateTime)
                                     lastUpdateDateTime = subStrategyItem.LastUpdateDateTime;
                             }
-                            item2.StrategyPosition = subPosition;
-                            item2.LastUpdateDateTime = lastUpdateDateTime;
+                            viewItem.StrategyPosition = subPosition;
+                            viewItem.LastUpdateDateTime = lastUpdateDateTime;
 
                             // BeginInvoke only queues the notification, so this thread does not
                             // wait on the UI thread while holding the master-symbol lock.
                             this.Dispatcher?.BeginInvoke(new Action(() =>
                             {
-                                item2.CallPropertyChanged("StrategyItems");
+                                viewItem.CallPropertyChanged("StrategyItems");
                             }));
                         }
                     }
