@@ -21,7 +21,7 @@ using Xunit;
 namespace Concord64.Tests
 {
     /// <summary>
-    /// The settings (013) as the engine creates and uses them, each test under registry keys of
+    /// The settings (Core.Setting) as the engine creates and uses them, each test under registry keys of
     /// its own that it deletes afterwards. Saving a connection saves every live setting of the
     /// process (BaseSetting's static set), so these run apart from the other tests that create
     /// settings (the login's and the start's, in the same collection).
