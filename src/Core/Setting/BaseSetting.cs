@@ -97,16 +97,16 @@ namespace Core.Setting
             };
 
             _sideUIThread.CreateControl();
-            var gwWorker = new System.Threading.Thread(() =>
+            var sideThread = new System.Threading.Thread(() =>
             {
                 System.Windows.Forms.Application.Run(_sideUIThread);
             });
 
             // WinForms dialogs need an STA thread. As a background thread, it does not keep the
             // process alive after the main UI exits.
-            gwWorker.SetApartmentState(System.Threading.ApartmentState.STA);
-            gwWorker.IsBackground = true;
-            gwWorker.Start();
+            sideThread.SetApartmentState(System.Threading.ApartmentState.STA);
+            sideThread.IsBackground = true;
+            sideThread.Start();
         }
 
         private static HashSet<BaseSetting> _SETTINGS = new HashSet<BaseSetting>();
@@ -129,7 +129,7 @@ namespace Core.Setting
             _inventoryGrop.OnInventoryCollectionChanged += OnInventoryCollectionChanged;
             // Joining the static set lets SyncConnectInformationTimeJobs push shared values from
             // one instance to every other live instance.
-            RegistrySetting(this);
+            RegisterSetting(this);
         }
 
         public BaseSetting(MCKind kind, string regPath, string caption, string defaultLogPath) : this()
@@ -198,7 +198,7 @@ namespace Core.Setting
         public int ReconnectWaitSeconds { get; set; }
         public bool EnableClearOrder { get; set; }
 
-        private static void RegistrySetting(BaseSetting setting)
+        private static void RegisterSetting(BaseSetting setting)
         {
             lock (_LOCK)
             {
@@ -1033,15 +1033,15 @@ namespace Core.Setting
         {
             RegistryKey config = this._regRoot;
 
-            var rega = config.GetValue("LogPath");
-            if (rega != null)
+            var logPath = config.GetValue("LogPath");
+            if (logPath != null)
             {
-                this.LogPath = rega.ToString();
+                this.LogPath = logPath.ToString();
             }
             // A missing or unreadable keep-days value becomes 0.
             int keepDays = 0;
-            var a = config.GetValue("LogKeepDays");
-            if (int.TryParse(a?.ToString(), out keepDays))
+            var keepDaysValue = config.GetValue("LogKeepDays");
+            if (int.TryParse(keepDaysValue?.ToString(), out keepDays))
             {
                 this.LogKeepDays = keepDays;
             }

@@ -225,45 +225,45 @@ namespace Core.Setting
             // Pairs are split on ',' and then on '=', so a value containing either character is
             // dropped by the Length check below. Unknown keys are ignored, and keys that are
             // absent keep their current values.
-            foreach (string kb in str.Split(','))
+            foreach (string pair in str.Split(','))
             {
-                string[] kasoc = kb.Split('=');
-                if (kasoc.Length != 2) continue;
-                switch (kasoc[0])
+                string[] kv = pair.Split('=');
+                if (kv.Length != 2) continue;
+                switch (kv[0])
                 {
                     case "DisconnectDeny":
                         // Only the exact text "True" turns a flag on; "true" or any other spelling
                         // reads as false, which matches what bool.ToString writes in ToSerialize.
-                        DisconnectDeny = (kasoc[1] == "True") ? true : false;
+                        DisconnectDeny = (kv[1] == "True") ? true : false;
                         break;
                     case "CheckOrderDisconnect":
-                        CheckOrderDisconnect = (kasoc[1] == "True") ? true : false;
+                        CheckOrderDisconnect = (kv[1] == "True") ? true : false;
                         break;
                     case "CheckCloseOrder":
-                        CheckCloseOrder = (kasoc[1] == "True") ? true : false;
+                        CheckCloseOrder = (kv[1] == "True") ? true : false;
                         break;
                     case "CheckWashPriceRange":
-                        CheckWashPriceRange = (kasoc[1] == "True") ? true : false;
+                        CheckWashPriceRange = (kv[1] == "True") ? true : false;
                         break;
                     case "WashPriceRange":
-                        int each;
+                        int range;
                         // A value that is not an integer sets WashPriceRange to 0 rather than
                         // leaving the previous value in place.
-                        int.TryParse(kasoc[1], out each);
-                        WashPriceRange = each;
+                        int.TryParse(kv[1], out range);
+                        WashPriceRange = range;
                         break;
                     case "SendApp":
-                        bool sb;
+                        bool sendApp;
                         // Unlike VerifyOnStart, a value bool.TryParse cannot read sets SendApp to
                         // false.
-                        bool.TryParse(kasoc[1], out sb);
-                        SendApp = sb;
+                        bool.TryParse(kv[1], out sendApp);
+                        SendApp = sendApp;
                         break;
                     case "VerifyOnStart":
                         bool tmp = true;
                         // An unparsable value keeps VerifyOnStart on, so a damaged entry never
                         // silently turns start-up verification off.
-                        if (bool.TryParse(kasoc[1], out tmp))
+                        if (bool.TryParse(kv[1], out tmp))
                         {
                             VerifyOnStart = tmp;
                         }

@@ -71,29 +71,29 @@ namespace Core.Setting.Stock.Forms
                 return;
             }
 
-            string tx;
+            string stateText;
             switch (flag)
             {
                 case StateFlag.Connecting:
                 // Disconnecting shows the same in-progress text as Connecting.
                 case StateFlag.Disconnecting:
-                    tx = "連線中...";
+                    stateText = "連線中...";
                     break;
                 case StateFlag.Connected:
                 case StateFlag.Success:
-                    tx = "恭喜! 您的連線測試成功!";
+                    stateText = "恭喜! 您的連線測試成功!";
                     this.tbNote.Text = "";
                     break;
                 // Any other flag counts as failure, and the broker's message goes into the note
                 // box.
                 default:
-                    tx = "很抱歉! 您的連線測試失敗!";
+                    stateText = "很抱歉! 您的連線測試失敗!";
                     this.tbNote.Text = message;
                     break;
 
             }
 
-            this.SetlbConnectstateText(tx);
+            this.SetlbConnectstateText(stateText);
         }
 
         private void OnCanTradeAccList(AccRecs accs, string errmsg)
