@@ -33,7 +33,7 @@ namespace Core.Setting
         private WashStateForm _washStateForm;
         private string _switchMonthKeyName;
         private RegistryKey _switchMonthKey { get { return RegistryKeyRepository.RegistryHelper.Reopen(_switchMonthKeyName); } set { _switchMonthKeyName = value?.Name; } }
-        private bool _isSymbolNameTraning;
+        private bool _isUpdatingOrderSettingSymbol;
         private object _symbolMonthLock = new object();
         private Dictionary<string, string> _symbolMonthMods = new Dictionary<string, string>();
         public override SettingType Type { get; } = SettingType.Futures;
@@ -226,11 +226,10 @@ namespace Core.Setting
         /// </summary>
         public override bool TryGetSwitchMonthModeYM(string mod, out string YM)
         {
-            string key = mod;
             // Read under the lock that the refresh thread takes when it adds to the cache.
             lock (_symbolMonthMods)
             {
-                if (_symbolMonthMods.TryGetValue(key, out YM))
+                if (_symbolMonthMods.TryGetValue(mod, out YM))
                 {
                     return true;
                 }
@@ -247,8 +246,8 @@ namespace Core.Setting
         {
             // This flag stops overlapping runs between the constructor and the 30-second refresh
             // thread.
-            if (_isSymbolNameTraning) return;
-            _isSymbolNameTraning = true;
+            if (_isUpdatingOrderSettingSymbol) return;
+            _isUpdatingOrderSettingSymbol = true;
 
             // The groups are copied under the list's lock: the UI thread reloads or refills them
             // (LoadRegistry, SwitchMonthForm) while this runs on the refresh thread.
@@ -293,7 +292,7 @@ namespace Core.Setting
                 }
             }
 
-            _isSymbolNameTraning = false;
+            _isUpdatingOrderSettingSymbol = false;
         }
 
         #endregion
@@ -467,8 +466,7 @@ namespace Core.Setting
 
         private void NmConnectState_Click(object sender, EventArgs e)
         {
-            Form form = _BrokerConnectStateForm;
-            ShowAndBringToFront(form, false);
+            ShowAndBringToFront(_BrokerConnectStateForm, false);
         }
 
         private void NmConnectSetting_Click(object sender, EventArgs e)
@@ -498,8 +496,7 @@ namespace Core.Setting
 
         private void NmLogShow_Click(object sender, EventArgs e)
         {
-            Form form = _LogShowForm;
-            ShowAndBringToFront(form, false);
+            ShowAndBringToFront(_LogShowForm, false);
         }
 
         private void NmLogUpload_Click(object sender, EventArgs e)
@@ -529,7 +526,7 @@ namespace Core.Setting
         /// </summary>
         private void SetNotifyIconByMCKind(NotifyIcon icon, MCKind kind)
         {
-            Icon icon2 = GlobalData.GetInstance().Logo ?? Resources.FenviviaFuture;
+            Icon defaultIcon = GlobalData.GetInstance().Logo ?? Resources.FenviviaFuture;
 
             switch (kind)
             {
@@ -558,7 +555,7 @@ namespace Core.Setting
 
                 default:
                     icon.Text = "【期】示範下單機";
-                    icon.Icon = icon2; break;
+                    icon.Icon = defaultIcon; break;
             }
         }
 
@@ -696,17 +693,17 @@ namespace Core.Setting
             RegistryKey key = _switchMonthKey;
             string[] names = key.GetValueNames();
             // Working from a copy keeps the registry writes apart from later changes to the list.
-            Dictionary<string, SwitchMonthGroup> cahnge = _switchMonthGroupList.ToDictionary(k => k.Key, v => v.Value);
+            Dictionary<string, SwitchMonthGroup> groups = _switchMonthGroupList.ToDictionary(k => k.Key, v => v.Value);
 
             // 移除刪除的
-            IEnumerable<string> remove = names.Except<string>(cahnge.Keys);
+            IEnumerable<string> remove = names.Except<string>(groups.Keys);
             foreach (var name in remove)
             {
                 key.DeleteValue(name);
             }
 
             // 改變或新增
-            foreach (var kvp in cahnge)
+            foreach (var kvp in groups)
             {
                 key.SetValue(kvp.Key, kvp.Value.ToString());
             }
@@ -811,15 +808,13 @@ namespace Core.Setting
             // untouched, so it is tried again on the next tick.
             if (broker?.IsConnected != true)
             {
-                string errMsg = "轉倉失敗: [" + state.Key + "] 無可用連線。";
-                WarningLog(errMsg);
+                WarningLog("轉倉失敗: [" + state.Key + "] 無可用連線。");
                 return;
             }
 
             if (state.SwitchInventory == null)
             {
-                string errMsg = "轉倉失敗: [" + state.Key + "]無轉倉模組。";
-                WarningLog(errMsg);
+                WarningLog("轉倉失敗: [" + state.Key + "]無轉倉模組。");
                 return;
             }
 
@@ -1003,10 +998,10 @@ namespace Core.Setting
         /// </summary>
         protected override void UpdateInventoryQuantity(InventoryState state, int qty, Order order = null)
         {
-            bool same = _rollingOrders.Contains(order);
-            state.AddQuantity(qty, same);
+            bool isRollingCloseFill = _rollingOrders.Contains(order);
+            state.AddQuantity(qty, isRollingCloseFill);
 
-            if (same)
+            if (isRollingCloseFill)
             {
                 InfoLog("轉倉[" + state.Key + "] : 舊倉庫存更新 Order=" + order);
                 // The order stays tracked until it is fully filled, because partial fills can

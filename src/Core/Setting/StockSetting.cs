@@ -229,55 +229,55 @@ namespace Core.Setting
         {
             nmDisconnect.Name = "nmDisconnect";
             nmDisconnect.Text = "【證】切斷交易連線";
-            nmDisconnect.Image = (Image)Properties.Resources.Disconnect;
+            nmDisconnect.Image = Properties.Resources.Disconnect;
             nmDisconnect.Click += NmDisconnect_Click;
             nmConnectState.Name = "nmConnectState";
             nmConnectState.Text = "【證】連線狀態";
-            nmConnectState.Image = (Image)Properties.Resources.GvMonitorViewer;
+            nmConnectState.Image = Properties.Resources.GvMonitorViewer;
             nmConnectState.Click += NmConnectState_Click;
             nmConnectSetting.Name = "nmConnectSetting";
             nmConnectSetting.Text = "【證】連線參數設定";
-            nmConnectSetting.Image = (Image)Properties.Resources.ConnParams;
+            nmConnectSetting.Image = Properties.Resources.ConnParams;
             nmConnectSetting.Click += NmConnectSetting_Click;
            
             nmOrderSetting.Name = "OrderSetting";
             nmOrderSetting.Text = "【證】委託參數設定";
-            nmOrderSetting.Image = (Image)Properties.Resources.OrderManager;
+            nmOrderSetting.Image = Properties.Resources.OrderManager;
             nmOrderSetting.Click += NmOrderSetting_Click;
             nmCommonSetting.Name = "CommonSetting";
             nmCommonSetting.Text = "【證】一般參數設定";
-            nmCommonSetting.Image = (Image)Properties.Resources.CommonSettings;
+            nmCommonSetting.Image = Properties.Resources.CommonSettings;
             nmCommonSetting.Click += NmCommonSetting_Click;
             nmInventory.Name = "nmInventory";
             nmInventory.Text = "【證】庫存部位";
-            nmInventory.Image = (Image)Properties.Resources.InventoryRollOver;
+            nmInventory.Image = Properties.Resources.InventoryRollOver;
             nmInventory.Click += NmInventory_Click;
             nmAlarmSetting.Name = "nmAlarmSetting";
             nmAlarmSetting.Text = "【證】警示狀態 及 設定";
-            nmAlarmSetting.Image = (Image)Properties.Resources.AlarmSetting;
+            nmAlarmSetting.Image = Properties.Resources.AlarmSetting;
             nmAlarmSetting.Click += NmAlarmSetting_Click;
             nmLogShow.Name = "nmLogShow";
             nmLogShow.Text = "【證】Log 檢視器";
-            nmLogShow.Image = (Image)Properties.Resources.LogViewer;
+            nmLogShow.Image = Properties.Resources.LogViewer;
             nmLogShow.Click += NmLogShow_Click;
             nmLogUpload.Name = "nmLogUpload";
             nmLogUpload.Text = "【證】Log上傳";
-            nmLogUpload.Image = (Image)Properties.Resources.LogViewer;
+            nmLogUpload.Image = Properties.Resources.LogViewer;
             nmLogUpload.Click += NmLogUpload_Click;
 
             nmWashState.Name = "nmWashState";
             nmWashState.Text = "洗價狀態視窗";
-            nmWashState.Image = (Image)Properties.Resources.LogViewer;
+            nmWashState.Image = Properties.Resources.LogViewer;
             nmWashState.Click += NmWashState_Click;
 
             nmOrderShow.Name = "nmOrderShow";
             nmOrderShow.Text = "委託狀態視窗狀態";
-            nmOrderShow.Image = (Image)Properties.Resources.LogViewer;
+            nmOrderShow.Image = Properties.Resources.LogViewer;
             nmOrderShow.Click += NmOrderShow_Click;
 
             nmNotifyBind.Name = "nmNotifyBind";
             nmNotifyBind.Text = "行動通知設定視窗";
-            nmNotifyBind.Image = (Image)Properties.Resources.CommonSettings;
+            nmNotifyBind.Image = Properties.Resources.CommonSettings;
             nmNotifyBind.Click += NmNotifyBind_Click;
 
             nmStrategy.Name = "nmStrategy";
@@ -365,15 +365,15 @@ namespace Core.Setting
         /// </summary>
         private void NmDisconnect_Click(object sender, EventArgs e)
         {
-            List<string> key = new List<string>();
+            List<string> brokers = new List<string>();
             foreach (var setting in BrokerConnectInformations)
             {
                 if (setting.Enable && !String.IsNullOrEmpty(setting.Broker))
                 {
-                    key.Add(setting.BrokerKey);
+                    brokers.Add(setting.BrokerKey);
                 }
             }
-            DisconnectBroker(key.ToArray());
+            DisconnectBroker(brokers.ToArray());
         }
 
         private void NmConnectState_Click(object sender, EventArgs e)
@@ -430,17 +430,17 @@ namespace Core.Setting
         private void NmWashState_Click(object sender, EventArgs e)
         {
             var isVisible = false;
-            var abox = _WashStateForm;
-            if(abox != null)
+            var form = _WashStateForm;
+            if(form != null)
             {
-                isVisible = abox.Visible;
+                isVisible = form.Visible;
             }
 
-            ShowAndBringToFront(abox);
+            ShowAndBringToFront(form);
 
-            if(!isVisible && abox.Visible)
+            if(!isVisible && form.Visible)
             {
-                abox.Reload();
+                form.Reload();
             }
         }
 
