@@ -190,8 +190,7 @@ namespace RegistryKeyRepository
         {
             string value = GetValue(name);
             if (value == null) return defaulValue;
-            T result = JsonHelper.Deserialize<T>(value);
-            return result;
+            return JsonHelper.Deserialize<T>(value);
         }
     }
 }

@@ -85,8 +85,7 @@ namespace RegistryKeyRepository
         {
             // Values of any kind other than string, such as binary, come back as null here instead
             // of throwing.
-            string result = key.GetValue(name, defaultValue) as string;
-            return result;
+            return key.GetValue(name, defaultValue) as string;
         }
 
         /// <summary>
@@ -181,10 +180,10 @@ namespace RegistryKeyRepository
                 var keys = sr.GetValueNames();
                 // Each value's data is read as a string and deserialized on its own. A value
                 // written by other code that is not JSON fails at this point.
-                foreach (var key2 in keys)
+                foreach (var valueName in keys)
                 {
-                    string value = sr.GetValue(key2, "") as string;
-                    dict.Add(key2, JsonHelper.Deserialize<TValue>(value));
+                    string value = sr.GetValue(valueName, "") as string;
+                    dict.Add(valueName, JsonHelper.Deserialize<TValue>(value));
                 }
             }
             return dict;
@@ -216,8 +215,7 @@ namespace RegistryKeyRepository
             // A missing value gives defaulValue.
             string value = GetValue(key, name);
             if (value == null) return defaulValue;
-            T result = JsonHelper.Deserialize<T>(value);
-            return result;
+            return JsonHelper.Deserialize<T>(value);
         }
 
         /// <summary>
