@@ -1,6 +1,6 @@
 // Stand-in for WPF's PresentationFramework assembly, for Mono only (Mono has no WPF). It holds the
 // types that the plug-in's running code names, so that classes with fields of window types load:
-// Window, the Application that 017's IndependentUIThread starts, and the XAML style connector.
+// Window, the Application that Core.UI's IndependentUIThread starts, and the XAML style connector.
 // Application.Run returns at once without raising Startup: there is no WPF UI thread under Mono, so
 // IndependentUIThread.Dispatcher stays null and the engine goes on without its WPF windows.
 // Under .NET Framework the real PresentationFramework in the GAC is loaded instead.
