@@ -25,12 +25,12 @@ namespace Core.UI
                     DateTime t1 = DateTime.Now;
                     while (!settingDone)
                     {
-                        // The constant goes to Thread.Sleep, which takes milliseconds, so this
-                        // polls every 10 ms. The 10-second limit is the literal on the next line.
+                        // The constant also goes to Thread.Sleep, which takes milliseconds, so
+                        // this polls every 10 ms.
                         Thread.Sleep(CHECK_INITIALIZED_SECONDS);
                         // If Startup has not fired within 10 seconds, the getter returns null, so
                         // callers must check for it.
-                        if ((DateTime.Now - t1).TotalSeconds >= 10) return null;
+                        if ((DateTime.Now - t1).TotalSeconds >= CHECK_INITIALIZED_SECONDS) return null;
                     }
                 }
                 return _app.Dispatcher;

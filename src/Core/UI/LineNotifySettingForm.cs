@@ -18,24 +18,22 @@ namespace Core.UI
         private Button Submit_Button;
         private Label label2;
 
-        private string TradingSerrverTegRoot = string.Empty;
+        private string TradingServerRegRoot = string.Empty;
 
         public LineNotifySettingForm(string regPath)
         {
             InitializeComponent();
-            TradingSerrverTegRoot = regPath;
+            TradingServerRegRoot = regPath;
             // CreateSubKey opens the key or creates it under the current user, so opening the form
             // creates the path even if nothing is ever saved.
             using RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regPath);
             if (regKey == null) return;
 
-            object isSaveObj = regKey.GetValue("LineNotifyToken");
+            object savedToken = regKey.GetValue("LineNotifyToken");
 
-            if (isSaveObj == null) return;
+            if (savedToken == null) return;
 
-            String str = isSaveObj.ToString();
-
-            this.Token_TextBox.Text = str;
+            this.Token_TextBox.Text = savedToken.ToString();
         }
 
         /// <summary>
@@ -43,7 +41,7 @@ namespace Core.UI
         /// </summary>
         private void Submit_Button_Click(object sender, EventArgs e)
         {
-            using RegistryKey regKey = Registry.CurrentUser.CreateSubKey(TradingSerrverTegRoot);
+            using RegistryKey regKey = Registry.CurrentUser.CreateSubKey(TradingServerRegRoot);
             if (regKey != null)
             {
                 // An empty box is stored as is. The label says that an empty token sends no

@@ -324,13 +324,13 @@ namespace Core.UI
             // Type.GetProperties on an interface returns only the members it declares itself, not
             // those of interfaces it inherits. Each listed property needs a setter on the
             // interface, or SetValue throws and the constructor fails.
-            PropertyInfo[] array = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
-            for (int i = 0; i < array.Length; i++)
+            PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            for (int i = 0; i < properties.Length; i++)
             {
-                object value = array[i].GetValue(source);
+                object value = properties[i].GetValue(source);
                 // The setters here do not depend on each other, so the order of reflected
                 // properties does not matter.
-                array[i].SetValue(this, value);
+                properties[i].SetValue(this, value);
             }
         }
 

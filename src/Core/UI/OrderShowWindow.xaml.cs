@@ -131,16 +131,16 @@ namespace Core.UI
         /// <summary>
         /// 刪除
         /// </summary>
-        /// <param name="idx"></param>
-        public void Delete(int[] idx)
+        /// <param name="orderIDs"></param>
+        public void Delete(int[] orderIDs)
         {
             Dispatcher?.Invoke(() =>
             {
-                foreach (var index in idx)
+                foreach (var orderID in orderIDs)
                 {
-                    if (_orderDatas.ContainsKey(index))
+                    if (_orderDatas.ContainsKey(orderID))
                     {
-                        _orderDatas.Remove(index);
+                        _orderDatas.Remove(orderID);
                     }
                 }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OrderDatas)));
