@@ -1,6 +1,6 @@
 // Stand-in for the message broker vendor's .NET client API (SolaceSystems.Solclient.Messaging),
 // which is not served. It holds only the members that the maker's wrapper FenviviaSolace.Net
-// (part 034) calls. There is no network: a session connects to the in-process router
+// (src/FenviviaSolace/Net) calls. There is no network: a session connects to the in-process router
 // (SolaceRouter) that was opened under the host name of its SessionProperties.Host, so the host
 // names that the code holds are only keys here. A session subscribes topics, publishes, sends a
 // request that waits for the first reply up to its timeout, and answers a request it received;
