@@ -53,13 +53,13 @@ namespace KwayCollections
             // One slot is always kept empty, so a full queue (next end equals begin) can be told
             // apart from an empty one (end equals begin). The queue holds at most iMax items in
             // iMax + 1 slots.
-            if (m_iBeg == this.Add(m_iEnd))
+            if (m_iBeg == this.NextIndex(m_iEnd))
             {
                 return false; // QUEUE IS FULL
             }
 
             m_Data[m_iEnd] = obj;
-            m_iEnd = this.Add(m_iEnd);
+            m_iEnd = this.NextIndex(m_iEnd);
             return true;
         }
 
@@ -75,7 +75,7 @@ namespace KwayCollections
             if (this.Count > 0)
             {
                 obj = m_Data[m_iBeg];
-                m_iBeg = this.Add(m_iBeg);
+                m_iBeg = this.NextIndex(m_iBeg);
             }
             return obj;
         }
@@ -111,7 +111,7 @@ namespace KwayCollections
         /// <summary>
         /// Returns the next index, wrapping from the last slot back to 0.
         /// </summary>
-        private int Add(int iIDX)
+        private int NextIndex(int iIDX)
         {
             if (iIDX == m_iMax - 1)
             { 

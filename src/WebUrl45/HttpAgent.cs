@@ -122,12 +122,12 @@ namespace WebUrl45
             string content;
             if (_contentType == EHttpContentType.Json)
             {
-                Dictionary<string, string> obj = new Dictionary<string, string>();
+                Dictionary<string, string> fields = new Dictionary<string, string>();
                 foreach (var item in _data)
                 {
-                    obj[item.Key] = item.Value;
+                    fields[item.Key] = item.Value;
                 }
-                content = JsonConvert.SerializeObject(obj);
+                content = JsonConvert.SerializeObject(fields);
                 request.ContentType = "application/json; charset=" + Encoding.WebName;
             }
             else
