@@ -1,1017 +1,830 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
-using System.Threading;
-using System.Windows.Forms;
+using KwayCollections;
 using Core.BaseBroker;
-using Core.BusinessLogic;
-using Core.BusinessLogic.OrderSplit;
+using KwayMockExchange;
 using Core.PELRATOR.SettingList;
-using Core.BelveLia.Enums;
 using Core.MCOrderInterface;
+using Core.Strategy;
+using Core.UI;
+using Logger;
 using Core.Setting;
-using Core.Setting.Alarm;
-using DiffSnapshotLib;
-using KwayExceptionLib;
+using libEVTEVIOApi;
 using libOrderVerifyApi;
-using Microsoft.Win32;
+using EnBrokerage = libOrderVerifyApi.EnBrokerage;
 using PopupNotification;
-using ExtLib.Enum;
-
+using RegistryKeyRepository;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Timers;
+using System.Windows;
+using System.Windows.Forms;
+using Core.GlobalData;
+using Core.BelveLia;
+using Microsoft.Win32;
+using Core.BelveLia.APPJson;using Core.BelveLia.Enums;using Core.PELRATOR.WebApiForm;
 namespace Core.PELRATOR
 {
+    using System.IO;
+    using MasterOrderDataFileItem = Tuple<string, Core.MCOrderInterface.MasterOrder_DataObject>;
+    using PublishAppDataJobItem = Tuple<string, string>;
+    using WashStateData = Tuple<string, double>;
+    /// <summary>
+    /// CSTC物件類別，觸價引擎、報表、AP之間的橋樑，也是CSTC功能的集合體和方法
+    /// </summary>
     public partial class PELRATOR : IDisposable
     {
-        #region 宣告 
+        #region private
 
-        #region 連線管理
-        /// <summary>
-        /// 交易系統整體連線狀態
-        /// true:全部連線 false:斷線中
-        /// </summary>
-        public bool IsConnected
-        {
-            get { return _isConnected; }
-            private set { _isConnected = value; }
-            
-        }
-        /// <summary>
-        /// Merges the accounts reported by connected brokers with the accounts configured in each
-        /// module. Duplicates appear only once.
-        /// </summary>
-        public string[] GetAccountList()
-        {
-            HashSet<string> list = new HashSet<string>();
-            //此閥連上的所有帳號
-            foreach (KeyValuePair<string, BrokerWrapper> item in _enableBrokerDic)
-            {
-                if (item.Value.Acclist != null)
-                {
-                    foreach (BaseBroker.AccRec acc in item.Value.Acclist)
-                    {
-                        list.Add(acc.AccKey);
-                    }
-                } 
-            }
-            //設定檔內的所有帳號群
-            foreach (KeyValuePair<ETradeModule, Core.PELRATOR.SettingList.Setting> item in _settingList)
-            {
-                foreach (string key in item.Value.Base.OrderAccountList.Keys)
-                {
-                    list.Add(key);
-                }
-            }
-            return list.ToArray();
-        }
+        private bool disposedValue = false;        // 偵測多餘的呼叫
+
         #endregion
-
-        #endregion Definition
-
-        #region 初始化
-
-        /// <summary>
-        /// 啟動連線
-        /// </summary>
-        public void Start(bool doTestConnect = false)
-        {
-            // Start and Close share the busy flag, so only one connect or disconnect sequence runs
-            // at a time.
-            lock (_connectionLocker)
-            {
-                if (IsConnectionBusy)
-                {
-                    InfoLog("連線或斷線執行中:禁止連線");
-                    PopupNotification.NotificationManager.Information("連線或斷線執行中:禁止連線", 3000);
-                    return;
-                }
-                else
-                {
-                    IsConnectionBusy = true;
-                }
-            }
-            
-            SetDayChangeTimer();
-            bool hasActiveModules = false;
-
-            // Only brokers loaded during this start are tracked. Earlier wrappers stay cached in
-            // _brokerWrapperDic.
-            _enableBrokerDic.Clear();
-
-            foreach (KeyValuePair<ETradeModule, Core.PELRATOR.SettingList.Setting> item in _settingList)
-            {
-                Core.Setting.BaseSetting set = item.Value.Base;
-                // The saved account list is cleared on every start and is filled again by the
-                // accounts each broker reports.
-                set.AccList.Clear();
-                set.SaveAccList();
-
-                if (set.InventoryCommonSetting.UpdateMode == Setting.Inventory.InventoryUpdate.Restart)
-                {
-                    set.ClearAllInventory();
-                }
-                InfoLog(string.Format("[{0}] Start", item.Key));
-                if (item.Value.Base is FutureSetting)
-                {
-                    FutureSetting fset = item.Value.Base as FutureSetting;
-                    InfoLog(string.Format("轉倉模組內容: {0}", fset.SwitchMonthGroupList));
-                }
-                foreach (var csi in item.Value.BrokerConnectInformations)
-                {
-                    Core.Setting.BrokerConnect.BrokerConnectInformation info = csi as Core.Setting.BrokerConnect.BrokerConnectInformation;
-                    string brokerKey = info.BrokerKey;
-
-                    try
-                    {
-                        if (info.Enable)
-                        {
-                            BrokerWrapper bw = LoadBroker(item.Value, info);
-                            if (!_enableBrokerDic.ContainsKey(brokerKey))
-                            {
-                                _enableBrokerDic.Add(brokerKey, bw);
-                            }
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        NotificationManager.Warning("載入Broker失敗[" + brokerKey + "]： " + ex.Message, null, 5000);
-                        WarningLog("載入Broker失敗[" + brokerKey + "]： " + ex.Message + ", " + ex.GetSimplifiedStackTrace());
-                        // One broker failing to load ends Start before any broker connects, and
-                        // frees Start and Close again.
-                        IsConnectionBusy = false;
-                        return;
-                    }
-                }
-            }
-
-            //連線流程
-            foreach (BrokerWrapper bk in _enableBrokerDic.Values.ToArray())
-            {
-                hasActiveModules = true;
-                CheckVerifyAndConnect(bk);
-                
-            }
-            if (_enableBrokerDic.Count > 0)
-            {
-                // Only the first module's clear-order settings are used, even when several modules
-                // are loaded. A time that does not parse turns clearing off.
-                var firstSettingBase = _settingList.First().Value.Base;
-                _enableClearOrder = firstSettingBase.EnableClearOrder;
-                TimeSpan time;
-                if (TimeSpan.TryParse(firstSettingBase.TimeToClearOrder, out time))
-                {
-                    // Packs the time as HHmmss into an int, e.g. 13:45:30 becomes 134530, to match
-                    // the value Timer_TimeJob builds each tick.
-                    _timeToCloseOrder = time.Hours * 10000 + time.Minutes * 100 + time.Seconds;
-                }
-                else
-                {
-                    _enableClearOrder = false;
-                }
-                StartTimeJob();
-            }
-            if (!hasActiveModules)
-            {
-                // The AllDisconnect report runs on a separate thread after 300 ms, so listeners
-                // get it after Start has returned.
-                Thread t = new Thread(delegate ()
-                {
-                    System.Threading.Thread.Sleep(300);
-                    InfoLog("無設定連線");
-                    OnBrokerStateEvent(StateFlag.AllDisconnect, null, "無設定連線");
-                });
-                t.Start();
-            }
-            
-        }
-        private void CheckVerifyAndConnect(BrokerWrapper bk)
-        {
-
-            string ark_id = bk.Broker.ArkOrdID;
-            switch (bk.State)
-            {
-                case StateFlag.WaitAccount:
-                    OnBrokerStateEvent(StateFlag.WaitAccount, bk, "已連線，正在取得帳號");
-                    return;
-                case StateFlag.Connected:
-                    OnBrokerStateEvent(StateFlag.Connected, bk, "連線成功");
-                    return;
-                case StateFlag.Wait:
-                    break;
-                default:
-                    bool isVerifyed = false;
-                    VerifyStateFlag flag;
-                    // A verified super ID lets every broker connect without checking its own ID.
-                    if (_arkVerifyList.TryGetValue(_SUPER_ARK_ID, out flag))
-                    {
-                        isVerifyed = (flag == VerifyStateFlag.Verifyed);
-                    }
-
-                    if (!isVerifyed && _arkVerifyList.TryGetValue(ark_id, out flag))
-                    {
-                        isVerifyed = (flag == VerifyStateFlag.Verifyed);
-                    }
-
-                    if (isVerifyed)
-                    {
-                        bk.VerifyState = VerifyStateFlag.Verifyed;
-                        bk.Connect(true);
-                    }
-                    else
-                    {
-                        // The broker waits in the queue until VerifyApi_OnLogonState reports a
-                        // result for its ID.
-                        AddWaitVerifyBrokers_ThreadSafe(bk);
-                        // If no entry exists for this ID, flag keeps the default value left by
-                        // TryGetValue. In that case verification starts unless that default equals
-                        // Verifying.
-                        if (flag != VerifyStateFlag.Verifying)
-                        {
-                            flag = VerifyStateFlag.Verifying;
-                            bk.VerifyState = flag;
-                            InfoLog("下單機權限驗證[" + bk.BrokerKey + "]: " + bk.Broker.ArkOrdID);
-                            OnBrokerStateEvent(StateFlag.Wait, bk, "FENVIVIA 權限驗證中...");
-                            VerifyPermissions(ark_id, bk);
-                        }
-                    }
-                    break;
-            }
-        }
-        private void VerifyPermissions(string arkID, BrokerWrapper bk = null)
-        {
-            VerifyStateFlag flag;
-            lock (_arkVerifyLock)
-            {
-                // The check and the insert of Verifying share one lock, so two callers for the
-                // same ID cannot both add the entry.
-                if (_arkVerifyList.TryGetValue(arkID, out flag))
-                {
-                    if (flag == VerifyStateFlag.Verifyed)
-                    {
-                        InfoLog("下單機驗證[" + arkID + "]: 權限已驗證");
-                        return;
-                    }
-                }
-                else
-                {
-                    _arkVerifyList.Add(arkID, VerifyStateFlag.Verifying);
-                }
-            }
-            // Keeps calls to the verification service at least 200 ms apart. The wait happens
-            // outside the lock, on the calling thread.
-            TimeSpan ts = DateTime.Now - _lastVerifyTime;
-            if (ts.TotalMilliseconds < 200)
-            {
-                Thread.Sleep((int)(200 - ts.TotalMilliseconds));
-            }
-            _lastVerifyTime = DateTime.Now;
-            InfoLog("下單機驗證[" + arkID + "]: 開始");
-            if (!_verifyApi.FunLogon(arkID))
-            {
-                // A logon call that fails at once marks the ID Disconnect. Later calls for that ID
-                // then retry, because only Verifyed returns early.
-                _arkVerifyList[arkID] = VerifyStateFlag.Disconnect;
-                WarningLog("下單機驗證[" + arkID + "]: 權限驗證失敗");
-
-                if (bk != null)
-                {
-                    OnBrokerStateEvent(StateFlag.Disconnected, bk, "FENVIVIA 權限驗證失敗");
-                }
-            }
-        }
-
-#endregion 初始化
-
-        #region 下單
-
-        #region 定時器
-        private void StartTimeJob()
-        {
-            // Any running timer is stopped and dropped first, so StartTimeJob always creates a new
-            // timer.
-            CloseTimeJob();
-            lock (this._timeJobLocker)
-            {
-                if (this._timer == null)
-                {
-                    this._timer = new System.Windows.Forms.Timer();
-                }
-                InfoLog("---開始TimeJob----" + System.DateTime.Now.ToShortTimeString());
-                // Removing the handler before adding it keeps a single subscription if the same
-                // timer instance is ever reused.
-                this._timer.Tick -= new EventHandler(this.Timer_TimeJob);
-                this._timer.Tick += new EventHandler(this.Timer_TimeJob);
-                this._timer.Interval = 1000;
-                this._lastTimeJobTime = DateTime.Now.Hour * 10000 + DateTime.Now.Minute * 100 + DateTime.Now.Second;
-                this._timer.Start();
-            }
-        }
-        private void Timer_TimeJob(object sender, EventArgs e)
-        {
-            DateTime now = DateTime.Now;
-            int time = now.Hour * 10000 + now.Minute * 100 + now.Second;
-            // Fires when the set second lies after the last tick and up to this one (across
-            // midnight too), so a tick that is late or skips that second, for example because the
-            // UI thread is busy, still cancels once that day.
-            int lastTime = this._lastTimeJobTime;
-            this._lastTimeJobTime = time;
-            if (_enableClearOrder && (lastTime <= time
-                ? lastTime < this._timeToCloseOrder && this._timeToCloseOrder <= time
-                : lastTime < this._timeToCloseOrder || this._timeToCloseOrder <= time))
-            {
-                this.CancelAllOrder();
-            }
-        }
-        private void CloseTimeJob()
-        {
-            InfoLog("---中斷TimeJob----" + System.DateTime.Now.ToShortTimeString());
-            lock (this._timeJobLocker)
-            {
-                if (this._timer != null && this._timer.Enabled)
-                {
-                    this._timer.Stop();
-                }
-                this._timer = null;
-            }
-        }
-        #endregion
+        #region UI control
+        private OrderShowWindow _orderShowWindow = null;
+        private NotifySettingsWindow _notifySettingsWindow = null;
+        public Core.Strategy.StrategyWindow StrategyWindow { get; set; } = null as Core.Strategy.StrategyWindow;
+        NotificationForm StrategyPermissionHintNotification = null;
+        private AppSettingForm settingForm;
+        public AppSettingForm WebApiAppSettingForm { get; set; }
 
         /// <summary>
-        /// 傳送APP通知:MC連線訊息
+        /// The folder is created on any access where it is missing. RunningDirectoryPath is joined
+        /// without a separator, so it must already end with one.
         /// </summary>
-        public void SendAppNotify_MCConnect()
-        {
-            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 連線完成");
-        }
+        private string _MC_ORDERS_DATA_FILEPATH { get { string path = _globalData.RunningDirectoryPath + "PELRATOROrderDatas"; if (!Directory.Exists(path)) { Directory.CreateDirectory(path); } return path; } }
+
+        public event OrderReply OnOrderReply;
+        public event DealReply OnDealReply;
+        public event BrokerState OnBrokerState;
+        public event AccountList OnAccountList;
+        public event QueryOrderReply OnQueryOrderReply;
+        public event QueryInventoryReply OnQueryInventoryReply;
         /// <summary>
-        /// 傳送APP通知:MC執行連線程序
+        /// 改單失敗回報
         /// </summary>
-        public void SendAppNotify_ExecuteMCConnect()
-        {
-            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 執行連線");
-        }
-        /// <summary>
-        /// 傳送APP通知:MC斷線訊息
-        /// </summary>
-        public void SendAppNotify_MCDisconnect()
-        {
-            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 連線中斷");
-        }
+        public event OnModifyOrderFailedEvent OnModifyOrderFailed;
 
         /// <summary>
-        /// 傳送APP通知:MC執行斷線程序
+        /// 外部改單成功回報
         /// </summary>
-        public void SendAppNotify_ExecuteMCDisconnect()
-        {
-            this.SendAppNotify(EAPPNotificationType.ConnectState, "Multicharts 執行斷線");
-        }
+        public event OnExternalModifyOKEvent OnExternalModifyOK;
+        /// <summary>
+        /// 要求MCTP關閉連線
+        /// </summary>
+        public event OnNeedMCTPCloseConnectionEvent OnNeedMCTPCloseConnection;
+        /// <summary>
+        /// 要求MCTP版本
+        /// </summary>
+        public event RequestMCTPVersionString OnRequestMCTPVersionString;
+
+
+        private string _caption = "";
+        private System.Timers.Timer _dayChangeLogTimer = new System.Timers.Timer();
+
+        System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer();
+        private Control _ui_Control = new Control();
+
+        private List<AccRec> _orderAccList = new List<AccRec>();
+        string _registryPath = "";
+        string _defaultLogPath = "";
+        string _fenviviaSignalVersion = "";
+
+        /// <summary>
+        /// Every access returns the shared singleton, so all users of this property see the same
+        /// instance.
+        /// </summary>
+        public BelveLiaAPI BelveLiaAPI { get { return BelveLiaAPI.Instance; } }
+        private Dictionary<string, BrokerWrapper> _brokerWrapperDic = new Dictionary<string, BrokerWrapper>();
+        private Dictionary<string, BrokerWrapper> _enableBrokerDic = new Dictionary<string, BrokerWrapper>();
+
+        /// <summary>
+        /// 連線物件鎖
+        /// </summary>
+        private object _connectionLocker = new object();
+
+        /// <summary>
+        /// 接收註冊和回報物件鎖 (取代 BrokerWrapper._invokeLocker)
+        /// </summary>
+        private object _brokerReplyLocker = new object();
+
+        /// <summary>
+        ///  專為 TimeOutCheckThread() 設計鎖
+        /// </summary>
+        private object _timeJobLocker = new object();
+
+        /// <summary>
+        ///  初始洗價窗與常駐位置偏移鎖
+        /// </summary>
+        private object _washFormLocker = new object();
+
+        private AppMsgSender _appSender = new AppMsgSender();
+        private object _waitVerifyLock = new object();
+        private object _arkVerifyLock = new object();
+
+        private DateTime _lastVerifyTime = DateTime.MinValue;
+        private List<BrokerWrapper> _waitVerifyBrokers = new List<BrokerWrapper>();
+        private Dictionary<string, VerifyStateFlag> _arkVerifyList = new Dictionary<string, VerifyStateFlag>();
 
         #endregion
 
-
-        #region 建立,連線,中斷
-        
-        /// <summary>
-        /// 建立模組環境
-        /// </summary>
-        private SettingList.SettingList CreateSettings(ETradeModule[] modules, MCKind kind, string regPath, string defaultLogPath)
-        {
-            SettingList.SettingList list = new SettingList.SettingList();
-            using (RegistryKey keyModule = Registry.CurrentUser.CreateSubKey(regPath))
-            {
-                //讀取交易模組的設定
-                foreach (ETradeModule item in modules)
-                {
-                    // A module is created only when its registry value under regPath is the string
-                    // "1".
-                    if (keyModule.GetValue(item.ToString())?.ToString() == "1")
-                    {
-                        var setting = list.CreateSetting(item, kind, _caption, regPath, defaultLogPath);
-                        setting.OnAccountGroup += Setting_OnAccountGroup;
-                        setting.OnBrokerConnectTest += Setting_OnBrokerConnectTest;
-                        setting.OnDisconnectBroker += Setting_OnDisconnectBroker;
-                        setting.Base.AlarmManager.OnAlarmMsg += Setting_OnAlarmMsg;
-                    }
-
-                }
-            }
-            if (kind == MCKind.OrderFenvivia && list.Count == 0)
-            {
-                NotificationManager.Error("下單機找不到可使用的交易模組", 0);
-            }
-            return list;
-        }
-        /// <summary>
-        /// 當交易模式需斷開某  List of <see cref="BrokerWrapper"/> in <see cref="PELRATOR.SettingList"/> .
-        /// </summary>
-        private void Setting_OnDisconnectBroker(string[] brokers, bool checkOrder)
-        {
-            foreach (string bk in brokers)
-            {
-                BrokerWrapper broker;
-                if (_brokerWrapperDic.TryGetValue(bk, out broker))
-                {
-                    // A broker used by more than one module asks for confirmation first, because
-                    // closing it stops trading in every module that uses it.
-                    if (broker.Settings.Count > 1 
-                        && System.Windows.Forms.MessageBox.Show("[" + broker.BrokerKey + "]在證券/期貨皆為啟動狀態\n" + "若關閉後將無法進行交易\n\n" +"是否中斷連線？",
-                                                                "切斷交易連線",
-                                                                MessageBoxButtons.YesNo,
-                                                                MessageBoxIcon.Exclamation) == DialogResult.No )
-                    {
-                        continue;
-                    }
-                    CloseBroker(broker, checkOrder);
-                }
-            }
-        }
-
-        private void Setting_OnAlarmMsg(int tradeId
-                                      , string[] orderAccts
-                                      , BaseSetting setting
-                                      , OrderAlarmInfo orderAlarm
-                                      , AccountAlarmInfo[] accountAlarms
-                                      , string alarmMessage)
-        {
-        }
-        private void Setting_OnBrokerConnectTest(SettingList.Setting set, Core.Setting.BrokerConnect.BrokerConnectInformation info)
-        {
-        }
-        private void Setting_OnAccountGroup(string settingName, Dictionary<string, Core.Setting.OrderAccount.OrderAccountGroup> list)
-        {
-        }
+        #region 委託紀錄
+        private const string _SUPER_ARK_ID = "ORDER_KW";    // 超木馬的帳號
 
         /// <summary>
-        /// 取得各Setting模組 
+        /// 用於記錄所有委託資料，但超過90天後的委託資料將會被刪除，
+        /// 並不會包括未完成委託和<see cref="_masterOrders"/>中的資料。
+        /// 一個委託會有一個ID和一MasterOrder物件。
+        /// 當委託有更新時，需要通知_allMasterOrders和_classifiedMasterOrders將更新的委託資料「同步」過去
         /// </summary>
-        public Dictionary<ETradeModule, string[]> GetSettingModeNames()
-        {
-            Dictionary<ETradeModule, string[]> settingModeNamesDic = new Dictionary<ETradeModule, string[]>();
-            foreach (var item in _settingList)
-            {
-                settingModeNamesDic.Add(item.Key, item.Value.Base.OrderModeNames);
-            }
-            return settingModeNamesDic;
-        }
+        private FTSDictionary<int, MasterOrder> _allMasterOrders = new FTSDictionary<int, MasterOrder>(10000, true);
+
         /// <summary>
-        /// 取得某個模組設定下，交易模式所有的模式名稱
+        /// _classifiedMasterOrders依以下邏輯分類委託：
+        /// 以Dictionary[string,Dictionary[Date, Dictionary[int,MasterOrder]]]表示，
+        /// 第一層的string對應是商品與帳號的組合 <see cref="Core.BaseBroker.ProductData.ProductKeyString"/>，
+        /// 第二層的Date日期，紀錄委託送出的「交易日」，而不是實際送出時間，這部分須注意。
+        /// 第三層的Int(KEY)代表MasterOrder的ID。如同_allMasterOrders，當委託有更新時，需要通知_allMasterOrders將更新的委託資料「同步」過去
         /// </summary>
-        public string[] GetSettingModeNames(ETradeModule module)
-        {  
-            SettingList.Setting tradeSetting = null;
-            if (this._settingList.TryGetValue(module, out tradeSetting))
-            {
-                return tradeSetting.Base.OrderModeNames;
-            }
-            return null;
-        }
+        private FTSDictionary<string, FTSDictionary<DateTime, FTSDictionary<int, MasterOrder>>> _classifiedMasterOrders = new FTSDictionary<string, FTSDictionary<DateTime, FTSDictionary<int, MasterOrder>>>(10000, true);
+
+
+        /// <summary>
+        /// 暫存該週期最後一次傳送的交易資訊，所額色和已成交回補資訊
+        /// </summary>
+        private ThreadSafeDictionary<int, MasterOrder> _masterOrders = new ThreadSafeDictionary<int, MasterOrder>();
+
+        object _orderShowWindowLocker = new object();
+        MasterOrder_DataObject[] _lastOrderShowViewItems = new MasterOrder_DataObject[0];
+
+        private AutoJobQueue<MasterOrderDataFileItem> _masterOrderDataFileJobQueue = null;
         #endregion
 
-        #region 斷線
-        /// <summary>
-        /// 斷線Borkers
-        /// </summary>
-        public void Close()
-        {
-            lock (_connectionLocker)
-            {
-                if (IsConnectionBusy)
-                {
-                    InfoLog("連線或斷線執行中:禁止斷線");
-                    PopupNotification.NotificationManager.Information("連線或斷線執行中:禁止斷線", 3000);
-                    return;
-                }
-                else
-                {
-                    IsConnectionBusy = true;
-                }
-            }
-            BrokerWrapper[] bks = _enableBrokerDic.Values.ToArray();
-            HashSet<BrokerWrapper> closedBks = new HashSet<BrokerWrapper>();
-            bool isDenied = false;
-            foreach (Core.PELRATOR.SettingList.Setting set in _settingList.Values)
-            {
-                Core.Setting.BaseSetting baseSet = set.Base;
-                if (baseSet.Common.DisconnectDeny)
-                {
-                    string msg = string.Format("{0}-禁止MC切斷連線, 如有需要請手動斷線!", baseSet.Type);
-                    InfoLog(msg);
-                    NotificationManager.Warning(msg, 5000);
-                    // One module that refuses disconnection clears the busy flag once the other
-                    // modules have gone on to close their brokers.
-                    isDenied = true;
-                    continue;
-                }
-                bool checkOrder = baseSet.Common.CheckOrderDisconnect;
-                // A broker shared by several modules is passed to CloseBroker once, by the first
-                // module that contains it.
-                foreach (var bk in bks)
-                {
-                    if (baseSet.ContainsBroker(bk.BrokerKey) && closedBks.Add(bk))
-                    {
-                        CloseBroker(bk, checkOrder);
-                    }
-                }
-            }
-            if (isDenied)
-            {
-                IsConnectionBusy = false;
-            }
-        }
+        #region Strategy
+        readonly ThreadSafeDictionary<string, StrategyItem> _strategyItems = new ThreadSafeDictionary<string, StrategyItem>();
+        readonly ThreadSafeDictionary<string, RulePair> _actionRules = new ThreadSafeDictionary<string, RulePair>();
+        MasterOrder_DataObject[] _lastIncompleteOrderViewItems = new MasterOrder_DataObject[0];
 
-        /// <summary>
-        /// 中斷單一Broker連線，尚有未成交委託時詢問是否先刪單
-        /// </summary>
-        private void CloseBroker(BrokerWrapper broker, bool checkOrder)
-        {
-            // The prompt appears only when orders are pending. Choosing Cancel, or having nothing
-            // pending, disconnects at once.
-            if (checkOrder && broker.OrderCount > 0
-                && System.Windows.Forms.MessageBox.Show(string.Format("[{0}]尚有{1}筆委託未成交，是否取消委託？\n保留的委託，將無法在MultiCharts內刪改", broker.BrokerName, broker.OrderCount),
-                                                        "提示",
-                                                        MessageBoxButtons.OKCancel,
-                                                        MessageBoxIcon.Asterisk,
-                                                        MessageBoxDefaultButton.Button1,
-                                                        MessageBoxOptions.DefaultDesktopOnly) == DialogResult.OK)
-            {
-                broker.CancelAllOrder();
-                broker.Broker.SetBrokerClosing();
-                Thread waitCancelThread = new Thread(delegate ()
-                {
-                    // Waits up to 10 s in steps of about 100 ms for the cancels to clear, then
-                    // disconnects whether or not they did.
-                    double remainTime = 10000;
-                    while (remainTime >= 0)
-                    {
-                        DateTime startTime = DateTime.Now;
-                        Thread.Sleep(100);
-                        if (broker.OrderCount <= 0)
-                        {
-                            InfoLog(broker.BrokerName + ":已清空所有暫存委託單，執行斷線程序");
-                            broker.Disconnect();
-                            return;
-                        }
-                        remainTime -= (DateTime.Now - startTime).TotalMilliseconds;
-                    }
-                    InfoLog(broker.BrokerName + ":超過刪單等待時間，執行斷線程序");
-                    broker.Disconnect();
-                });
-                waitCancelThread.IsBackground = true;
-                waitCancelThread.Start();
-                return;
-            }
-            broker.Disconnect();
-        }
+        private AutoJobQueue<StrategyLog_ForAPP> _strategyStateChangeJobQueue = null;
+
+        #endregion
+        private AutoJobQueue<APPNotifyDataStruct> _appNotifyJobQueue = null;
+
+        #region MasterOrder_DataObject
+        private string _lastQuoteJsonString = "";
+        #endregion
+        #region ConnectionState
+        ThreadSafeDictionary<DatafeedConnectionStateKey, DatafeedConnectionState> _dataFeedConnectStates = new ThreadSafeDictionary<DatafeedConnectionStateKey, DatafeedConnectionState>();
         #endregion
 
-        private BrokerWrapper LoadBroker(Core.PELRATOR.SettingList.Setting setting, Core.Setting.BrokerConnect.BrokerConnectInformation info)
+        bool NeedShowPermissionNotify = true;
+
+        #region Log_ForAPP
+        object _logInfosForAPPLocker = new object();
+        const int LOGINFOS_APP_MAX = 200;
+        private AutoJobQueue<MCLogger.LogInfo> _logger_OnWrittenJobQueue = null;
+        private ConcurrentQueue<MCLogger.LogInfo> _logInfos = new ConcurrentQueue<MCLogger.LogInfo>();
+        private ConcurrentQueue<MCLogger.LogInfo> _logInfosForAPP = new ConcurrentQueue<MCLogger.LogInfo>();
+        #endregion
+
+        #region Strategy_ForAPP
+        object _strategyLogInfosForAPPLocker = new object();
+        private ConcurrentQueue<StrategyLog_ForAPP> _strategyLogs = new ConcurrentQueue<StrategyLog_ForAPP>();
+        private ConcurrentQueue<StrategyLog_ForAPP> _strategyLogsForAPP = new ConcurrentQueue<StrategyLog_ForAPP>();
+        #endregion
+
+        #region Data_ForAPP
+        private Realposition_ForAPP[] _realpositionsForAPP = new Realposition_ForAPP[0];
+        private ConnectState_ForApp[] _connectStatesForApp = new ConnectState_ForApp[0];
+        private MasterOrder_DataObject[] _masterOrderDataForApp = new MasterOrder_DataObject[0];
+        private MasterOrder_DataObject[] _incompleteOrdersForApp = new MasterOrder_DataObject[0];
+        private StrategyItem_DataObject[] _strategyItemDatasForApp = new StrategyItem_DataObject[0];
+        private StrategyPosition_ForApp[] _strategyPositionDatasForApp = new StrategyPosition_ForApp[0];
+        private MasterSymbolStrategy_ForAPP[] _masterSymbolStrategyDatasForApp = new MasterSymbolStrategy_ForAPP[0];
+        private StrategyKPI_ForApp[] _strategyKPIDatasForApp = new StrategyKPI_ForApp[0];
+        private WashState_ForApp[] _wsashStatesForApp = new WashState_ForApp[0];
+        private ThreadSafeDictionary<string, WashState_ForApp> _currentWsashStatesForApp = new ThreadSafeDictionary<string, WashState_ForApp>();
+        #endregion
+
+        #region OneSecondTask
+        private Thread _oneSecondBroadcastThread = null;    
+        private object _broadcastLocker = new object();
+        private Dictionary<string, bool> _subscribedDictionary = new Dictionary<string, bool>();
+        #endregion
+
+        #region PublishAppData
+        AutoJobQueue<PublishAppDataJobItem> _publishAppDataJobQueue = null;
+        #endregion
+
+        #region Presend
+
+        #endregion
+        public const string PRE_ORDER_ORDERNUMBER_FLAG = "|-----|";
+        private MCKind _mcKind;
+        private MCLogger _logger;
+        private MCLogger _applogger;
+        private MCLogger _quoteLogger;
+        private MCLogger _washLogger;
+        private OrderVerifyApi _verifyApi;
+        private EVTEVIOApi _washApi;
+        private SettingList.SettingList _settingList;
+
+
+        public PELRATORNormalLogEventHandler Onlog;
+
+        bool _enableClearOrder = false;                       //啟用收盤清單
+        int _timeToCloseOrder = 0;                            //時間判斷，自動清除洗價池資訊，觸價清單
+        int _lastTimeJobTime = 0;                             //上一次TimeJob的時間, 開始時為開始的時間
+        bool _isConnected = false;
+        private const int keepOrderDataDay = 90;
+
+        private Core.GlobalData.GlobalData _globalData
         {
-            InfoLog(string.Format("載入Broker {0} {1}", setting.Base.Type, info.Broker));
-            BrokerWrapper bw;
-            // Each broker key has a single wrapper. A later load updates its connection info and
-            // merges its time jobs instead of creating a new one.
-            if (!_brokerWrapperDic.TryGetValue(info.BrokerKey, out bw))
+            get
             {
-                bw = new BrokerWrapper(info, _logger);
-                
-                //Broker連線狀態報告
-                bw.OnConnectState += Broker_OnConnectState;
-
-                //Broker帳號列表報告
-                bw.OnAccList += Broker_OnAccList;
-                
-                //Broker委託回報
-                bw.OnOrderReply += Borker_OnOrderReply;
-
-                //Broker成交回報
-                bw.OnDealReply += Bk_OnDealReply;
-
-                //Broker庫存查詢回報
-                bw.OnQueryInventoryReply += Broker_OnQueryInventoryReply;
-
-                //Broker委託查詢回報
-                bw.OnQueryOrderReply += Broker_OnQueryOrderReply;
-
-                _brokerWrapperDic.Add(bw.BrokerKey, bw);
-
+                return Core.GlobalData.GlobalData.GetInstance();
             }
-            else
-            {
-                bw.ConnectInformation = info;
-                bw.MergeTimeJobs(info.TimeJobs);
-            }
-            // Each setting subscribes to a wrapper's deal and inventory reports only once, which
-            // prevents inventory from being counted twice.
-            if (!bw.Settings.Contains(setting))
-            {
-                setting.AddBrokerConnectState(bw.BrokerKey, bw);
-                //Broker成交查詢回報
-                bw.OnDealReply += setting.UpdateInventory;
-                bw.OnQueryInventoryReply += setting.LoadInventory;
-            }
-            return bw;
         }
 
-        #region BrokerWrapper事件集成
+
 
         /// <summary>
-        /// Broker連線狀態回報
+        /// 函數庫的版本
         /// </summary>
-        private void Broker_OnConnectState(StateFlag flag, string message, BrokerWrapper broker)
-        {
-            this.OnBrokerStateEvent(flag, broker, message);
-            this.SendAppNotify(EAPPNotificationType.ConnectState, broker.BrokerKey + ":" + flag.GetEnumDescription() + " - " + message);
-            this.BroadcastAPPData_SubscribeConnect();
-        }
-        private void OnBrokerStateEvent(StateFlag flag, BrokerWrapper bw, string message)
-        {
-            string bkKey = "";
-            string host = "";
-            string id = "";
-            if (bw != null)
-            {
-                bkKey = bw.BrokerKey;
-                string broker = bw.Broker.BrokerID; 
-                host = bw.ConnectHost;
-                id = bw.ConnectID;
-            }
-            InfoLog(string.Format("連線狀態[{0}]: BrokerKey={1}, ConnectHost={2}, ConnectID={3}, Msg={4}", flag, bkKey, host, id, message));
-            
-            var enabledBrokers = this._enableBrokerDic.Values.Where(b => b.ConnectInformation.Enable);
-            switch (flag)
-            {
-                case StateFlag.Connected:
-                    // The overall state becomes connected only once every enabled broker reports
-                    // Connected. Until then the event is not raised.
-                    if (enabledBrokers.Any(b => b.State != StateFlag.Connected))
-                    {
-                        return;
-                    }
-                    IsConnected = true;
-                    break;
-                case StateFlag.WaitAccount:
-                case StateFlag.Wait:
-                    if (IsConnected)
-                    {
-                        return;
-                    }
-                    break;
-                case StateFlag.Disconnected:
-                case StateFlag.AllDisconnect:
-                case StateFlag.DuplicationOrigin:
-                case StateFlag.ConnectTimeout:
-                case StateFlag.UnrecoverableError:
-                    // While any enabled broker is still waiting or connected, a single failure
-                    // only produces a warning. This branch uses bw, so callers that pass null must
-                    // not reach it.
-                    if (enabledBrokers.Any(o => o.State == StateFlag.Wait || o.State == StateFlag.WaitAccount || o.State == StateFlag.Connected))
-                    {
-                        if (flag != StateFlag.UnrecoverableError && bw.State != StateFlag.UnrecoverableError)
-                        {
-                            NotificationManager.Warning(bw.Broker.BrokerDesc + " 連線發生問題!: " + message, 30000);
-                        }
-                        return;
-                    }
+        public System.Version Version { get { return System.Reflection.Assembly.GetAssembly(typeof(PELRATOR)).GetName().Version; } }
 
-                    // Once no broker is alive, every failure kind is reported as
-                    // UnrecoverableError. That flag is what unlocks the forms and clears
-                    // IsConnectionBusy below.
-                    flag = StateFlag.UnrecoverableError;
-                    CloseTimeJob();
-                    CancelWashOrder();
-                    WarningLog("CSTC已離線");
-                    this.OnPELRATORDisconnected();
-                    IsConnected = false;
-                    break;
-                default:
-                    break;
-            }
-            Core.Setting.BaseSetting.LockFormOpen(flag != StateFlag.UnrecoverableError);
-            lock (_connectionLocker)
-            {
-                // The busy flag clears only when the state is fully connected or fully failed. Any
-                // other state keeps Start and Close blocked.
-                IsConnectionBusy = (flag != StateFlag.Connected && flag != StateFlag.UnrecoverableError);
-            }
-            this.OnBrokerState?.Invoke(flag, message);
-        }
-        
 
         /// <summary>
-        /// 帳號列表
+        /// 洗價池更新任務工作
         /// </summary>
-        private void Broker_OnAccList(AccRecs accs, string errmsg, BrokerWrapper broker)
-        {
-            string[] accts = (accs == null) ? new string[] {} : accs.Select(a => a.AccKey).ToArray();
-            // Accounts are stored only when there is no error and at least one account. The event
-            // still fires with an empty array when accs is null.
-            if (errmsg == "" && accts.Length > 0)
-            {
-                var userList = new List<AppUserInfo>();
-                string appMCKind = "";
-                switch (_mcKind)
-                {
-                    case MCKind.OrderFenvivia:
-                        appMCKind = "0";
-                        break;
-                    // The default MCKind value sends an empty kind, OrderFenvivia sends "0", and
-                    // every other kind sends "1".
-                    case default(MCKind):
-                        break;
-                    default:
-                        appMCKind = "1";
-                        break;
-                }
-                foreach (string acct in accts)
-                {
-                    var appUser = new AppUserInfo();
-                    appUser.BrokerID = broker.Broker.BrokerID;
-                    appUser.ConnectionID = broker.Broker.ArkOrdID;
-                    appUser.userID = broker.ConnectID;
-                    appUser.PW = broker.SecurePwdForApp;
-                    appUser.userAccount = acct;
-                    appUser.Kind = appMCKind;
-                    userList.Add(appUser);
-                }
-
-                // The user list is sent once for each module that has app sending on, so a broker
-                // shared by two modules sends it twice.
-                foreach (var set in broker.Settings)
-                {
-                    var baseSet = set.Base;
-                    if (baseSet.AppSetting.AppSend)
-                    {
-                        InfoLog(string.Format("App推播- AppSender.SendUserInfoMsg: UserListCount={0}", userList.Count));
-                        string rlt = this._appSender.SendUserInfoMsg(userList);
-                        InfoLog("App推播- AppSender.SendUserInfoMsg Result: " + rlt);
-                    }
-
-                    var acclist = baseSet.AccList;
-                    foreach (var acc in accs)
-                    {
-                        if (!acclist.Contains(acc))
-                        {
-                            acclist.Add(acc);
-                        }
-                    }
-                    baseSet.SaveAccList();
-                }
-            }
-            else
-            {
-                WarningLog(string.Format("[{0}] 取得帳號錯誤: AcctCnt={1}, Msg={2}", broker.BrokerKey, accts.Length, errmsg));
-            }
-            this.OnAccountList?.Invoke(broker.Broker.BrokerID, accts, errmsg);
-        }
-
-        #endregion BrokerWrapper事件集成
-
-
-        #region 權限驗證回報
+        public AutoJobQueue<WashStateData> _updateWashPoolDataJob = null;
 
         /// <summary>
-        /// 權限驗證回報
+        /// CSTC建構子
         /// </summary>
-        private void VerifyApi_OnLogonState(string Account
-                                          , string Pass
-                                          , string sBrokerNo
-                                          , int iState
-                                          , string sMsg)
+        /// <param name="kind">CSTC種類</param>
+        /// <param name="modules">交易模組</param>
+        public PELRATOR(MCKind kind, ETradeModule[] modules, string regPath, string apiAllowKey, string defaultArkID, string defaultLogPath)
         {
-            VerifyStateFlag stateFlag;
-            StateFlag cState;
-            string message;
-            switch (iState)
-            {
-                case 33:
-                    stateFlag = VerifyStateFlag.TickOut;
-                    cState = StateFlag.UnrecoverableError;
-                    message = "FENVIVIA 權限重複登入，遭剔除";
-                    break;
-                case 5:
-                    stateFlag = VerifyStateFlag.Verifyed;
-                    cState = StateFlag.Wait;
-                    message = "Broker 連線中...";
-                    break;
-                case 30:
-                    stateFlag = VerifyStateFlag.NoPermission;
-                    cState = StateFlag.AllDisconnect;
-                    message = "FENVIVIA 權限失效";
-                    break;
-                case -97:
-                    stateFlag = VerifyStateFlag.ServiceError;
-                    cState = StateFlag.UnrecoverableError;
-                    message = "FENVIVIA 驗證伺服器錯誤";
-                    break;
-                case -98:
-                    stateFlag = VerifyStateFlag.Timeout;
-                    cState = StateFlag.UnrecoverableError;
-                    message = "FENVIVIA 權限驗證逾時";
-                    break;
-                default:
-                    stateFlag = VerifyStateFlag.Disconnect;
-                    cState = StateFlag.AllDisconnect;
-                    message = "FENVIVIA 權限無法連線";
-                    break;
-            }
-
-            InfoLog(string.Format("下單機驗證 [{0}]：Account={1}, BrokerNo={2}, iState={3}, Msg={4}",
-                sBrokerNo, Account, sBrokerNo, iState, sMsg));
-
-            string arkId = sBrokerNo;
-            // Results for IDs never requested through VerifyPermissions are ignored.
-            if (!_arkVerifyList.ContainsKey(arkId))
-            {
-                return;
-            }
-            _arkVerifyList[arkId] = stateFlag;
-
-            BrokerWrapper[] waitbks = _waitVerifyBrokers.ToArray();
-            // On success every queued broker with this ID is connected, and each broker is removed
-            // from the queue before Connect is called.
-            if (stateFlag == VerifyStateFlag.Verifyed)
-            {
-                //驗證成功
-                InfoLog("下單機驗證成功 [" + sBrokerNo + "]");
-                foreach (BrokerWrapper bw in waitbks)
-                {
-                    if (bw.Broker.ArkOrdID == arkId)
-                    {
-                        try
-                        {
-                            InfoLog(string.Format("下單機驗證成功[{0}]: {1} 開始連線, CurrentThread={2}", sBrokerNo, bw.BrokerKey, Thread.CurrentThread.ManagedThreadId));
-                            bw.VerifyState = stateFlag;
-                            this.OnBrokerStateEvent(cState, bw, message);
-                            RemoveWaitVerifyBrokers_ThreadSafe(bw);
-                            //執行連線
-                            bw.Connect(true);
-                        }
-                        catch (Exception ex)
-                        {
-                            WarningLog(string.Format("下單機連線錯誤[{0}]:BrokerNo={1}, CurrentThread={2}, {3}", sBrokerNo, sBrokerNo, Thread.CurrentThread.ManagedThreadId, ex.GetSimplifiedStackTrace()));
-                        }
-                    }
-                }
-            }
-            else if ((stateFlag == VerifyStateFlag.NoPermission
-                 || stateFlag == VerifyStateFlag.TickOut
-                 || stateFlag == VerifyStateFlag.ServiceError
-                 || stateFlag == VerifyStateFlag.Timeout
-                 || stateFlag == VerifyStateFlag.Disconnect) 
-               )
-            {
-                BrokerWrapper bw;
-                if ((bw = waitbks.FirstOrDefault(o => o.Broker.ArkOrdID == arkId)) != null)
-                {
-                    NotificationManager.Warning(string.Format("{0} 下單機驗證失敗[{1}]：Account={2}, Msg={3}", bw.ConnectInformation.BrokerName, stateFlag, Account, sMsg), "中斷連線", 0);
-                }
-
-
-                // A NoPermission, TickOut, ServiceError, Timeout or Disconnect result for any one ID
-                // disconnects every enabled broker, not only the brokers using that ID.
-                foreach (BrokerWrapper bw2 in _enableBrokerDic.Values)
-                {
-                    
-                    try
-                    {
-
-                        string warningMsg = string.Format("下單機驗證失敗，中斷連線[{0}({1})]：{2}"
-                                                         , bw2.BrokerKey
-                                                         , stateFlag
-                                                         , sMsg);
-                        InfoLog(warningMsg);
-                        bw2.VerifyState = stateFlag;
-
-                        bw2.Disconnect();
-                    }
-                    catch (Exception ex)
-                    {
-                        WarningLog("下單機離線錯誤:BrokerNo=" + sBrokerNo + ", " + ex.GetSimplifiedStackTrace());
-                    }
-                }
-                this.OnBrokerState?.Invoke(StateFlag.Disconnected, "下單機驗證失敗: Account=" + Account);
-            }
-        }
-        #endregion 權限驗證回報
-
-        /// <summary>
-        /// PELRATOR 已中斷連線
-        /// </summary>
-        public void OnPELRATORDisconnected()
-        {
-            // Resets every master order to NoneState and reports each change while holding the
-            // collection lock.
-            lock (this._masterOrders.Lock)
-            {
-                foreach (var order in this._masterOrders)
-                {
-                    order.Value.State = MasterOrderState.NoneState;
-                    this.OnMasterOrderDataChanged(order.Value);
-                }
-            }
-        }
-
-        /// <summary>
-        /// 掃描某個資料夾底下所有過舊的下單檔資料夾
-        /// </summary>
-        /// <returns>List of obsolete folder paths.</returns>
-        private List<string> ObsoleteOrderDataFolder()
-        {
-            // Get the directory from the givev path.
-            string path = _MC_ORDERS_DATA_FILEPATH;
-            // Create a regex object with the key word MMdd.
-            Regex rg = new Regex(@"^(0[1-9]|1[0-2])(0[1-9]|[12][0-9]|3[01])$");
-            List<string> result = new List<string>();
+            // Holds the name of the stage being run, so the wrapped exception says which start-up
+            // step failed. The original exception is kept as InnerException.
+            string step = "";
             try
             {
-                DateTime today = DateTime.Today;
-                foreach (string subFullPath in Directory.GetDirectories(path))
+
+                step = "前置作業";
+                // Creates the control's window handle now, tying the control to the thread that
+                // constructs this object.
+                _ui_Control.CreateControl();
+
+
+                _defaultLogPath = defaultLogPath;
+                _mcKind = kind;
+                _registryPath = regPath;
+
+                Core.GlobalData.GlobalData.GetInstance().ApplicationRegPath = _registryPath;
+
+                // Only the PELRATOR kind has strategy permission and notifications. Every other
+                // kind has both turned off.
+                if (_mcKind == MCKind.PELRATOR)
                 {
-                    string subFolderName = Path.GetFileName(subFullPath);
-                    DateTime subFolderDateTime;
-                    if (rg.IsMatch(subFolderName) == false
-                        || DateTime.TryParseExact(subFolderName, "MMdd", null, System.Globalization.DateTimeStyles.None, out subFolderDateTime) == false)
-                    {
-                        continue;
-                    }
-                    // "MMdd" parses into the current year, so this step moves the date into the
-                    // current year explicitly.
-                    subFolderDateTime = subFolderDateTime.AddYears(today.Year - subFolderDateTime.Year);
-                    // A month-day later than today is taken as last year's folder. For example,
-                    // "1230" seen on January 2 means the previous December.
-                    if (subFolderDateTime > today)
-                    {
-                        subFolderDateTime = subFolderDateTime.AddYears(-1);
-                    }
-                    // Obsolete criteria
-                    if (subFolderDateTime < today.AddDays(-90))
-                    {
-                        result.Add(subFullPath);
-                    }
+                    _globalData.MCKindHasStrategyPermission = true;
+                    _globalData.MCKindHasNotify = true;
                 }
-            }
-            catch (System.Exception e)
-            {
-                // On any I/O failure the folders collected so far are still returned, and the
-                // error is written only to the console.
-                Console.WriteLine("The process failed: {0}", e.ToString());
-            }
-            return result;
-        }
-        /// <summary>
-        /// 檢查今天的下單檔，並檢查最後一筆的序號
-        /// </summary>
-        /// <returns>Today's last order ID.</returns>
-        private int FindTodayLastOrderID()
-        {
-            // Get the directory from the givev path.
-            string path = _MC_ORDERS_DATA_FILEPATH;
-            
-            string todayString = DateTime.Today.Month.ToString("D2") + DateTime.Today.Day.ToString("D2");
-            // Builds the day part as Day + 31, so for March 5 the string is "0336", which no real
-            // date produces; files named in that form count as today's orders.
-            string yesterdayString = DateTime.Today.Month.ToString("D2") + (DateTime.Today.Day + 31).ToString("D2");
-            // Builds the day part as Day + 62, so for March 5 the string is "0367". Files named in
-            // that form also count as today's orders.
-            string tmrString = DateTime.Today.Month.ToString("D2") + (DateTime.Today.Day + 62).ToString("D2");
-            string orderFilePath = Path.Combine(path, todayString);
-            // Create a regex object with the key word MMdd.
-            Regex rg_today = new Regex(@"^" + todayString + @"\d{6}$");
-            Regex rg_yd = new Regex(@"^" + yesterdayString + @"\d{6}$");
-            Regex rg_tmr = new Regex(@"^" + tmrString + @"\d{6}$");
-            if (Directory.Exists(orderFilePath) == false)
-            {
-                Directory.CreateDirectory(orderFilePath);
-                // A new folder has no files yet, so the sequence starts at MMdd followed by
-                // 000000. For December 31 that is 1231000000, which still fits in an int.
-                return int.Parse(todayString + "000000");
-            }
-            string[] matchFileList = Directory.GetFiles(orderFilePath);
-            int lastOrderID = int.Parse(todayString + "000000");
-            foreach (string fullPath in matchFileList)
-            {
-                string fileName = Path.GetFileNameWithoutExtension(fullPath);
-                if (rg_today.IsMatch(fileName) == false
-                    && rg_yd.IsMatch(fileName) == false
-                    && rg_tmr.IsMatch(fileName) == false
-                    )
+                else
                 {
-                    continue;
+                    _globalData.MCKindHasStrategyPermission = false;
+                    _globalData.MCKindHasNotify = false;
                 }
-                int lastOrderIDOld;
-                // Only names that are MMdd plus six digits get this far. The largest of them above
-                // the base becomes the last ID. A name that overflows int fails TryParse and is
-                // skipped.
-                if (int.TryParse(fileName, out lastOrderIDOld) && lastOrderIDOld > lastOrderID)
+
+                step = "初始化驗證Api";
+                //建立Api
+                InitializeVerifyApi(apiAllowKey, kind);
+
+                step = "讀取設定(委託參數、換月模組、連線參數...)";
+                // Settings must load before the VerifyOnStart loop and before InitializeLog, which
+                // both read _settingList.
+                InitializeSettingLists(modules, kind, regPath, defaultLogPath);
+
+                #region 讀取DiscordWebhook設定
+                step = "讀取設定(Discord Webhook)";
+                // Registry values override the global setting only when non-empty. A missing or
+                // empty value leaves the current global value unchanged.
+                string discordWebhook = RegistryKeyRepository.RegistryHelper.GetValue(regPath, "DiscordWebhook", String.Empty);
+                if (!String.IsNullOrEmpty(discordWebhook))
                 {
-                    lastOrderID = lastOrderIDOld;
+                    Core.GlobalData.GlobalData.GetInstance().DiscordWebhook = discordWebhook;
                 }
+                #endregion
+
+                #region 讀取TelegramAPI設定
+                step = "讀取設定(Telegram API)";
+                string telegramAPI = RegistryKeyRepository.RegistryHelper.GetValue(regPath, "TelegramAPI", String.Empty);
+                if (!String.IsNullOrEmpty(telegramAPI))
+                {
+                    Core.GlobalData.GlobalData.GetInstance().TelegramAPI = telegramAPI;
+                }
+                #endregion
+
+                #region 讀取TelegramChatID設定
+                step = "讀取設定(Telegram ChatID)";
+                string telegramChatID = RegistryKeyRepository.RegistryHelper.GetValue(regPath, "TelegramChatID", String.Empty);
+                if (!String.IsNullOrEmpty(telegramChatID))
+                {
+                    Core.GlobalData.GlobalData.GetInstance().TelegramChatID = telegramChatID;
+                }
+                #endregion
+
+                #region 啟動時驗證設定
+                // Every setting writes the same global flag, so the last entry in enumeration
+                // order decides VerifyOnStart.
+                foreach (var item in _settingList)
+                {
+                    Core.GlobalData.GlobalData.GetInstance().VerifyOnStart = item.Value.Common.VerifyOnStart;
+                }
+                #endregion
+
+                step = "初始化洗價機";
+                //初始化洗價機
+                InitializeWashApi(apiAllowKey);
+
+
+                step = "初始化Logger";
+                //初始化Logger
+                InitializeLog(defaultLogPath);
+
+                #region 驗證
+                // VerifyOnStart gates both the permission check here and the web-service login
+                // further down.
+                if (_globalData.VerifyOnStart)
+                {
+                    step = "驗證下單機權限";
+                    VerifyPermissions(defaultArkID, null);
+                }
+                #endregion
+
+                #region MKIT 轉單檢測機制
+                step = "開啟轉單檢測機制";
+                Thread marketOrderSwitchThread = new Thread(new ThreadStart(AutoMarketSwitchOrderThread)) { IsBackground = true };
+                marketOrderSwitchThread.Start();
+
+                #endregion
+
+                #region Mock quote
+                step = "開啟Mock行情";
+                var mockQuote = MockQuote.GetInstance();
+                mockQuote.OnSubscribe += MockQuote_OnSubscribe;
+                mockQuote.OnUnsubscribeSymbol += MockQuote_OnUnsubscribeSymbol;
+                #endregion
+
+                step = "初始化Kway網路傳輸服務";
+                InitFenviviaPlus();
+
+                #region 登入
+                // Only the PELRATOR kind logs in to the web service, and only when verification on
+                // start is enabled.
+                if (kind == MCKind.PELRATOR && _globalData.VerifyOnStart)
+                {
+                    step = "登入Kway網路傳輸服務";
+                    BelveLiaAPI.ServicesLogin(false);
+                    BelveLiaAPI.CheckRemotePwdExist();
+                }
+                #endregion
+
+                // The window is built synchronously on the independent UI thread. If that thread
+                // has no Dispatcher, the block is skipped and StrategyWindow stays null.
+                if (StrategyWindow == null)
+                {
+                    step = "初始化策略管理功能";
+                    Core.UI.IndependentUIThread.Dispatcher?.Invoke(() =>
+                    {
+                        StrategyWindow = new StrategyWindow(_strategyItems, _actionRules);
+                        StrategyWindow.OnNeedUpdateMasterSymbolStrategyData += new StrategyWindow.UpdateMasterSymbolStrategyData(OnNeedUpdateMasterSymbolStrategyData);
+                        // Strategy window log events are forwarded to this logger only when the
+                        // kind has strategy permission.
+                        if (Core.GlobalData.GlobalData.GetInstance().MCKindHasStrategyPermission)
+                        {
+                            StrategyWindow.OnStrategyWindowLog += InfoLog;
+                            StrategyWindow.OnStrategyWindowErrorLog += ErrorLog;
+                        }
+
+                        StrategyWindow.OnRegistStrategyItemEvents += StrategyWindow_OnRegistStrategyItemEvents;
+
+                        StrategyWindow.InitializeRegistry(_globalData.ApplicationRegPath);
+                    });
+                }
+
+                CallUpdateSettingsMenuUI();
+
+                step = "讀取歷史委託資料";
+
+                //讀取歷史委託資料至_masterOrders
+                RecoverAllMasterOrderFromFile();
+                ResetMCOrderID();
+
+                #region APP系統
+                OnOrderReply += OrderRpleyAppNotify;
+                OnDealReply += DealRpleyAppNotify;
+
+                step = "啟動委託資料記錄服務";
+                _masterOrderDataFileJobQueue = new AutoJobQueue<MasterOrderDataFileItem>(item =>
+                    {
+                        MasterOrderDataFileProcess(item.Item1, item.Item2);
+                    });
+
+                step = "啟動上下架紀錄服務";
+                _strategyStateChangeJobQueue = new AutoJobQueue<StrategyLog_ForAPP>(item =>
+                {
+                    StrategyStateChangedForAPPRecord(item);
+                });
+
+
+                step = "啟動APP推播服務";
+                _appNotifyJobQueue = new AutoJobQueue<APPNotifyDataStruct>(item =>
+                {
+                    BelveLiaAPI.SendAPPNotification(item.type, item.msg);
+                });
+
+                step = "啟動洗價狀態視窗與APP洗價資訊更新服務";
+                _updateWashPoolDataJob = new AutoJobQueue<WashStateData>(UpdateWashStateData);
+
+                step = "啟動APP資料傳輸服務";
+                _publishAppDataJobQueue = new AutoJobQueue<PublishAppDataJobItem>(data =>
+                {
+                    // Only the publish side effect matters here. The out string is discarded.
+                    PublishAppData(data.Item1, data.Item2, out string tempStr);
+                });
+                #endregion
+
+                step = "登入APP主機";
+                InitAppConnector();
+
+                step = "啟動每秒訂閱推送服務";
+                _oneSecondBroadcastThread = new Thread(OneSecondPublishThreadProcess);
+                _oneSecondBroadcastThread.IsBackground = true;
+                _oneSecondBroadcastThread.Start();
+
+                #region 確保委託更新
+                // Multicast handlers run in subscription order, so OrderRpleyAppNotify, added
+                // earlier, always runs before this resend check on each order reply.
+                OnOrderReply += OrederOKCheckResend;
+
+                #endregion
+
             }
-            return lastOrderID;
+            catch (Exception e)
+            {
+                throw new Exception($"{step}時發生錯誤:{e.Message}", e);
+            }
         }
 
-        #region 資源釋放
+        /// <summary>
+        /// 委託送出後補送刪改單
+        /// </summary>
+        private void OrederOKCheckResend(MasterOrderState state, int orderId, string orderNo, double orderPrice, double triggerPrice, string message)
+        {           
+            if (_masterOrders.TryGetValue(orderId, out MasterOrder masterOrder))
+            {
+
+                // A cancel or modify asked for before the order was accepted is only flagged on
+                // the MasterOrder. It is sent here once the broker's OrderOk shows the order New_Sent.
+                if (masterOrder.State == MasterOrderState.New_Sent)
+                {
+                    if(masterOrder.IsPreCancelOrder)
+                    {
+                        InfoLog($"刪單補送(PELRATOR):OrderID={orderId}");
+                        // If both flags are set, the cancel is sent first and the modify follows
+                        // it in the same call.
+                        CancelOrder(orderId);
+                    }
+                    // A pending modify is resent only when ModifyingData holds the price, trigger
+                    // price and quantity to send.
+                    if (masterOrder.IsPreModifyOrder && masterOrder.ModifyingData.HasValue)
+                    {
+                        InfoLog($"改單補送(PELRATOR):OrderID={orderId}");
+                        ModifyOrder(orderId, masterOrder.ModifyingData.Value.Price, masterOrder.ModifyingData.Value.TriggerPrice, masterOrder.ModifyingData.Value.Quantity);
+                    }
+                }
+            }
+
+            return;
+        }
+
+        private void DealRpleyAppNotify(MasterOrder masterOrder, string orderNp, DealReplyData deal, string message)
+        {
+            // Orders flagged IsStrategyOffShelves never raise a data change or an app notice from
+            // a fill.
+            if (masterOrder.IsStrategyOffShelves)
+            {
+                //策略執行行為回報，不發佈於委託狀態回報
+                return;
+            }
+
+            //注意：成交回報不表示委託完畢，必須透過委託回報進行整單完成的結果回饋
+            OnMasterOrderDataChanged(masterOrder);
+
+            SendAppNotify(EAPPNotificationType.DealReply, $"成交回報:{masterOrder.GetAppDataString_Notify()}");
+        }
+
+
+        /// <summary>
+        /// AP推播基本委託訊息
+        /// </summary>
+        private void OrderRpleyAppNotify(MasterOrderState state, int orderId, string orderNo, double orderPrice, double triggerPrice, string message)
+        {
+            // Replies for order IDs not held in _masterOrders produce no data change and no app
+            // notice.
+            if (!_masterOrders.TryGetValue(orderId, out MasterOrder masterOrder))
+            {
+                return;
+            }
+
+            // Same exclusion as for fills: these orders send no order notice to the app.
+            if (masterOrder.IsStrategyOffShelves)
+            {
+                //策略執行行為回報，不發佈於委託狀態回報
+                return;
+            }
+
+            OnMasterOrderDataChanged(masterOrder);
+
+            SendAppNotify(EAPPNotificationType.OrderReply, $"委託回報:{masterOrder.GetAppDataString_Notify()}");
+        }
+
+        private void MockQuote_OnSubscribe(string symbol, string exch)
+        {
+            OnWashSubscribeQuotation?.Invoke(exch, symbol);
+        }
+
+        private void MockQuote_OnUnsubscribeSymbol(string symbol, string exch)
+        {
+            OnWashUnsubscribeQuotation?.Invoke(exch, symbol);
+        }
+
+        private void InitializeAppSender()
+        {
+            _appSender = new AppMsgSender();
+            _appSender.MsgNoticeEvent += AppSender_MsgNoticeEvent;
+        }
+
+        private void AppSender_MsgNoticeEvent(string notice)
+        {
+            InfoLog(notice);
+        }
+
+
+        private void InitializeVerifyApi(string apiAllowKey, MCKind kind)
+        {
+            switch (kind)
+            {
+                case MCKind.PELRATOR:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.General, apiAllowKey);
+                    _caption = "MultiCharts";
+                    break;
+                case MCKind.YUANTA:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.YUANTA, apiAllowKey);
+                    _caption = "元大MultiCharts";
+                    break;
+                case MCKind.CAPITAL:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.CAPITAL, apiAllowKey);
+                    _caption = "群益MultiCharts";
+                    break;
+                case MCKind.KGI:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.KGI, apiAllowKey);
+                    _caption = "康和MultiCharts";
+                    break;
+                case MCKind.MASTER_LINK:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.MASTERLINK, apiAllowKey);
+                    _caption = "華南MultiCharts";
+                    break;
+                case MCKind.CENTRAL:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.CENTRAL, apiAllowKey);
+                    _caption = "統一MultiCharts";
+                    break;
+                case MCKind.KGI_CTP:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.KGICTP, apiAllowKey);
+                    _caption = "凱基MultiCharts";
+                    break;
+                case MCKind.UFO:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.UFO, apiAllowKey);
+                    _caption = "元富MultiCharts";
+                    break;
+                // Any unlisted kind uses the General brokerage and the same caption as PELRATOR.
+                default:
+                    _verifyApi = new OrderVerifyApi(EnBrokerage.General, apiAllowKey);
+                    _caption = "MultiCharts";
+                    break;
+            }
+            _verifyApi.OnLogonState += VerifyApi_OnLogonState;
+            _verifyApi.OnErrorLog += VerifyApi_OnErrorLog;
+        }
+
+        private void InitializeWashApi(string apiAllowKey)
+        {
+            _washApi = new EVTEVIOApi(apiAllowKey);
+            _washApi.OnSubscribeWM += WashApi_OnSubscribeWM;
+            _washApi.OnSubscribeWMState += WashApi_OnSubscribeWMState;
+            _washApi.OnErrorLog += WashApi_OnErrorLog;
+            _washApi.OnTraceLog += WashApi_OnTraceLog;
+            _washApi.OnSubscribeQuote += WashApi_OnSubscribeQuote;
+            _washApi.OnUnSubscribeQuote += WashApi_OnUnSubscribeQuote;
+
+            // Trace logging follows IsWriteWashLog as it stands when the API is created.
+            _washApi.IsTraceLog = _globalData.IsWriteWashLog;
+        }
+
+        private void InitializeSettingLists(ETradeModule[] modules, MCKind kind, string regPath, string defaultLogPath)
+        {
+            // A null module list is treated as empty.
+            modules = modules ?? new ETradeModule[0];
+            _settingList = CreateSettings(modules, kind, regPath, defaultLogPath);
+            foreach (var item in _settingList)
+            {
+                item.Value.Base.OnNotifyBindIconClick += OnNotifySettingShowIconClick;
+                item.Value.Base.OnOrderShowIconClick += OnOrderShowIconClick;
+                item.Value.Base.OnStrategyIconClick += OnStrategyIconClick;
+                item.Value.Base.OnAppSettingIconClick += OnAppSettingIconClick;
+                item.Value.Base.OnWebApiConnectIconClick += OnWebApiConnectIconClick;
+            }
+        }
+
+        public bool IsConnectionBusy { get; private set; }
+
+        private void DeleteObsoleteLogFile(string LogPath, int keepDays)
+        {
+            DateTime now = DateTime.Today;
+
+            // A missing folder, or keepDays of zero or less, disables deletion.
+            if (Directory.Exists(LogPath) && keepDays > 0)
+            {
+                var fileEntries = Directory.GetFiles(LogPath);
+                foreach (string file in fileEntries)
+                {
+                    FileInfo fi = new FileInfo(file);
+                    // Age is counted in whole calendar days and must exceed keepDays. With
+                    // keepDays = 7, a file last written 7 days ago is kept and one written 8 days
+                    // ago is deleted.
+                    if ((now - fi.LastWriteTime.Date).Days > keepDays)
+                    {
+                        // Only files whose extension is exactly ".log" are removed. Other files in
+                        // the folder are left alone.
+                        if (Path.GetExtension(fi.FullName) == ".log")
+                        {
+                            fi.Delete();
+                        }
+                    }
+                }
+            }
+        }
+
+        private void InitializeLog(String defaultLogPath)
+        {
+            BaseSetting baseSetting = _settingList.Values.FirstOrDefault()?.Base;
+            // An empty LogPath in the first setting falls back to defaultLogPath.
+            string LogPath = String.IsNullOrEmpty(baseSetting?.LogPath) ? defaultLogPath : baseSetting.LogPath;
+            // With no settings at all, keep days is 0, so nothing is deleted.
+            DeleteObsoleteLogFile(LogPath, baseSetting?.LogKeepDays ?? 0);
+
+            // When no path is available, none of the loggers or the log job queue are created, and
+            // they stay null.
+            if (LogPath != null)
+            {
+                _logger_OnWrittenJobQueue = new AutoJobQueue<MCLogger.LogInfo>(Logger_OnWritten_ForAPPRecord);
+
+                _globalData.LogDefaultPath = LogPath;
+                // IntPtr.Size is 8 in a 64-bit process. The suffix gives x86 and x64 processes
+                // different logger instances.
+                String platform = (System.IntPtr.Size == 8) ? "x64" : "x86";
+
+                _logger = MCLogger.GetInstance($"PELRATOR_{platform}", LogPath, 500);
+                _logger.OnWritten += (MCLogger.LogInfo log) =>
+                {
+                    // Log entries for the app are passed to a job queue, so that work runs off the
+                    // writing thread. Onlog is still raised synchronously on it.
+                    _logger_OnWrittenJobQueue.Enqueue(log);
+                    Onlog?.Invoke(log.LogMsg);
+                };
+
+                _logger.Info($"主執行序ID :{Thread.CurrentThread.ManagedThreadId}");
+
+                _quoteLogger = MCLogger.GetInstance($"QuoteApi_{platform}", LogPath, 500);
+                _washLogger = MCLogger.GetInstance($"WashApi_{platform}", LogPath, 500);
+                _applogger = MCLogger.GetInstance($"AppConnector_{platform}", LogPath, 500);
+
+
+            }
+        }
+
+        private void VerifyApi_OnTraceLog(string cMsg)
+        {
+            InfoLog(cMsg);
+        }
+        private void VerifyApi_OnErrorLog(string cMsg)
+        {
+            ErrorLog(cMsg);
+        }
+
+        /// <summary>
+        /// false tells Dispose that it is being called from the finalizer rather than by user code.
+        /// </summary>
+        ~PELRATOR()
+        {
+            Dispose(false);
+        }
+
+
+
+
+        private void AddWaitVerifyBrokers_ThreadSafe(BrokerWrapper bk)
+        {
+            // The unlocked Contains is a quick path. The check is repeated under the lock so that
+            // two threads passing the first test cannot both add the same broker.
+            if (!_waitVerifyBrokers.Contains(bk))
+            {
+                lock (_waitVerifyLock)
+                {
+                    if (!_waitVerifyBrokers.Contains(bk))
+                    {
+                        _waitVerifyBrokers.Add(bk);
+                    }
+                }
+            }
+        }
+
+        private void RemoveWaitVerifyBrokers_ThreadSafe(BrokerWrapper bk)
+        {
+            // The list is read only while _waitVerifyLock is held: an unlocked read while another
+            // broker is removed can miss this one, and then it would stay waiting.
+            lock (_waitVerifyLock)
+            {
+                if (_waitVerifyBrokers.Contains(bk))
+                {
+                    _waitVerifyBrokers.Remove(bk);
+                }
+            }
+        }
+
+        #region 如何判斷使前期已收錄的log不會被清除
+        /// <summary>
+        /// 取得距離隔日零時的剩餘秒數(另加10秒)
+        /// </summary>
+        /// <param name="startTime"></param>
+        /// <returns></returns>
+        private double GetNextDayRemainingSeconds(DateTime startTime)
+        {
+            DateTime TESTDay = startTime;
+            // Re-parses the date part alone to get midnight at the start of startTime's day. The
+            // same pattern is used to format and to parse, under the same culture, so the text
+            // round-trips.
+            DateTime.TryParseExact(TESTDay.ToString("yyyy/MM/dd 00:00:00"), "yyyy/MM/dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out TESTDay);
+
+            // The 10 extra seconds make the timer fire just after midnight rather than just before
+            // it. For a start of 22:30:00, the next midnight is 5400 s away, so the result is 5410
+            // s.
+            return (TESTDay.AddDays(1) - startTime).TotalSeconds + 10;
+        }
+
+        private void SetDayChangeTimer()
+        {
+            // Called again from its own Elapsed handler. Each day the old timer is stopped and
+            // disposed, and a new one is built with a freshly computed interval, so the firing
+            // time stays anchored to midnight instead of repeating a fixed interval.
+            _dayChangeLogTimer.Stop();
+            _dayChangeLogTimer.Dispose();
+            // The interval is in milliseconds. 5410 s becomes 5,410,000 ms.
+            _dayChangeLogTimer = new System.Timers.Timer(GetNextDayRemainingSeconds(DateTime.Now) * 1000);
+            _dayChangeLogTimer.Elapsed += (object o, ElapsedEventArgs e) =>
+            {
+                SetDayChangeTimer();
+            };
+            _dayChangeLogTimer.AutoReset = true;
+            _dayChangeLogTimer.Enabled = true;
+
+            // On every day change the version lines are logged again and old log files are pruned,
+            // using the same path fallback as InitializeLog.
+            WriteVersionToLog();
+            ShowFenviviaSignalVersion();
+            BaseSetting baseSetting = _settingList.Values.FirstOrDefault()?.Base;
+            string LogPath = String.IsNullOrEmpty(baseSetting?.LogPath) ? _defaultLogPath : baseSetting.LogPath;
+            DeleteObsoleteLogFile(LogPath, baseSetting?.LogKeepDays ?? 0);
+        }
+
+        private void WriteVersionToLog()
+        {
+            // With no subscriber the result is null and the MCTP line is skipped. With several
+            // subscribers, only the last one's return value is used.
+            string mctpVersion = OnRequestMCTPVersionString?.Invoke();
+
+            if (!string.IsNullOrEmpty(mctpVersion))
+            {
+                InfoLog("[MCTP]  ---版本號:[ " + mctpVersion + " ]---");
+            }
+
+            InfoLog(String.Format("[PELRATOR]  ---版本號:[ {0} ]---", Version));
+        }
         #endregion
     }
+
+
 }
