@@ -713,17 +713,17 @@ namespace Core.PELRATOR
             var stkAll = brokerManager.StockTypeInfos;
             // A name present in both the futures and stock lists is returned once. The order of
             // the result is not defined.
-            var HashSet = new HashSet<string>();
+            var brokerNames = new HashSet<string>();
             foreach (var item in futAll)
             {
-                HashSet.Add(item.Name);
+                brokerNames.Add(item.Name);
             }
             foreach (var item in stkAll)
             {
-                HashSet.Add(item.Name);
+                brokerNames.Add(item.Name);
             }
 
-            return HashSet.ToArray();
+            return brokerNames.ToArray();
         }
     }
 }

@@ -507,28 +507,28 @@ namespace Core.PELRATOR
             // This counts Wednesdays already passed in the current month, starting from 1. The
             // increment is deferred to the day after a Wednesday, so on the Wednesday itself the
             // earlier count still applies.
-            int cFridayCount = 1;
-            bool addFriday = false;
+            int weeks = 1;
+            bool isWednesday = false;
             while (true)
             {
-                if (addFriday)
+                if (isWednesday)
                 {
-                    cFridayCount += 1;
-                    addFriday = false;
+                    weeks += 1;
+                    isWednesday = false;
                     // Once the count reaches 5 and fewer than 6 days remain in the month, it wraps
                     // back to 1.
-                    if (cFridayCount >= 5)
+                    if (weeks >= 5)
                     {
                         if ((monthLastDay - monthFirstDay).TotalDays < 6)
                         {
-                            cFridayCount = 1;
+                            weeks = 1;
                         }
                     }
                 }
 
                 if (monthFirstDay.DayOfWeek == DayOfWeek.Wednesday)
                 {
-                    addFriday = true;
+                    isWednesday = true;
                 }
 
                 if (monthFirstDay.Day == now.Day)
@@ -541,14 +541,14 @@ namespace Core.PELRATOR
 
             // A count of 3 maps to the TXO prefix. Any other count n gives "TXn.". Both keep the
             // symbol from index 5 on, so the symbol must be at least 5 characters long.
-            if (cFridayCount == 3)
+            if (weeks == 3)
             {
                 // 回歸正常
                 symbol = "TXO." + symbol.Substring(5);
             }
             else
             {
-                symbol = string.Format("TX{0}.{1}", cFridayCount, symbol.Substring(5));
+                symbol = string.Format("TX{0}.{1}", weeks, symbol.Substring(5));
             }
 
             return symbol;
@@ -561,18 +561,18 @@ namespace Core.PELRATOR
 
             // Unlike the expiring variant, the count rises on the Wednesday itself. If a month
             // starts on a Wednesday, the count on day 1 is already 2.
-            int cFridayCount = 1;
+            int weeks = 1;
             while (true)
             {
                 if (monthFirstDay.DayOfWeek == DayOfWeek.Wednesday)
                 {
-                    cFridayCount += 1;
-                    if (cFridayCount >= 5)
+                    weeks += 1;
+                    if (weeks >= 5)
                     {
                         // The wrap back to 1 here uses a 7-day bound instead of 6.
                         if ((monthLastDay - monthFirstDay).TotalDays < 7)
                         {
-                            cFridayCount = 1;
+                            weeks = 1;
                         }
                     }
                 }
@@ -585,14 +585,14 @@ namespace Core.PELRATOR
                 monthFirstDay = monthFirstDay.AddDays(1);
             }
 
-            if (cFridayCount == 3)
+            if (weeks == 3)
             {
                 // 回歸正常
                 symbol = "TXO." + symbol.Substring(5);
             }
             else
             {
-                symbol = string.Format("TX{0}.{1}", cFridayCount, symbol.Substring(5));
+                symbol = string.Format("TX{0}.{1}", weeks, symbol.Substring(5));
             }
 
             return symbol;

@@ -495,9 +495,9 @@ namespace Core.PELRATOR
 
         public void QueryInventory()
         {
-            foreach (KeyValuePair<string, BrokerWrapper> deal in _enableBrokerDic)
+            foreach (KeyValuePair<string, BrokerWrapper> item in _enableBrokerDic)
             {
-                this.QueryInventory(deal.Value);
+                this.QueryInventory(item.Value);
             }
         }
 
@@ -513,9 +513,9 @@ namespace Core.PELRATOR
         /// The inventory event always fires. The app push runs only if at least one setting of this
         /// broker has AppSend enabled.
         /// </summary>
-        private void Broker_OnQueryInventoryReply(RpInventory[] deals, BrokerWrapper broker)
+        private void Broker_OnQueryInventoryReply(RpInventory[] inventories, BrokerWrapper broker)
         {
-            this.OnQueryInventoryReply?.Invoke(deals, broker);
+            this.OnQueryInventoryReply?.Invoke(inventories, broker);
 
             //App推播
             bool needSend = false;
@@ -538,7 +538,7 @@ namespace Core.PELRATOR
             msg.status = "Connect";
             msg.userID = broker.ConnectInformation.ConnectID;
             msg.inventories = new List<AppInventoryData>();
-            foreach (RpInventory inventory in deals)
+            foreach (RpInventory inventory in inventories)
             {
                 AppInventoryData data = new AppInventoryData();
                 data.accNo = inventory.Account.AccKey;

@@ -383,9 +383,9 @@ namespace Core.PELRATOR
         {
             HashSet<Tuple<string, Type>> setsByString = new HashSet<Tuple<string, Type>>();
 
-            var BrokerManager = Core.BaseBroker.BrokerManager.Manager;
-            var possibleFutureTypes = BrokerManager.FutureTypeInfos;
-            var possibleStockTypes = BrokerManager.StockTypeInfos;
+            var brokerManager = Core.BaseBroker.BrokerManager.Manager;
+            var possibleFutureTypes = brokerManager.FutureTypeInfos;
+            var possibleStockTypes = brokerManager.StockTypeInfos;
             foreach (var info in possibleFutureTypes)
             {
                 setsByString.Add(new Tuple<string, Type>(info.Name, info.Type));
@@ -397,14 +397,14 @@ namespace Core.PELRATOR
 
             HashSet<string> destinationBrokerType = new HashSet<string>(data.bk);
             //收集Type
-            HashSet<Type> BrokerUUTypes = new HashSet<Type>();
+            HashSet<Type> brokerTypes = new HashSet<Type>();
             foreach (var brokerString in destinationBrokerType)
             {
                 foreach (var item in setsByString)
                 {
                     if (brokerString == item.Item1)
                     {
-                        BrokerUUTypes.Add(item.Item2);
+                        brokerTypes.Add(item.Item2);
                     }
                 }
             }
@@ -426,7 +426,7 @@ namespace Core.PELRATOR
                 false,
                 logPath,
                 _caption,
-                BrokerUUTypes.ToArray(),
+                brokerTypes.ToArray(),
                 SystemIcons.Application,
                 _mcKind != MCKind.KwayBox,
                 true

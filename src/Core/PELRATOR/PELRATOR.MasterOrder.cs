@@ -60,9 +60,9 @@ namespace Core.PELRATOR
         public delegate void DealReply(MasterOrder masterOrder, string orderNp, DealReplyData deal, string message);
 
         /// <summary> 查帳務庫存回報 </summary>
-        /// <param name="deals"></param>
+        /// <param name="inventories"></param>
         /// <param name="broker"></param>
-        public delegate void QueryInventoryReply(RpInventory[] deals, BrokerWrapper broker);
+        public delegate void QueryInventoryReply(RpInventory[] inventories, BrokerWrapper broker);
 
         /// <summary> 查訂單回報 </summary>
         /// <param name="orders"></param>

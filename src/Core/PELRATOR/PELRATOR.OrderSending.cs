@@ -341,9 +341,9 @@ namespace Core.PELRATOR
                     }
                 }
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                string msg = "洗價資訊更新失敗 原因:" + eee.Message + "|" + eee.GetSimplifiedStackTrace();
+                string msg = "洗價資訊更新失敗 原因:" + ex.Message + "|" + ex.GetSimplifiedStackTrace();
                 WarningLog(msg);
             }
 
@@ -431,9 +431,9 @@ namespace Core.PELRATOR
 		/// <param name="iOrderId"></param>
 		/// <param name="symbol"></param>
 		/// <param name="washPrice"></param>
-		/// <param name="MakLimit"></param>
+		/// <param name="limitStop"></param>
 		/// <returns></returns>
-        void WashApi_OnSubscribeWM(int iOrderId, string symbol, double washPrice, EnLimitStop MakLimit)
+        void WashApi_OnSubscribeWM(int iOrderId, string symbol, double washPrice, EnLimitStop limitStop)
         {
             lock (_brokerReplyLocker)
             {
@@ -535,7 +535,7 @@ namespace Core.PELRATOR
                     double replyPrice;
                     // A stop-limit trigger reports the order's own limit price as the fill price.
                     // Other triggers report the wash price.
-                    if (MakLimit == EnLimitStop.StopLimitBuy || MakLimit == EnLimitStop.StopLimitSell)
+                    if (limitStop == EnLimitStop.StopLimitBuy || limitStop == EnLimitStop.StopLimitSell)
                         replyPrice = masterOrder.Price; // 使用設定中的限價而非行情價
                     else
                         replyPrice = washPrice;
@@ -565,7 +565,7 @@ namespace Core.PELRATOR
                 var concession = masterOrder.Setting.ConcessionCalculator;
                 var point = masterOrder.OrderSetting.AllowancePoint;
                 // 商品委託設定 - 執行觸發動作
-                switch (MakLimit)
+                switch (limitStop)
                 {
                     case EnLimitStop.LimitBuy:
                     case EnLimitStop.LimitSell:
@@ -626,13 +626,13 @@ namespace Core.PELRATOR
                     case EnLimitStop.StopLimitSell:
                         // A stop-limit order becomes a limit order at its own Price. The wash
                         // price is only logged.
-                        double makeBuyStopLimitResult = masterOrder.Price;
+                        double stopLimitPrice = masterOrder.Price;
                         InfoLog(string.Format("停止限價單洗價-更新(洗價-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, 委託價={5}=>{6}, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                             masterOrder.TradeID, masterOrder.OrderID, symbol, masterOrder.Ptype,
-                            OrderPType.Limit, masterOrder.Price, makeBuyStopLimitResult,
-                            masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, makeBuyStopLimitResult));
+                            OrderPType.Limit, masterOrder.Price, stopLimitPrice,
+                            masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, stopLimitPrice));
                         masterOrder.Ptype = OrderPType.Limit;
-                        masterOrder.Price = makeBuyStopLimitResult;
+                        masterOrder.Price = stopLimitPrice;
                         masterOrder.TriggerPrice = 0;
                         break;
                 }

@@ -102,14 +102,14 @@ namespace Core.PELRATOR
                 SendAppNotify(EAPPNotificationType.StrategyLog, log.ToString());
 
                 // Converts the log into the format sent to the phone app, on a 24-hour clock.
-                var log_FORTEST = new StrategyLog_ForAPP()
+                var appLog = new StrategyLog_ForAPP()
                 {
                     msg = log.Msg,
                     s_symb = log.StrategySymbol,
                     time = log.LogTime.ToString("yyyyMMddHHmmss")
                 };
                 // The log is queued here and sent later by the state-change job, not sent inline.
-                _strategyStateChangeJobQueue.Enqueue(log_FORTEST);
+                _strategyStateChangeJobQueue.Enqueue(appLog);
 
                 IndependentUIThread.Dispatcher?.Invoke(() =>
                 {
@@ -512,18 +512,18 @@ namespace Core.PELRATOR
             DatafeedConnectionState state;
             // iState is parsed by enum name, while source is matched against Description
             // attributes. If either fails, nothing is stored.
-            var p1 = Enum.TryParse(iState, out state);
+            var isStateParsed = Enum.TryParse(iState, out state);
 
-            DatafeedConnectionStateKey source2;
-            var p2 = TryGetEnumFromDescription(source, out source2);
-            if (p1 == false || p2 == false)
+            DatafeedConnectionStateKey sourceKey;
+            var isSourceParsed = TryGetEnumFromDescription(source, out sourceKey);
+            if (isStateParsed == false || isSourceParsed == false)
             {
                 WarningLog($"數據源接收到未定義的連線狀態:source = [{source}], iState = [{iState}]");
                 return;
             }
-            _dataFeedConnectStates[source2] = state;
+            _dataFeedConnectStates[sourceKey] = state;
 
-            string getString = "";
+            string stateText = "";
             string result = "";
             // This rebuilds the combined status text from every stored source in the fixed order
             // TW, FR, AH. Sources not reported yet are skipped. It reuses the outer state
@@ -534,8 +534,8 @@ namespace Core.PELRATOR
                 {
                     try
                     {
-                        getString = state.GetEnumDescription();
-                        result += $"{key.GetEnumDescription()}:{getString} \t";
+                        stateText = state.GetEnumDescription();
+                        result += $"{key.GetEnumDescription()}:{stateText} \t";
                     }
                     catch
                     {

@@ -773,16 +773,16 @@ namespace Core.PELRATOR
         /// <returns></returns>
         private double GetNextDayRemainingSeconds(DateTime startTime)
         {
-            DateTime TESTDay = startTime;
+            DateTime startDay = startTime;
             // Re-parses the date part alone to get midnight at the start of startTime's day. The
             // same pattern is used to format and to parse, under the same culture, so the text
             // round-trips.
-            DateTime.TryParseExact(TESTDay.ToString("yyyy/MM/dd 00:00:00"), "yyyy/MM/dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out TESTDay);
+            DateTime.TryParseExact(startDay.ToString("yyyy/MM/dd 00:00:00"), "yyyy/MM/dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out startDay);
 
             // The 10 extra seconds make the timer fire just after midnight rather than just before
             // it. For a start of 22:30:00, the next midnight is 5400 s away, so the result is 5410
             // s.
-            return (TESTDay.AddDays(1) - startTime).TotalSeconds + 10;
+            return (startDay.AddDays(1) - startTime).TotalSeconds + 10;
         }
 
         private void SetDayChangeTimer()
