@@ -435,11 +435,11 @@ namespace Core.PELRATOR
             var orderId = order.OrderID;
 
             // Missing levels are created and stored. The symbol level is keyed by date, and the
-            // date level by order ID, both with an initial size of 0x2710 (10000).
-            var date2Orders = _classifiedMasterOrders.ContainsKey(symbol) ? _classifiedMasterOrders[symbol] : new FTSDictionary<DateTime, FTSDictionary<int, MasterOrder>>(0x2710, true);
+            // date level by order ID, both with an initial size of 10000.
+            var date2Orders = _classifiedMasterOrders.ContainsKey(symbol) ? _classifiedMasterOrders[symbol] : new FTSDictionary<DateTime, FTSDictionary<int, MasterOrder>>(10000, true);
             _classifiedMasterOrders[symbol] = date2Orders;
 
-            var orderId2Order = date2Orders.ContainsKey(date) ? date2Orders[date] : new FTSDictionary<int, MasterOrder>(0x2710, true);
+            var orderId2Order = date2Orders.ContainsKey(date) ? date2Orders[date] : new FTSDictionary<int, MasterOrder>(10000, true);
             date2Orders[date] = orderId2Order;
 
             orderId2Order[orderId] = order;

@@ -23,7 +23,7 @@ namespace Core.PELRATOR
     {
         /// <summary>
         /// This maps the original price type and side to the wash engine's limit or stop kind and
-        /// calls FunSubscribeWM for this order ID. Price types not listed keep MtP, the same value
+        /// calls FunSubscribeWM for this order ID. Price types not listed keep LimitBuy, the same value
         /// used for a limit buy.
         /// </summary>
         private void CancelWashMechineOrder(MasterOrder master)

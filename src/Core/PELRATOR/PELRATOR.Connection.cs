@@ -632,7 +632,6 @@ namespace Core.PELRATOR
             if (bw != null)
             {
                 bkKey = bw.BrokerKey;
-                string broker = bw.Broker.BrokerID; 
                 host = bw.ConnectHost;
                 id = bw.ConnectID;
             }
@@ -945,7 +944,7 @@ namespace Core.PELRATOR
                         subFolderDateTime = subFolderDateTime.AddYears(-1);
                     }
                     // Obsolete criteria
-                    if (subFolderDateTime < today.AddDays(-90))
+                    if (subFolderDateTime < today.AddDays(-keepOrderDataDay))
                     {
                         result.Add(subFullPath);
                     }

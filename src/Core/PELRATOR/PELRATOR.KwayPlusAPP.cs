@@ -47,7 +47,7 @@ namespace Core.PELRATOR
                                 {
                                     case "RealPosition":
                                         {
-                                            return ProcessAPPBasicQuery(request.term, (object)GetAllRealPositionForAPP());
+                                            return ProcessAPPBasicQuery(request.term, GetAllRealPositionForAPP());
                                         }
                                     case "Account":
                                         {
@@ -55,7 +55,7 @@ namespace Core.PELRATOR
                                         }
                                     case "Wash":
                                         {
-                                            return ProcessAPPBasicQuery(request.term, (object)_currentWsashStatesForApp.Values.ToArray());
+                                            return ProcessAPPBasicQuery(request.term, _currentWsashStatesForApp.Values.ToArray());
                                         }
                                     case "StrategyPosition":
                                         {
@@ -161,7 +161,7 @@ namespace Core.PELRATOR
                                     {
                                         case "RealPosition":
                                             {
-                                                return ProcessAPPBasicQuery(request.term, (object)GetAllRealPositionForAPP());
+                                                return ProcessAPPBasicQuery(request.term, GetAllRealPositionForAPP());
                                             }
                                         case "Account":
                                             {
@@ -169,7 +169,7 @@ namespace Core.PELRATOR
                                             }
                                         case "Wash":
                                             {
-                                                return ProcessAPPBasicQuery(request.term, (object)_currentWsashStatesForApp.Values.ToArray());
+                                                return ProcessAPPBasicQuery(request.term, _currentWsashStatesForApp.Values.ToArray());
                                             }
                                         case "StrategyPosition":
                                             {

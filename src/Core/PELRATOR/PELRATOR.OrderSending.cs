@@ -58,7 +58,7 @@ namespace Core.PELRATOR
                 masterOrder.State = MasterOrderState.InWashPrice;
                 double price = 0;
                 EnLimitStop type = EnLimitStop.LimitBuy;
-                // A market order is not matched by any case. It keeps the defaults MakeBuy and
+                // A market order is not matched by any case. It keeps the defaults LimitBuy and
                 // price 0.
                 switch (masterOrder.OriginalPtype)
                 {
@@ -124,8 +124,8 @@ namespace Core.PELRATOR
                     // 策略商品下架時，自選商品的停損停利單不送洗價，所以可以不用檢查：if (masterOrder.IsStrategyOffShelves && masterOrder.Ptype == OrderPType.StopLimit)
                     Hide = masterOrder.IsStrategyOffShelves //策略下架單支援停損單不隱藏
                 };
-                // Stop and market orders both map to a Take* direction. Limit orders map to Make*,
-                // and stop-limit orders map to Make*Stop.
+                // Stop orders map to a Stop* kind. Limit orders map to Limit*, and stop-limit
+                // orders map to StopLimit*.
                 masterOrder.Setting.Base.OnBeginWashOrder(masterOrder.OrderID, dataViewModel);
 
                 // 下架訊息不受外界的參數控制
@@ -162,13 +162,11 @@ namespace Core.PELRATOR
                 {
                     if (masterOrder.OriginalPtype == OrderPType.Market)
                     {
-                        int i = masterOrder.OrderSetting.AllowancePoint;
-
                         InfoLog(string.Format(@"下單-更新(委託-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 買賣別={3}, 委託單類別={4}=>{5}, 時間條件={6}=>{7}, 讓價點數={8}, 委託價={9}=>{10}, 觸發價={11}=>0",
                            masterOrder.TradeID, masterOrder.OrderID, masterOrder.MC_SymbolName, masterOrder.Action,
                            masterOrder.OriginalPtype, OrderPType.Limit,
                            masterOrder.Tif, TimeInForce.Rod,
-                           i,
+                           masterOrder.OrderSetting.AllowancePoint,
                            masterOrder.Price, masterOrder.Price, masterOrder.TriggerPrice));
                         masterOrder.Ptype = OrderPType.Limit;
                         masterOrder.Tif = TimeInForce.Rod;
@@ -562,8 +560,6 @@ namespace Core.PELRATOR
                 }
 
 
-                var concession = masterOrder.Setting.ConcessionCalculator;
-                var point = masterOrder.OrderSetting.AllowancePoint;
                 // 商品委託設定 - 執行觸發動作
                 switch (limitStop)
                 {

@@ -44,7 +44,7 @@ namespace Core.PELRATOR
         #region UI control
         private OrderShowWindow _orderShowWindow = null;
         private NotifySettingsWindow _notifySettingsWindow = null;
-        public Core.Strategy.StrategyWindow StrategyWindow { get; set; } = null as Core.Strategy.StrategyWindow;
+        public Core.Strategy.StrategyWindow StrategyWindow { get; set; } = null;
         NotificationForm StrategyPermissionHintNotification = null;
         private AppSettingForm settingForm;
         public AppSettingForm WebApiAppSettingForm { get; set; }

@@ -9,7 +9,7 @@ using Core.Setting.OrderAccount;
 namespace Core.PELRATOR.SettingList
 {
     /// <summary>
-    /// 一個交易模組的設定: 轉交 013 的 FutureSetting 或 StockSetting (Base), 並接上使用它的 BrokerWrapper
+    /// 一個交易模組的設定: 轉交 Core.Setting 的 FutureSetting 或 StockSetting (Base), 並接上使用它的 BrokerWrapper
     /// </summary>
     public class Setting : IDisposable
     {
