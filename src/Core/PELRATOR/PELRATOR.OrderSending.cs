@@ -58,7 +58,7 @@ namespace Core.PELRATOR
                 masterOrder.State = MasterOrderState.InWashPrice;
                 double price = 0;
                 EnLimitStop type = EnLimitStop.LimitBuy;
-                // A market order is not matched by any case. It keeps the defaults MakeBuy and
+                // A market order is not matched by any case. It keeps the defaults LimitBuy and
                 // price 0.
                 switch (masterOrder.OriginalPtype)
                 {
@@ -124,8 +124,8 @@ namespace Core.PELRATOR
                     // 策略商品下架時，自選商品的停損停利單不送洗價，所以可以不用檢查：if (masterOrder.IsStrategyOffShelves && masterOrder.Ptype == OrderPType.StopLimit)
                     Hide = masterOrder.IsStrategyOffShelves //策略下架單支援停損單不隱藏
                 };
-                // Stop and market orders both map to a Take* direction. Limit orders map to Make*,
-                // and stop-limit orders map to Make*Stop.
+                // Stop orders map to a Stop* kind. Limit orders map to Limit*, and stop-limit
+                // orders map to StopLimit*.
                 masterOrder.Setting.Base.OnBeginWashOrder(masterOrder.OrderID, dataViewModel);
 
                 // 下架訊息不受外界的參數控制
@@ -162,13 +162,11 @@ namespace Core.PELRATOR
                 {
                     if (masterOrder.OriginalPtype == OrderPType.Market)
                     {
-                        int i = masterOrder.OrderSetting.AllowancePoint;
-
                         InfoLog(string.Format(@"下單-更新(委託-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 買賣別={3}, 委託單類別={4}=>{5}, 時間條件={6}=>{7}, 讓價點數={8}, 委託價={9}=>{10}, 觸發價={11}=>0",
                            masterOrder.TradeID, masterOrder.OrderID, masterOrder.MC_SymbolName, masterOrder.Action,
                            masterOrder.OriginalPtype, OrderPType.Limit,
                            masterOrder.Tif, TimeInForce.Rod,
-                           i,
+                           masterOrder.OrderSetting.AllowancePoint,
                            masterOrder.Price, masterOrder.Price, masterOrder.TriggerPrice));
                         masterOrder.Ptype = OrderPType.Limit;
                         masterOrder.Tif = TimeInForce.Rod;
@@ -341,9 +339,9 @@ namespace Core.PELRATOR
                     }
                 }
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                string msg = "洗價資訊更新失敗 原因:" + eee.Message + "|" + eee.GetSimplifiedStackTrace();
+                string msg = "洗價資訊更新失敗 原因:" + ex.Message + "|" + ex.GetSimplifiedStackTrace();
                 WarningLog(msg);
             }
 
@@ -431,9 +429,9 @@ namespace Core.PELRATOR
 		/// <param name="iOrderId"></param>
 		/// <param name="symbol"></param>
 		/// <param name="washPrice"></param>
-		/// <param name="MakLimit"></param>
+		/// <param name="limitStop"></param>
 		/// <returns></returns>
-        void WashApi_OnSubscribeWM(int iOrderId, string symbol, double washPrice, EnLimitStop MakLimit)
+        void WashApi_OnSubscribeWM(int iOrderId, string symbol, double washPrice, EnLimitStop limitStop)
         {
             lock (_brokerReplyLocker)
             {
@@ -535,7 +533,7 @@ namespace Core.PELRATOR
                     double replyPrice;
                     // A stop-limit trigger reports the order's own limit price as the fill price.
                     // Other triggers report the wash price.
-                    if (MakLimit == EnLimitStop.StopLimitBuy || MakLimit == EnLimitStop.StopLimitSell)
+                    if (limitStop == EnLimitStop.StopLimitBuy || limitStop == EnLimitStop.StopLimitSell)
                         replyPrice = masterOrder.Price; // 使用設定中的限價而非行情價
                     else
                         replyPrice = washPrice;
@@ -562,10 +560,8 @@ namespace Core.PELRATOR
                 }
 
 
-                var concession = masterOrder.Setting.ConcessionCalculator;
-                var point = masterOrder.OrderSetting.AllowancePoint;
                 // 商品委託設定 - 執行觸發動作
-                switch (MakLimit)
+                switch (limitStop)
                 {
                     case EnLimitStop.LimitBuy:
                     case EnLimitStop.LimitSell:
@@ -626,13 +622,13 @@ namespace Core.PELRATOR
                     case EnLimitStop.StopLimitSell:
                         // A stop-limit order becomes a limit order at its own Price. The wash
                         // price is only logged.
-                        double makeBuyStopLimitResult = masterOrder.Price;
+                        double stopLimitPrice = masterOrder.Price;
                         InfoLog(string.Format("停止限價單洗價-更新(洗價-讓價=>限價單): TradeID={0}, OrderID={1}, 商品名稱={2}, 委託單類別={3}=>{4}, 委託價={5}=>{6}, 觸發價={7}=>0, 原始委託價={8}=>{9}",
                             masterOrder.TradeID, masterOrder.OrderID, symbol, masterOrder.Ptype,
-                            OrderPType.Limit, masterOrder.Price, makeBuyStopLimitResult,
-                            masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, makeBuyStopLimitResult));
+                            OrderPType.Limit, masterOrder.Price, stopLimitPrice,
+                            masterOrder.TriggerPrice, masterOrder.OrigOrderPrice, stopLimitPrice));
                         masterOrder.Ptype = OrderPType.Limit;
-                        masterOrder.Price = makeBuyStopLimitResult;
+                        masterOrder.Price = stopLimitPrice;
                         masterOrder.TriggerPrice = 0;
                         break;
                 }
